@@ -1,0 +1,1 @@
+namespace DataModels.EntityModels.Platform.Acs;

@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace DataModels.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddAccessRestrictions : Migration
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace DataModels.Migrations
+{
+    public partial class AddEthernetMatchCriteria : Migration
+    {
+        
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using DataModels.DbContext;
+
+#nullable disable
+
+namespace DataModels.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddMusicOnHoldClassToPhoneSystem : Migration
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using DataModels.DbContext;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace DataModels.Migrations
+{
+    [DbContext(typeof(SqlDbContext))]
+    [Migration("20260228142739_AddOrderItemIdToJourneyStep")]
+    partial class AddOrderItemIdToJourneyStep
+    {
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+#pragma warning disable 612, 618
+            modelBuilder
+                .HasAnnotation("ProductVersion", "9.0.0")
+;
+#pragma warning restore 612, 618
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace DataModels.Migrations;
+
+/// <inheritdoc />
+public partial class AddPhoneModelExternalModelId : Migration
+{
+}

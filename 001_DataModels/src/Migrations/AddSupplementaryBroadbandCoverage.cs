@@ -1,0 +1,11 @@
+#nullable disable
+
+namespace DataModels.Migrations;
+
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+/// <inheritdoc />
+public partial class AddSupplementaryBroadbandCoverage : Migration
+{
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace DataModels.Migrations
+{
+    public partial class InitialCreate : Migration
+    {
+    }
+}

@@ -1,0 +1,16 @@
+namespace DataModels.Migrations.Permanent;
+
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+[DbContext(typeof(DataModels.DbContext.SqlDbContext))]
+[Migration("20260723210204_AddQueueAudioFields")]
+public partial class AddQueueAudioFields : Migration
+{
+    /// <summary>
+    /// Empty constructor; the migration's schema changes are in the rest of the partial class.
+    /// </summary>
+    public AddQueueAudioFields()
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using DataModels.DbContext;
+
+#nullable disable
+
+namespace DataModels.Migrations.Permanent
+{
+    public partial class AddRetailBrandSocialAuthConfig : Migration
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace DataModels.Migrations.Permanent
+{
+    public partial class RemoveLegacyInclusiveMinutesColumns : Migration
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using DataModels.DbContext;
+
+#nullable disable
+
+namespace DataModels.Migrations
+{
+    [DbContext(typeof(SqlDbContext))]
+    [Migration("20251126154716_RefactorAccessProfileToManyToMany")]
+    public partial class RefactorAccessProfileToManyToMany : Migration
+    {
+        /// <summary>
+        /// EF Core creates migrations through a public parameterless constructor, so keep this
+        /// public and argument-free.
+        /// </summary>
+        public RefactorAccessProfileToManyToMany()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+#nullable disable
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace DataModels.Migrations
+{
+    /// <inheritdoc />
+    public partial class RefactorAccessRestrictionsWithTargetOrganisation : Migration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace DataModels.Migrations
+{
+    /// <inheritdoc />
+    public partial class RefactorServersWithDatacentres : Migration
+    {
+    }
+}

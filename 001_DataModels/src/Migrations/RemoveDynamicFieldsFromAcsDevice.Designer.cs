@@ -1,0 +1,15 @@
+#pragma warning disable
+using DataModels.DbContext;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace DataModels.Migrations
+{
+    public partial class RemoveDynamicFieldsFromAcsDevice : Migration
+    {
+    }
+}

@@ -1,0 +1,18 @@
+namespace Softphone.Desktop.Views;
+
+using Microsoft.Maui.Controls;
+
+using Softphone.Desktop.ViewModels;
+
+public partial class ActiveCallPanel : ContentView
+{
+   /// <summary>
+   /// The panel takes its view model from the caller rather than creating one.
+   /// </summary>
+   public ActiveCallPanel(ActiveCallViewModel viewModel)
+   {
+      InitializeComponent();
+      // Set after InitializeComponent so the compiled bindings resolve against this view model.
+      BindingContext = viewModel;
+   }
+}
