@@ -72,16 +72,17 @@ public sealed class PortalAuth
         }
     }
 
-    /// <summary>Rotates a refresh token: the old pair stops working and a new pair is returned.</summary>
+    /// <summary>
+    /// Rotates a refresh token: it can be used once, and a new pair is returned. The old access
+    /// token keeps working until it expires.
+    /// </summary>
     public Session? Refresh(string? refreshToken)
     {
         if (string.IsNullOrEmpty(refreshToken)) return null;
         Session old;
         lock (_gate)
         {
-            if (!_byRefresh.TryGetValue(refreshToken, out old!) || old.Revoked || old.RefreshExpiresAt <= DateTime.UtcNow) return null;
-            old.Revoked = true;
-            _byRefresh.Remove(refreshToken);
+            if (!_byRefresh.Remove(refreshToken, out old!) || old.Revoked || old.RefreshExpiresAt <= DateTime.UtcNow) return null;
         }
         return Issue(old.UserId, old.ExtensionId, old.Scope);
     }
