@@ -953,6 +953,9 @@ app.MapPost("/api/voice/provisioning/tokens/{token}/redeem", async (HttpContext 
     }
 });
 
+// The web form of a provisioning link hands over to the app's own link.
+app.MapGet("/provision/sip/{token}", (string token) => Results.Redirect($"beacon://provision?token={Uri.EscapeDataString(token)}"));
+
 // ----------------------------------------------------------------------
 // SIP domain lookup and TURN credentials
 // ----------------------------------------------------------------------
