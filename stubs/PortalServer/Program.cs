@@ -593,9 +593,10 @@ app.MapGet("/api/v1/voice/voicemail/boxes/{boxId:guid}/users", (HttpContext c, G
 {
     var box = BoxesFor(ext).FirstOrDefault(b => b.Id == boxId);
     if (box is null) return NotFound("No such voicemail box.");
-    return Results.Ok(box.Users.Select(a => store.Users.First(u => u.Id == a.UserId)).Zip(box.Users, (u, a) => new
+    return Results.Ok(box.Users.Select(a =>
     {
-        userId = u.Id, email = u.Email, displayName = u.Name, accessLevel = a.AccessLevel, grantedAt = a.GrantedAt
+        var u = store.Users.First(x => x.Id == a.UserId);
+        return new { userId = u.Id, email = u.Email, displayName = u.Name, accessLevel = a.AccessLevel, grantedAt = a.GrantedAt };
     }));
 }));
 
