@@ -21,6 +21,7 @@ public class SIPTransport : IDisposable
     private readonly List<SIPChannel> _channels = new();
     private readonly ConcurrentDictionary<string, ClientTransaction> _transactions = new();
     private readonly ConcurrentDictionary<string, Func<SIPRequest, Task>> _dialogHandlers = new();
+    private readonly SemaphoreSlim _sendGate = new(1, 1);
 
     private sealed class ClientTransaction
     {
@@ -71,8 +72,12 @@ public class SIPTransport : IDisposable
         return new SIPURI(user, ContactHost, $";transport={protocol}");
     }
 
-    internal void AddDialogHandler(string callId, Func<SIPRequest, Task> handler) => _dialogHandlers[callId] = handler;
-    internal void RemoveDialogHandler(string callId) => _dialogHandlers.TryRemove(callId, out _);
+    /// <summary>Requests of this Call-ID whose To tag is <paramref name="localTag"/> go to the
+    /// handler (a CANCEL, which has no To tag, to the handler added with localTag "uas").</summary>
+    internal void AddDialogHandler(string callId, string localTag, Func<SIPRequest, Task> handler) =>
+        _dialogHandlers[callId + "|" + localTag] = handler;
+
+    internal void RemoveDialogHandler(string callId, string localTag) => _dialogHandlers.TryRemove(callId + "|" + localTag, out _);
 
     public async Task<SocketError> SendRequestAsync(SIPEndPoint dst, SIPRequest request)
     {
@@ -93,13 +98,23 @@ public class SIPTransport : IDisposable
         return channel is null ? Task.FromResult(SocketError.NotConnected) : SendAsync(channel, remote, response.ToString());
     }
 
-    private static Task<SocketError> SendAsync(SIPChannel channel, SIPEndPoint dst, string text)
+    /// <summary>One message at a time: a WebSocket takes no overlapping sends, and responses
+    /// must leave in the order they were made.</summary>
+    private async Task<SocketError> SendAsync(SIPChannel channel, SIPEndPoint dst, string text)
     {
         dst ??= new SIPEndPoint(channel.SIPProtocol, IPAddress.None, 0);
         var bytes = Encoding.UTF8.GetBytes(text);
-        return channel.IsSecure
-            ? channel.SendSecureAsync(dst, bytes, null, true, dst.ConnectionID)
-            : channel.SendAsync(dst, bytes, true, dst.ConnectionID);
+        await _sendGate.WaitAsync().ConfigureAwait(false);
+        try
+        {
+            return channel.IsSecure
+                ? await channel.SendSecureAsync(dst, bytes, null, true, dst.ConnectionID).ConfigureAwait(false)
+                : await channel.SendAsync(dst, bytes, true, dst.ConnectionID).ConfigureAwait(false);
+        }
+        finally
+        {
+            _sendGate.Release();
+        }
     }
 
     /// <summary>
@@ -171,7 +186,8 @@ public class SIPTransport : IDisposable
         var request = (SIPRequest)message;
         try
         {
-            if (request.Header.CallId is not null && _dialogHandlers.TryGetValue(request.Header.CallId, out var dialogHandler))
+            var localTag = request.Method == SIPMethodsEnum.CANCEL ? "uas" : request.Header.To?.ToTag;
+            if (localTag is not null && _dialogHandlers.TryGetValue(request.Header.CallId + "|" + localTag, out var dialogHandler))
             {
                 await dialogHandler(request).ConfigureAwait(false);
             }
