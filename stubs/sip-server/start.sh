@@ -20,6 +20,12 @@ fi
 openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj "/CN=$SIP_DOMAIN" \
   -addext "subjectAltName=DNS:$SIP_DOMAIN,IP:$SIP_HOST" \
   -keyout "$RUN_DIR/key.pem" -out "$RUN_DIR/cert.pem" 2>/dev/null
+# The program's WebSocket channel checks the server certificate against the system's trusted
+# roots, so (when run as root) the fresh certificate is added to them for wss runs.
+if [ -w /usr/local/share/ca-certificates ] && command -v update-ca-certificates >/dev/null; then
+  cp "$RUN_DIR/cert.pem" /usr/local/share/ca-certificates/softphone-sip-test.crt
+  update-ca-certificates >/dev/null 2>&1 || true
+fi
 cat > "$RUN_DIR/tls.cfg" <<TLS
 [server:default]
 method = TLSv1.2+

@@ -6,7 +6,8 @@ namespace Softphone.Tests.Sip;
 
 /// <summary>
 /// The SIP/RTP library the softphone calls, against the local SIP server: registration, and a
-/// call from alice to bob (ringing, answer, RTP both ways, DTMF, hold/resume, BYE).
+/// call from alice to bob (ringing, answer, RTP both ways, DTMF, hold/resume, transfer, BYE), and
+/// alice's voicemail subscription answered by the account "vm".
 /// </summary>
 public class SipLibraryTests
 {
@@ -133,5 +134,54 @@ public class SipLibraryTests
         await SipTestServer.WaitUntil(() => aliceHungUp, "BYE at alice");
         Assert.False(call.Alice.IsCallActive);
         Assert.False(call.Bob.IsCallActive);
+    }
+
+    [Fact]
+    public async Task BlindTransfer_SucceedsWhenTheFarEndReportsTheNewCallAnswered()
+    {
+        using var call = new Call();
+        await call.ConnectAsync();
+        SIPURI? target = null;
+        call.Bob.OnTransferRequested += (uri, _) => { target = uri; return true; };
+
+        var transfer = call.Alice.BlindTransfer(SIPURI.ParseSIPURI($"sip:carol@{SipTestServer.Domain}"), TimeSpan.FromSeconds(10), default);
+        await SipTestServer.WaitUntil(() => target is not null, "REFER at bob");
+        Assert.Equal("carol", target!.User);
+        await call.Bob.NotifyTransferProgress(SIPResponseStatusCodesEnum.Ok);
+
+        Assert.True(await transfer);
+    }
+
+    [Fact]
+    public async Task MessageSummary_SubscriptionReceivesTheVoicemailNotify()
+    {
+        using var aliceTransport = SipTestServer.NewTransport();
+        using var vmTransport = SipTestServer.NewTransport();
+        Assert.True(await SipTestServer.RegisterAsync(vmTransport, "vm", SipTestServer.Password("vm")));
+        vmTransport.SIPTransportRequestReceived += async (_, _, req) =>
+        {
+            if (req.Method != SIPMethodsEnum.SUBSCRIBE) return;
+            var ok = SIPResponse.GetResponse(req, SIPResponseStatusCodesEnum.Ok, null);
+            ok.Header.To.ToTag = "vm1";
+            ok.Header.Expires = req.Header.Expires;
+            ok.Header.Contact.Add(new SIPContactHeader(null, vmTransport.GetContactURI("vm", SipTestServer.WsEndPoint)));
+            await vmTransport.SendResponseAsync(ok);
+            var notify = SIPDialogue.FromUAS(req, "vm1").GetInDialogRequest(SIPMethodsEnum.NOTIFY);
+            notify.Header.Event = "message-summary";
+            notify.Header.SubscriptionState = "active";
+            notify.Header.Contact.Add(ok.Header.Contact[0]);
+            notify.Header.ContentType = "application/simple-message-summary";
+            notify.Body = "Messages-Waiting: yes\r\nVoice-Message: 2/1 (0/0)\r\n";
+            _ = vmTransport.SendTransactionAsync(SipTestServer.WsEndPoint, notify);
+        };
+        var body = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var client = new SIPNotifierClient(aliceTransport, SipTestServer.WsEndPoint, SIPEventPackagesEnum.MessageSummary,
+            new SIPURI("alice", SipTestServer.Domain, null), "alice", SipTestServer.Domain, SipTestServer.Password("alice"), 300, null);
+        client.NotificationReceived += (_, b) => body.TrySetResult(b);
+
+        client.Start();
+
+        Assert.Contains("Voice-Message: 2/1", await body.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        client.Stop();
     }
 }
