@@ -9,6 +9,7 @@ namespace Softphone.Tests.Sip;
 /// call from alice to bob (ringing, answer, RTP both ways, DTMF, hold/resume, transfer, BYE), and
 /// alice's voicemail subscription answered by the account "vm".
 /// </summary>
+[Collection(SipTestServer.Collection)]
 public class SipLibraryTests
 {
     [Theory]

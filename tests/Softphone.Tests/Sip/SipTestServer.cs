@@ -13,6 +13,10 @@ namespace Softphone.Tests.Sip;
 /// </summary>
 public static class SipTestServer
 {
+    /// <summary>Tests that register the server's accounts run one at a time: a new registration
+    /// replaces the account's previous one.</summary>
+    public const string Collection = "SIP server";
+
     private static readonly Lazy<string> Root = new(() =>
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
