@@ -35,7 +35,18 @@ public class SipLibraryTests
         public readonly RTCPeerConnection BobPc = SipTestServer.NewPeerConnection();
         public bool AliceHeardRinging;
 
+        public SIPServerUserAgent BobUas;
+        public Task<bool> Answered;
+
         public async Task ConnectAsync()
+        {
+            await RingAsync();
+            Assert.True(await Bob.Answer(BobUas, BobPc));
+            Assert.True(await Answered.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        /// <summary>alice calls bob; returns once alice hears bob ringing.</summary>
+        public async Task RingAsync()
         {
             Assert.True(await SipTestServer.RegisterAsync(BobTransport, "bob", SipTestServer.Password("bob")));
             var invite = new TaskCompletionSource<SIPRequest>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -49,17 +60,14 @@ public class SipLibraryTests
             Alice.ClientCallRinging += _ => AliceHeardRinging = true;
             var descriptor = new SIPCallDescriptor("alice", SipTestServer.Password("alice"), $"sip:bob@{SipTestServer.Domain}",
                 $"sip:alice@{SipTestServer.Domain}", null, null, null, null, SIPCallDirection.Out, "application/sdp", null, null);
-            var answered = Alice.Call(descriptor, AlicePc);
+            Answered = Alice.Call(descriptor, AlicePc);
 
             var request = await invite.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Bob = new SIPUserAgent(BobTransport, SipTestServer.WsEndPoint);
-            var uas = Bob.AcceptCall(request);
-            uas.Progress(SIPResponseStatusCodesEnum.Ringing, null, null, null, null);
+            BobUas = Bob.AcceptCall(request);
+            BobUas.Progress(SIPResponseStatusCodesEnum.Ringing, null, null, null, null);
             await SipTestServer.WaitUntil(() => AliceHeardRinging, "ringing at alice");
-
             Assert.Equal(SetDescriptionResultEnum.OK, BobPc.SetRemoteDescription(SdpType.offer, SDP.ParseSDPDescription(request.Body)));
-            Assert.True(await Bob.Answer(uas, BobPc));
-            Assert.True(await answered.WaitAsync(TimeSpan.FromSeconds(10)));
         }
 
         public void Dispose()
@@ -120,6 +128,21 @@ public class SipLibraryTests
         Assert.False(call.Bob.IsOnRemoteHold);
         call.BobPc.SendAudio(160, new byte[160]);
         await SipTestServer.WaitUntil(() => atAlice == 1, "audio after resume");
+    }
+
+    [Fact]
+    public async Task HangupWhileRinging_CancelsTheCallAtBothEnds()
+    {
+        using var call = new Call();
+        await call.RingAsync();
+        var bobCancelled = false;
+        call.BobUas.CallCancelled += _ => bobCancelled = true;
+
+        call.Alice.Hangup();
+
+        Assert.False(await call.Answered.WaitAsync(TimeSpan.FromSeconds(10)));
+        await SipTestServer.WaitUntil(() => bobCancelled, "CANCEL at bob");
+        Assert.False(await call.Bob.Answer(call.BobUas, call.BobPc));
     }
 
     [Fact]
