@@ -13,6 +13,7 @@ using Microsoft.Extensions.Logging;
 using Polly;
 using Polly.Retry;
 using Softphone.Shared.Models.Api;
+using DeviceInfo = Softphone.Shared.Models.Api.DeviceInfo;
 using Softphone.Shared.Models.Crm;
 using Softphone.Shared.Services.Interfaces;
 

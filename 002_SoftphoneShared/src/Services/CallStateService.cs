@@ -102,7 +102,7 @@ namespace Softphone.Shared.Services
                     CallId = response.CallId,
                     RemoteNumber = number,
                     RemoteName = displayName,
-                    Direction = CallDirection.Outgoing,
+                    Direction = CallDirection.Outbound,
                     State = CallState.Initiating,
                     StartTime = DateTime.UtcNow
                 };
@@ -184,9 +184,9 @@ namespace Softphone.Shared.Services
 
                 if (success)
                 {
-                    call.State = CallState.Terminated;
+                    call.State = CallState.Ended;
                     call.EndTime = DateTime.UtcNow;
-                    call.EndReason = CallEndReason.LocalHangup;
+                    call.EndReason = CallEndReason.UserHangup;
 
                     // Add to call history
                     await AddToCallHistoryAsync(call);
@@ -212,7 +212,7 @@ namespace Softphone.Shared.Services
                     }
 
                     CallStateChanged?.Invoke(this, new CallStateChangedEventArgs(
-                        call, oldState, CallState.Terminated
+                        call, oldState, CallState.Ended
                     ));
 
                     // EndReason was set to LocalHangup above, so .Value is never null here.
@@ -294,7 +294,7 @@ namespace Softphone.Shared.Services
                 var request = new CallActionRequest
                 {
                     CallId = callId,
-                    Action = CallAction.Resume
+                    Action = CallAction.Unhold
                 };
                 
                 var success = await _apiService.UpdateCallStateAsync(callId, request);
@@ -524,16 +524,16 @@ namespace Softphone.Shared.Services
                 Id = call.Id,
                 AccountId = call.AccountId,
                 AccountName = account?.AccountName ?? "Unknown",
-                FromNumber = call.Direction == CallDirection.Incoming ? call.RemoteNumber : account?.Username ?? "",
-                FromName = call.Direction == CallDirection.Incoming ? call.RemoteName : account?.AccountName,
-                ToNumber = call.Direction == CallDirection.Outgoing ? call.RemoteNumber : account?.Username ?? "",
-                ToName = call.Direction == CallDirection.Outgoing ? call.RemoteName : account?.AccountName,
+                FromNumber = call.Direction == CallDirection.Inbound ? call.RemoteNumber : account?.Username ?? "",
+                FromName = call.Direction == CallDirection.Inbound ? call.RemoteName : account?.AccountName,
+                ToNumber = call.Direction == CallDirection.Outbound ? call.RemoteNumber : account?.Username ?? "",
+                ToName = call.Direction == CallDirection.Outbound ? call.RemoteName : account?.AccountName,
                 Direction = call.Direction,
                 StartTime = call.StartTime,
                 AnsweredTime = call.ConnectedTime,
                 EndTime = call.EndTime ?? DateTime.UtcNow,
                 EndReason = call.EndReason.GetValueOrDefault(),
-                IsMissed = call.ConnectedTime == null && call.Direction == CallDirection.Incoming,
+                IsMissed = call.ConnectedTime == null && call.Direction == CallDirection.Inbound,
                 RecordingUrl = call.RecordingPath,
                 Notes = call.Notes
             };
@@ -784,7 +784,7 @@ namespace Softphone.Shared.Services
         /// A null or unrecognised direction string reads back as Incoming. Parsing ignores case.
         /// </summary>
         private static CallDirection ParseDirection(string? s) =>
-            Enum.TryParse<CallDirection>(s, true, out var d) ? d : CallDirection.Incoming;
+            Enum.TryParse<CallDirection>(s, true, out var d) ? d : CallDirection.Inbound;
 
         /// <summary>
         /// A null, empty or unknown end reason reads back as the enum's default value.

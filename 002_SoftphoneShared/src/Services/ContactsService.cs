@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Softphone.Shared.Data;
 using Softphone.Shared.Data.Entities;
-using Softphone.Shared.Data.Models;
 using Softphone.Shared.Services.Interfaces;
 using System;
 using System.Collections.Generic;

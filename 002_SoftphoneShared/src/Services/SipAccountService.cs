@@ -498,7 +498,7 @@ public class SipAccountService : ISipAccountService
                     UseSecureTransport = request.UseSecureTransport,
                     OutboundDisplayName = request.OutboundDisplayName,
                     IsEnabled = true,
-                    AccountType = SipAccountType.Standard,
+                    AccountType = SipAccountType.SipCredentials,
                     RegistrationStatus = SipRegistrationStatus.Unregistered,
                     IdentityId = request.IdentityId
                 };
@@ -1167,7 +1167,7 @@ public class SipAccountService : ISipAccountService
             var response = await _apiService.RegisterSipAccountAsync(request);
             
             // Update account status
-            account.RegistrationStatus = response.Success ? SipRegistrationStatus.Registered : SipRegistrationStatus.RegistrationFailed;
+            account.RegistrationStatus = response.Success ? SipRegistrationStatus.Registered : SipRegistrationStatus.Failed;
             // Failure clears LastRegistered; RegistrationExpiry is copied from the response either
             // way.
             account.LastRegistered = response.Success ? DateTime.UtcNow : null;

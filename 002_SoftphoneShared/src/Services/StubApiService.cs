@@ -45,7 +45,7 @@ public class StubApiService : IApiService
 		return Task.FromResult(new DataModels.ApiModels.SoftPhone.OAuthTokenResponse());
 	}
 
-	public Task<DataModels.ApiModels.SoftPhone.OAuthTokenResponse> RefreshTokenAsync(DataModels.ApiModels.SoftPhone.RefreshTokenRequest request)
+	public Task<DataModels.ApiModels.SoftPhone.OAuthTokenResponse> RefreshTokenAsync(DataModels.ApiModels.Auth.RefreshTokenRequest request)
 	{
 		_logger?.LogWarning("RefreshTokenAsync called on stub - returning empty response");
 		return Task.FromResult(new DataModels.ApiModels.SoftPhone.OAuthTokenResponse());

@@ -358,7 +358,7 @@ namespace Softphone.Shared.ViewModels
                     case SipRegistrationStatus.Registered:
                         tcs.TrySetResult(true);
                         break;
-                    case SipRegistrationStatus.NotRegistered:
+                    case SipRegistrationStatus.Unregistered:
                     case SipRegistrationStatus.Failed:
                         tcs.TrySetResult(false);
                         break;
@@ -376,7 +376,7 @@ namespace Softphone.Shared.ViewModels
                 // instead of waiting for the full timeout.
                 switch (account.RegistrationStatus)
                 {
-                    case SipRegistrationStatus.NotRegistered:
+                    case SipRegistrationStatus.Unregistered:
                         _logger?.LogInformation("[DialVM] Tap-to-retry: starting registration for {AccountName}", account.AccountName);
                         // Fire-and-forget; SipService will publish the result via
                         // RegistrationStateChangedEvent, which we marshal onto tcs above.
@@ -798,7 +798,7 @@ namespace Softphone.Shared.ViewModels
 
                 switch (visualState)
                 {
-                    case SipRegistrationVisualState.Ready:
+                    case SipRegistrationVisualState.Ok:
                         var readyFormat = _localizer?.GetString("Dial_Status_ReadyFormat") ?? "Ready ({0})";
                         CallStatus = string.Format(readyFormat, SelectedAccount.AccountName);
                         CanMakeCall = true;
@@ -819,7 +819,7 @@ namespace Softphone.Shared.ViewModels
                         DialButtonText = connectingLabel;
                         break;
 
-                    case SipRegistrationVisualState.Failed:
+                    case SipRegistrationVisualState.Problem:
                         // After registration has tried and failed, show Ready so the user can
                         // tap to retry — entering a number and dialing forces a re-registration.
                         var failedFormat = _localizer?.GetString("Dial_Status_ReadyFormat") ?? "Ready ({0})";
@@ -903,7 +903,7 @@ namespace Softphone.Shared.ViewModels
             }
         }
 
-        private void OnAccountUpdated(object? sender, Services.Interfaces.SipAccountEventArgs e)
+        private void OnAccountUpdated(object? sender, Models.SipAccountEventArgs e)
         {
             // Handle navigation from settings page - if account was set as default, select it on main thread
             if (e.Account.IsDefault)

@@ -1,9 +1,12 @@
 using System;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Softphone.Shared.Data.Migrations
 {
     /// <inheritdoc />
+    [DbContext(typeof(LocalDbContext))]
+    [Migration("20260412000000_AddCachedDeviceContacts")]
     public class AddCachedDeviceContacts : Migration
     {
         /// <inheritdoc />

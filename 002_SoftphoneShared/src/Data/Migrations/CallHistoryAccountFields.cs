@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Softphone.Shared.Data.Migrations
@@ -5,6 +6,8 @@ namespace Softphone.Shared.Data.Migrations
     /// <summary>
     /// Migration to add account-scoping and call result fields to CallHistory table.
     /// </summary>
+    [DbContext(typeof(LocalDbContext))]
+    [Migration("20260425000000_CallHistoryAccountFields")]
     public class CallHistoryAccountFields : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Softphone.Shared.Data.Migrations
@@ -6,6 +7,8 @@ namespace Softphone.Shared.Data.Migrations
     /// Migration to change DeviceContacts primary key from Id to composite key (Id, PhoneNumber).
     /// This allows storing multiple phone numbers per contact.
     /// </summary>
+    [DbContext(typeof(LocalDbContext))]
+    [Migration("20260414000000_DeviceContactCompositeKey")]
     public class DeviceContactCompositeKey : Migration
     {
         /// <summary>

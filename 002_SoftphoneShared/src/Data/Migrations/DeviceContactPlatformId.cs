@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Softphone.Shared.Data.Migrations
@@ -5,6 +6,8 @@ namespace Softphone.Shared.Data.Migrations
     /// <summary>
     /// Migration to add PlatformContactId column for tracking platform-specific contact IDs.
     /// </summary>
+    [DbContext(typeof(LocalDbContext))]
+    [Migration("20260421190000_DeviceContactPlatformId")]
     public class DeviceContactPlatformId : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

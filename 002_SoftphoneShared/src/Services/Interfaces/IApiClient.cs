@@ -1,4 +1,5 @@
 using Softphone.Shared.Models.Api;
+using DeviceInfo = Softphone.Shared.Models.Api.DeviceInfo;
 
 namespace Softphone.Shared.Services.Interfaces
 {

@@ -1,3 +1,4 @@
+using DataModels.ApiModels.Auth;
 using DataModels.ApiModels.SoftPhone;
 
 namespace Softphone.Shared.Services.Interfaces;

@@ -21,7 +21,7 @@ public interface ISipAccountService
     /// <summary>
     /// isNew is true when no matching account existed and one was created.
     /// </summary>
-    Task<(SipAccount account, bool isNew)> CreateOrUpdateAccountAsync(CreateSipAccountRequest request);
+    Task<(SipAccount Account, bool IsUpdate)> CreateOrUpdateAccountAsync(CreateSipAccountRequest request);
     Task<SipAccount> UpdateAccountAsync(Guid accountId, UpdateSipAccountRequest request);
     Task<bool> DeleteAccountAsync(Guid accountId);
     /// <summary>

@@ -1,0 +1,9 @@
+namespace DataModels.ApiModels.SoftPhone;
+
+public class PushTokenRegistrationRequest
+{
+}
+
+public class PushNotificationSettingsDto
+{
+}
