@@ -25,6 +25,8 @@ public class NotificationCategoryAttribute : Attribute
     /// Never null: the constructor replaces a null argument with an empty array.
     /// </summary>
     public string[] RequiredPermissions { get; }
+    public bool OrgScopeOnly { get; set; }
+    public string[]? RequiredRoles { get; set; }
 
     public NotificationCategoryAttribute(NotificationCategory category, string? description = null, bool isOperational = false, string[]? requiredPermissions = null)
     {

@@ -1,20 +1,12 @@
 using DataModels.ApiModels.Auth;
 using DataModels.EntityModels;
-using DataModels.EntityModels.Auth;
-using DataModels.EntityModels.Calls;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.Console;
 using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Attributes;
 using DataModels.EntityModels.Platform.CallingPoints;
 using DataModels.EntityModels.Support;
-using DataModels.EntityModels.Outbound;
-using DataModels.EntityModels.System;
-using DataModels.Sql.EntityModels.Console;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
-using DataModels.EntityModels.Configuration;
 
 namespace DataModels.DbContext
 {

@@ -725,7 +725,8 @@ namespace DataModels.Enums
         Support = 2,
         Voice = 3,
         Broadband = 4,
-        General = 5
+        General = 5,
+        Other = 6
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using DataModels.ApiModels;
+using RoutingFlow = DataModels.ApiModels.RoutingFlow;
 using DataModels.EntityModels.Platform;
 using DataModels.EntityModels.Platform.CallingPoints;
 

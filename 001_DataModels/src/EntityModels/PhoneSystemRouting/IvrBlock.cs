@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using DataModels.ApiModels;
+using RoutingFlow = DataModels.ApiModels.RoutingFlow;
 using DataModels.EntityModels.Platform;
 using DataModels.EntityModels.Platform.SystemModules;
 

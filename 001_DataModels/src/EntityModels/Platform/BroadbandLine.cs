@@ -1,5 +1,4 @@
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.Platform.Services;
 using DataModels.Enums;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -28,7 +28,7 @@ namespace DataModels.EntityModels.Platform
         public string UserId { get; set; } = string.Empty;
 
         [ForeignKey("UserId")]
-        public virtual DataModels.ApplicationUser User { get; set; }
+        public virtual DataModels.EntityModels.Platform.ApplicationUser User { get; set; }
 
         /// <summary>
         /// Feature permissions for this user on this device.

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using DataModels.EntityModels.Infrastructure;
 
 namespace DataModels.EntityModels.Platform;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.Configuration;
 
 namespace DataModels.EntityModels.Platform;
 

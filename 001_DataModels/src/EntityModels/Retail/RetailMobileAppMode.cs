@@ -7,4 +7,5 @@ public enum RetailMobileAppMode
     /// </summary>
     GenericBeacon = 0,
     DedicatedApp = 1,
+    WebOnly = 2,
 }

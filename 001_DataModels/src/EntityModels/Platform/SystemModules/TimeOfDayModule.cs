@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json;
 using DataModels.ApiModels;
 using DataModels.ApiModels.RoutingFlow;
-using DataModels.Core;
 using Microsoft.EntityFrameworkCore;
 using DataModels.ApiModels.CallState;
 namespace DataModels.EntityModels.Platform.SystemModules;
@@ -23,7 +22,7 @@ public class TimeOfDayModule : SystemModule
         get { return Match(DateTime.Now); }
     }
 
-    public override async Task<Dictionary<string, string>> ProcessCallAsync(ActiveCallState callState, DbContext dbContext)
+    public override async Task<Dictionary<string, string>> ProcessCallAsync(ActiveCallState callState, Microsoft.EntityFrameworkCore.DbContext dbContext)
     {
         // Entries are loaded only when none are present. A module with no stored entries queries
         // again on every call.

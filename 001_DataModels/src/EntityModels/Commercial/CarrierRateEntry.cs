@@ -1,0 +1,19 @@
+using DataModels.Enums;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Commercial;
+
+public class CarrierRateEntry
+{
+    public Guid Id { get; set; }
+    public string RateSheet { get; set; } = string.Empty;
+    public string Sheet { get; set; } = string.Empty;
+    public Guid SheetId { get; set; }
+    public string Prefix { get; set; } = string.Empty;
+}

@@ -1,0 +1,18 @@
+using DataModels.Enums;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Commercial;
+
+public class InvoiceLineItem
+{
+    public Guid Id { get; set; }
+    public virtual Invoice? Invoice { get; set; }
+    public Guid InvoiceId { get; set; }
+    public string AggregationReference { get; set; } = string.Empty;
+}

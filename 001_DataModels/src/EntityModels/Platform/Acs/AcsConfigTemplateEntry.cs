@@ -1,0 +1,18 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Platform.Acs;
+
+public class AcsConfigTemplateEntry
+{
+    public Guid Id { get; set; }
+    public string ConfigTemplate { get; set; } = string.Empty;
+    public string ParameterMapping { get; set; } = string.Empty;
+    public Guid ParameterMappingId { get; set; }
+}

@@ -1,0 +1,19 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Platform;
+
+public class OrganisationPermittedTrunkGroup
+{
+    public Guid Id { get; set; }
+    public virtual Organisation? Organisation { get; set; }
+    public virtual TrunkGroup? TrunkGroup { get; set; }
+    public Guid OrganisationId { get; set; }
+    public Guid TrunkGroupId { get; set; }
+}

@@ -1,0 +1,19 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Platform;
+
+public class SimCarrierApn
+{
+    public Guid Id { get; set; }
+    public virtual MobileCarrier? MobileCarrier { get; set; }
+    public virtual Apn? Apn { get; set; }
+    public Guid MobileCarrierId { get; set; }
+    public Guid ApnId { get; set; }
+}

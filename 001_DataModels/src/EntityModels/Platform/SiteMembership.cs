@@ -1,0 +1,19 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Platform;
+
+public class SiteMembership
+{
+    public Guid Id { get; set; }
+    public virtual Site? Site { get; set; }
+    public string User { get; set; } = string.Empty;
+    public Guid SiteId { get; set; }
+    public Guid UserId { get; set; }
+}

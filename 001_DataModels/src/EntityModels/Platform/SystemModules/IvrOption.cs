@@ -1,0 +1,17 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+
+namespace DataModels.EntityModels.Platform.SystemModules;
+
+public class IvrOption
+{
+    public Guid Id { get; set; }
+    public int Key { get; set; }
+    public string Name { get; set; } = string.Empty;
+}

@@ -1,0 +1,17 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+
+namespace DataModels.EntityModels.Platform.SystemModules;
+
+public class QueueAgentMembership
+{
+    public Guid Id { get; set; }
+    public bool Active { get; set; }
+    public bool SignedIn { get; set; }
+}

@@ -1,0 +1,19 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+
+namespace DataModels.EntityModels.Platform.SystemModules;
+
+public class TimeOfDayEntry
+{
+    public Guid Id { get; set; }
+    public List<DayOfWeek> DaysOfWeek { get; set; } = new();
+    public virtual TimeOfDayModule TimeOfDayModule { get; set; } = null!;
+    public TimeSpan TimeTo { get; set; }
+    public TimeSpan TimeFrom { get; set; }
+}

@@ -1,0 +1,19 @@
+using DataModels.Enums;
+using DataModels.EntityModels.Commercial;
+using DataModels.EntityModels.NetworkAppliances;
+using DataModels.EntityModels.PhoneSystemRouting;
+using DataModels.EntityModels.Platform.Acs;
+using DataModels.EntityModels.Platform.CallingPoints;
+using DataModels.EntityModels.Platform.Directories;
+using DataModels.EntityModels.Platform.SystemModules;
+
+namespace DataModels.EntityModels.Platform;
+
+public class VoicemailItem
+{
+    public Guid Id { get; set; }
+    public Guid VoicemailId { get; set; }
+    public DateTime RecordedAt { get; set; }
+    public Guid RecordingId { get; set; }
+    public Guid CallId { get; set; }
+}
