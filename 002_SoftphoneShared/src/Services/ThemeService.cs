@@ -3,6 +3,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Storage;
 using Softphone.Shared.Models;
+using AppTheme = Softphone.Shared.Models.AppTheme;
 
 namespace Softphone.Shared.Services;
 

@@ -2,6 +2,7 @@ using System.Net.Http;
 using Microsoft.Extensions.Logging;
 using Softphone.Shared.Models.Crm;
 using Softphone.Shared.Services.Interfaces;
+using BrowserLaunchMode = Softphone.Shared.Services.Interfaces.BrowserLaunchMode;
 
 namespace Softphone.Shared.Services.Crm;
 
