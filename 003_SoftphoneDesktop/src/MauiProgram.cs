@@ -204,6 +204,7 @@ public static class MauiProgram
     builder.Services.AddSingleton<ICallStateService, CallStateService>();
     builder.Services.AddSingleton<IVoicemailService, VoicemailService>();
     builder.Services.AddSingleton<IDirectoryService, DirectoryService>();
+    builder.Services.AddSingleton<ISharedAddressBookService, SharedAddressBookService>();
     builder.Services.AddSingleton<MediaPlaybackService>();
     builder.Services.AddSingleton<WssSipConnectionPool>();
 
