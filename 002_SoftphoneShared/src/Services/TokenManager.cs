@@ -19,8 +19,8 @@ public class TokenManager : ITokenManager
     private const string TokenKeyPrefix = "ext_token_";
     private const string AuthenticatedExtensionsKey = "authenticated_extensions";
     private const string DefaultExtensionKey = "default_extension_id";
-    private const string TokenPath = "/api/v1/auth/extension/token";
-    private const string RefreshPath = "/api/v1/auth/extension/refresh";
+    private const string TokenPath = "/api/v1/auth/token";
+    private const string RefreshPath = "/api/v1/auth/refresh";
 
     /// <summary>A token this close to its expiry is refreshed before it is handed out.</summary>
     private static readonly TimeSpan RefreshMargin = TimeSpan.FromSeconds(60);

@@ -86,7 +86,7 @@ public sealed class FakePortal : HttpMessageHandler
         On(method, path, (r, _) => Json(body(r)));
 
     public void ServeTokens(string access = "a1", string refresh = "r1", int expiresIn = 3600) =>
-        OnJson(HttpMethod.Post, "/api/v1/auth/extension/token",
+        OnJson(HttpMethod.Post, "/api/v1/auth/token",
             _ => new { accessToken = access, refreshToken = refresh, expiresIn, phoneSystemId = PhoneSystemId });
 
     public static readonly Guid PhoneSystemId = Guid.Parse("5d3c6a6e-0000-4000-8000-000000000001");

@@ -28,7 +28,7 @@ public class TokenManagerTests
     {
         using var host = new SharedHost();
         host.Portal.ServeTokens(access: "a1", refresh: "r1", expiresIn: 10);
-        host.Portal.OnJson(HttpMethod.Post, "/api/v1/auth/extension/refresh", _ => new { accessToken = "a2", expiresIn = 3600 });
+        host.Portal.OnJson(HttpMethod.Post, "/api/v1/auth/refresh", _ => new { accessToken = "a2", expiresIn = 3600 });
         var tokens = host.Get<ITokenManager>();
         var extension = Guid.NewGuid();
         Assert.True(await tokens.AuthenticateExtensionAsync(extension, "201", "pbx.test", "secret"));
@@ -43,7 +43,7 @@ public class TokenManagerTests
     {
         using var host = new SharedHost();
         host.Portal.ServeTokens(expiresIn: 0);
-        host.Portal.On(HttpMethod.Post, "/api/v1/auth/extension/refresh", (_, _) => new HttpResponseMessage(HttpStatusCode.Unauthorized));
+        host.Portal.On(HttpMethod.Post, "/api/v1/auth/refresh", (_, _) => new HttpResponseMessage(HttpStatusCode.Unauthorized));
         var tokens = host.Get<ITokenManager>();
         TokenRefreshFailedEventArgs? failed = null;
         tokens.TokenRefreshFailed += (_, e) => failed = e;
@@ -53,7 +53,7 @@ public class TokenManagerTests
         Assert.Null(await tokens.GetExtensionTokenAsync(extension));
         Assert.Equal(extension, failed?.ExtensionId);
 
-        host.Portal.On(HttpMethod.Post, "/api/v1/auth/extension/token", (_, _) => new HttpResponseMessage(HttpStatusCode.Unauthorized));
+        host.Portal.On(HttpMethod.Post, "/api/v1/auth/token", (_, _) => new HttpResponseMessage(HttpStatusCode.Unauthorized));
         var other = Guid.NewGuid();
         Assert.False(await tokens.AuthenticateExtensionAsync(other, "202", "pbx.test", "wrong"));
         Assert.False(await tokens.IsExtensionAuthenticatedAsync(other));
