@@ -22,16 +22,6 @@ public partial class AudioPickerPage : ContentPage
     private ScrollView RecordTab;
 
     /// <summary>
-    /// InitializeComponent runs before BindingContext is set, so all bindings resolve once the view
-    /// model arrives.
-    /// </summary>
-    public AudioPickerPage(AudioPickerViewModel viewModel)
-    {
-        InitializeComponent();
-        BindingContext = viewModel;
-    }
-
-    /// <summary>
     /// Assigns every tab field, which lets the compiler treat them as non-null after the
     /// constructor.
     /// </summary>
@@ -133,7 +123,7 @@ public partial class AudioPickerPage : ContentPage
         {
             SelectionMode = SelectionMode.None,
             Margin = new Thickness(0, 8, 0, 0),
-            ItemTemplate = new DataTemplate(LoadLibraryItemTemplate)
+            ItemTemplate = CreateAudioItemTemplate()
         };
         libraryList.SetBinding(ItemsView.ItemsSourceProperty, "AudioLibrary");
         LibraryTab.Add(libraryList, 0, 1);
@@ -344,11 +334,6 @@ public partial class AudioPickerPage : ContentPage
         services.Add(typeof(IProvideValueTarget), new ValueTargetProvider(target, property));
         return ((IMarkupExtension<BindingBase>)themeBinding).ProvideValue(services);
     }
-
-    private void OnLibraryTabClicked(object sender, EventArgs e) => SelectTab("Library");
-    private void OnUploadTabClicked(object sender, EventArgs e) => SelectTab("Upload");
-    private void OnGenerateTabClicked(object sender, EventArgs e) => SelectTab("Generate");
-    private void OnRecordTabClicked(object sender, EventArgs e) => SelectTab("Record");
 
     private void SelectTab(string tabName)
     {

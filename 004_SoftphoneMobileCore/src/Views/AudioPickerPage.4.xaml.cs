@@ -4,14 +4,6 @@ namespace Softphone.Mobile.Core.Views;
 
 public partial class AudioPickerPage : ContentPage
 {
-    public AudioPickerPage(AudioPickerViewModel viewModel)
-    {
-        // BindingContext is set before InitializeComponent so bindings built from the markup
-        // resolve against the view model at once.
-        BindingContext = viewModel;
-        InitializeComponent();
-    }
-
     private static DataTemplate CreateAudioItemTemplate() => new DataTemplate(CreateAudioItemView);
 
     private static object CreateAudioItemView()

@@ -6,15 +6,25 @@ using Softphone.Mobile.Core.Behaviors;
 using Softphone.Mobile.Core.Controls;
 using Softphone.Mobile.Core.Extensions;
 using Softphone.Mobile.Core.Markup;
+using Softphone.Shared.ViewModels;
 
 namespace Softphone.Mobile.Core.Views;
 
 public partial class CallHistoryDetailPage : ContentPage
 {
+	/// <summary>
+	/// Builds the page in code, then binds it to the view model the container hands in.
+	/// </summary>
+	public CallHistoryDetailPage(CallHistoryDetailViewModel viewModel)
+	{
+		InitializeComponent();
+		BindingContext = viewModel;
+	}
+
 	[System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
 	private void InitializeComponent()
 	{
-		SetBinding(TitleProperty, "Title");
+		this.SetBinding(TitleProperty, "Title");
 		SetThemeResource(this, BackgroundColorProperty, "SurfacePrimary", "SurfacePrimaryDark");
 
 		// Shell title bar
@@ -32,7 +42,7 @@ public partial class CallHistoryDetailPage : ContentPage
 
 		var pageStack = new VerticalStackLayout();
 		pageStack.SetValue(StackBase.SpacingProperty, LookupStaticResource("SpacingL"));
-		pageStack.SetValue(Layout.PaddingProperty, LookupStaticResource("SpacingL"));
+		pageStack.SetValue(Microsoft.Maui.Controls.Layout.PaddingProperty, LookupStaticResource("SpacingL"));
 
 		// Error notice
 		var errorChip = new StatusChip();

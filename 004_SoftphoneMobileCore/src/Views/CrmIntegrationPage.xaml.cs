@@ -10,6 +10,15 @@ namespace Softphone.Mobile.Core.Views;
 public partial class CrmIntegrationPage : ContentPage
 {
     /// <summary>
+    /// Builds the page in code, then binds it to the view model the container hands in.
+    /// </summary>
+    public CrmIntegrationPage(CrmIntegrationViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+    }
+
+    /// <summary>
     /// Page lookup first, then app resources; a missing key throws KeyNotFoundException.
     /// </summary>
     private void InitializeComponent()

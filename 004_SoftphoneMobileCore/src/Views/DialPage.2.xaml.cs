@@ -100,7 +100,7 @@ public partial class DialPage : ContentPage, IQueryAttributable
         noAccountPanel.Triggers.Add(CreateTrigger(typeof(VerticalStackLayout), "Accounts.Count", 0, VisualElement.IsVisibleProperty, true));
 
         // Number entry.
-        var numberEntry = new Entry
+        var numberEntry = PhoneNumberDisplay = new Entry
         {
             FontSize = 32,
             Keyboard = Keyboard.Telephone,

@@ -10,16 +10,6 @@ namespace Softphone.Mobile.Core.Views;
 
 public partial class DialPage : ContentPage, IQueryAttributable
 {
-    void IQueryAttributable.ApplyQueryAttributes(IDictionary<string, object> query)
-    {
-        if (query.TryGetValue("prefix", out var raw) && raw is string prefix)
-        {
-            query.Remove("prefix");
-            if ((BindingContext as DialViewModel) is { } vm && vm.DialedNumber.Length == 0)
-                vm.DialedNumber = prefix;
-        }
-    }
-
 #if IOS || MACCATALYST
     internal class PasteMenuDelegate : NSObject, IUIEditMenuInteractionDelegate
     {

@@ -12,6 +12,31 @@ namespace Softphone.Mobile.Core.Views;
 
 public partial class DialPage : ContentPage, IQueryAttributable
 {
+    private readonly DialViewModel _viewModel;
+
+    /// <summary>
+    /// The number display built by InitializeComponent; the paste gesture attaches to it.
+    /// </summary>
+    private Entry PhoneNumberDisplay;
+
+    private bool _pasteAttached;
+
+#if MACCATALYST
+    private PasteMenuDelegate? _pasteMenuDelegate;
+    private UIEditMenuInteraction? _editMenuInteraction;
+#endif
+
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public DialPage(DialViewModel viewModel)
+    {
+        ViewModel = viewModel;
+        _viewModel = viewModel;
+        BindingContext = viewModel;
+        InitializeComponent();
+        // The native view exists only once the handler is set, so the paste gesture is attached then.
+        PhoneNumberDisplay.HandlerChanged += (_, _) => TryAttachPasteGesture();
+    }
+
     private void TryAttachPasteGesture()
     {
         if (_pasteAttached)

@@ -16,11 +16,6 @@ namespace Softphone.Mobile.Core.Views;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class VoicemailPage : ContentPage
 {
-    public VoicemailPage()
-    {
-        InitializeComponent();
-    }
-
     private void InitializeComponent()
     {
         SetBinding(TitleProperty, Translate("Voicemail_Title"));
@@ -149,7 +144,7 @@ public partial class VoicemailPage : ContentPage
             Margin = new Thickness(16, 0, 16, 8)
         };
         mwiCards.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("OffNetMwiCards"));
-        BindableLayout.SetItemTemplate(mwiCards, new DataTemplate(LoadMwiCardTemplate));
+        BindableLayout.SetItemTemplate(mwiCards, CreateMwiCardTemplate());
 
         var emptyState = new EmptyStateView();
         emptyState.SetValue(EmptyStateView.IconSourceProperty, "icon_voicemail");
@@ -164,7 +159,7 @@ public partial class VoicemailPage : ContentPage
             SelectionMode = SelectionMode.None,
             ItemSizingStrategy = ItemSizingStrategy.MeasureAllItems,
             Header = mwiCards,
-            ItemTemplate = new DataTemplate(LoadVoicemailItemTemplate),
+            ItemTemplate = new DataTemplate(CreateVoicemailItemView),
             EmptyView = emptyState
         };
         voicemailList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("VoicemailItems"));

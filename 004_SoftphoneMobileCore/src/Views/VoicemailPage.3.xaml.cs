@@ -10,11 +10,6 @@ namespace Softphone.Mobile.Core.Views;
 /// </summary>
 public partial class VoicemailPage : ContentPage
 {
-    public VoicemailPage()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>Whole-card tap → dial the MWI access number.</summary>
     private void OnCardTapped(object? sender, TappedEventArgs e)
     {

@@ -6,12 +6,6 @@ namespace Softphone.Mobile.Core.Views;
 
 public partial class VoicemailPage : ContentPage
 {
-    public VoicemailPage(VoicemailViewModel viewModel)
-    {
-        InitializeComponent();
-        BindingContext = viewModel;
-    }
-
     /// <summary>
     /// Builds one voicemail row. Its bindings expect the voicemail item as BindingContext, while
     /// every command is looked up on the enclosing VoicemailViewModel.
