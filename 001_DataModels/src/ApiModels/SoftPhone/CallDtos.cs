@@ -40,6 +40,12 @@ public class CallDetailDto
     public string? Sentiment { get; set; }
 }
 
+/// <summary>A call's transcript as the call history API returns it.</summary>
 public class CallTranscriptDto
 {
+    public string? LanguageCode { get; set; }
+    /// <summary>0 to 1; null when the recogniser gave none.</summary>
+    public double? ConfidenceScore { get; set; }
+    public string? FullTranscript { get; set; }
+    public List<TranscriptSegment> Segments { get; set; } = new();
 }

@@ -1,10 +1,10 @@
 namespace Softphone.Shared.Models.Messages
 {
     /// <summary>
-    /// Sent when a shared address book entry was added, edited or removed, so lists that show
-    /// contact names reload them.
+    /// Sent (WeakReferenceMessenger) after a shared address book's contacts changed, so caches of
+    /// contact names are dropped and lists reload.
     /// </summary>
-    public class DirectoryContactsChangedMessage
+    public sealed class DirectoryContactsChangedMessage
     {
     }
 }
