@@ -10,6 +10,8 @@ namespace Softphone.Shared.Services
         /// </summary>
         RemoteEnded = 0,
         Unanswered = 1,
-        Failed = 2
+        Failed = 2,
+        /// <summary>Ended before anything was shown or answered: removed without a missed-call entry.</summary>
+        Cancelled = 3
     }
 }

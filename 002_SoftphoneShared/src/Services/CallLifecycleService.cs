@@ -2212,7 +2212,7 @@ public class CallLifecycleService : IDisposable
                     ["remote_party"] = e.RemoteParty,
                     ["reason"] = e.Reason
                 },
-                isCritical: false);
+                fatal: false);
 
             // Handle the failed call exactly like a normal end
             // This ensures proper cleanup, CallKit notification, and history recording
@@ -2682,14 +2682,14 @@ public class CallLifecycleService : IDisposable
         // Common SIP reasons: Normal, Busy, Declined, No answer, Cancelled, etc.
         return reason.ToLower() switch
         {
-            "normal" or "hangup" or "completed" => CallEndReason.LocalHangup,
+            "normal" or "hangup" or "completed" => CallEndReason.UserHangup,
             "remote" or "remote hangup" => CallEndReason.RemoteHangup,
             "busy" => CallEndReason.Busy,
             "rejected" or "declined" => CallEndReason.Rejected,
             "no answer" or "timeout" => CallEndReason.NoAnswer,
             "cancelled" => CallEndReason.Cancelled,
-            "network error" or "network" => CallEndReason.Failed,
-            "media-failure" or "audio-failure" => CallEndReason.Failed,
+            "network error" or "network" => CallEndReason.NetworkError,
+            "media-failure" or "audio-failure" => CallEndReason.NetworkError,
             _ => CallEndReason.Unknown
         };
     }

@@ -387,7 +387,7 @@ namespace Softphone.Shared.ViewModels
                         _logger?.LogInformation("[DialVM] Tap-to-retry: forcing re-registration for {AccountName}", account.AccountName);
                         _ = _sipService.ForceReRegisterAccountAsync(account.Id);
                         break;
-                    case SipRegistrationStatus.InProgress:
+                    case SipRegistrationStatus.Registering:
                         // Already coming up — just wait for the result.
                         break;
                 }
