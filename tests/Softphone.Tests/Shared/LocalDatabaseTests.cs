@@ -1,6 +1,7 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Softphone.Shared.Data;
+using Softphone.Shared.Data.Entities;
 using Softphone.Shared.Models;
 using Softphone.Shared.Services.Interfaces;
 
@@ -27,6 +28,13 @@ public class LocalDatabaseTests
         Assert.Subset(db.Database.GetMigrations().ToHashSet(), Migrations.ToHashSet());
         Assert.Empty(await db.Database.GetPendingMigrationsAsync());
         Assert.Contains("20260617000000_AddSharedAddressBookCache", await db.Database.GetAppliedMigrationsAsync());
+
+        // One device contact may hold several numbers (key Id + PhoneNumber).
+        db.DeviceContacts.AddRange(
+            new CachedDeviceContact { Id = "c1", DisplayName = "Ann", PhoneNumber = "0700", PlatformContactId = "p1" },
+            new CachedDeviceContact { Id = "c1", DisplayName = "Ann", PhoneNumber = "0800", PlatformContactId = "p1" });
+        await db.SaveChangesAsync();
+        Assert.Equal(2, await db.DeviceContacts.CountAsync(c => c.PlatformContactId == "p1"));
     }
 
     [Fact]
