@@ -1,0 +1,48 @@
+// Stands in for the ways macOS reaches a running app from outside: opening a link with it, and
+// system notifications such as sleep and wake. Each line on standard input is one event, run on
+// the main loop:
+//   a line with a ':' is a URL (tel:5551234, beacon://...) handed to the app delegate's OpenUrl;
+//   any other word is a notification name posted to NSNotificationCenter.DefaultCenter
+//   (e.g. NSWorkspaceWillSleepNotification, NSWorkspaceDidWakeNotification).
+// The end of standard input ends nothing: the app keeps running.
+using Foundation;
+using UIKit;
+
+namespace Stubs.MacHost;
+
+internal static class SystemEvents
+{
+    public static void Start(MainLoop loop, UIApplication application)
+    {
+        var reader = new Thread(() =>
+        {
+            string? line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                var text = line.Trim();
+                if (text.Length == 0)
+                    continue;
+                loop.Post(() => Deliver(application, text));
+            }
+        })
+        {
+            IsBackground = true,
+            Name = "MacHost system events",
+        };
+        reader.Start();
+    }
+
+    private static void Deliver(UIApplication application, string text)
+    {
+        if (text.Contains(':'))
+        {
+            Console.WriteLine($"[MacHost] opening URL with the app: {text}");
+            application.Delegate?.OpenUrl(application, new NSUrl(text), new NSDictionary());
+        }
+        else
+        {
+            Console.WriteLine($"[MacHost] posting notification: {text}");
+            NSNotificationCenter.DefaultCenter.PostNotificationName(text, null);
+        }
+    }
+}

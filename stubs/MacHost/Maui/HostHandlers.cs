@@ -1,0 +1,72 @@
+// Stands in for MAUI's Mac Catalyst ApplicationHandler and WindowHandler: they join the MAUI
+// Application and Window to their platform objects (UIApplication, UIWindow) and give them the
+// MauiContext that pages below them find services through.
+using Microsoft.Maui.Handlers;
+using UIKit;
+
+namespace Stubs.MacHost;
+
+internal sealed class HostApplicationHandler : ElementHandler<Microsoft.Maui.IApplication, UIApplication>
+{
+    private readonly UIApplication _application;
+
+    public HostApplicationHandler(UIApplication application)
+        : base(new Microsoft.Maui.PropertyMapper<Microsoft.Maui.IApplication, HostApplicationHandler>())
+    {
+        _application = application;
+    }
+
+    protected override UIApplication CreatePlatformElement() => _application;
+
+    public void Attach(Microsoft.Maui.IApplication application, Microsoft.Maui.IMauiContext context)
+    {
+        SetMauiContext(context);
+        SetVirtualView(application);
+    }
+}
+
+internal sealed class HostWindowHandler : ElementHandler<Microsoft.Maui.IWindow, UIWindow>
+{
+    private static readonly Microsoft.Maui.PropertyMapper<Microsoft.Maui.IWindow, HostWindowHandler> WindowMapper = new()
+    {
+        [nameof(Microsoft.Maui.IWindow.Content)] = (handler, window) => handler.ShowContent(),
+    };
+
+    private bool _shown;
+
+    public HostWindowHandler()
+        : base(WindowMapper)
+    {
+    }
+
+    /// <summary>
+    /// The window is on screen: its page is built down to the page the user sees, and that page
+    /// appears. A page set on the window later is shown the same way.
+    /// </summary>
+    public void Show()
+    {
+        _shown = true;
+        ShowContent();
+    }
+
+    private void ShowContent()
+    {
+        if (!_shown || VirtualView is not Microsoft.Maui.Controls.Window { Page: { } page })
+            return;
+        if (page is Microsoft.Maui.Controls.Shell shell)
+        {
+            var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
+            if (content != null)
+                ((Microsoft.Maui.Controls.IShellContentController)content).GetOrCreateContent();
+        }
+        ((Microsoft.Maui.Controls.IPageController)page).SendAppearing();
+    }
+
+    protected override UIWindow CreatePlatformElement() => new UIWindow { RootViewController = new UIViewController() };
+
+    public void Attach(Microsoft.Maui.IWindow window, Microsoft.Maui.IMauiContext context)
+    {
+        SetMauiContext(context);
+        SetVirtualView(window);
+    }
+}
