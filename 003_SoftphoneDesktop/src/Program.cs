@@ -16,7 +16,7 @@ namespace Softphone.Desktop
                     .GetProperty("SystemOs", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
                 // Has to run before VelopackApp.Build, or update paths are resolved against the
                 // wrong runtime directory; it throws if the property is missing.
-                sysOsProperty!.SetValue(null, Velopack.RuntimeOs.MacCatalyst);
+                sysOsProperty!.SetValue(null, Enum.Parse<Velopack.RuntimeOs>("MacCatalyst"));
             }
 
             // Velopack handles install and update hooks here, before any UI starts.
