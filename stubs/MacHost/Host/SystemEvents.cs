@@ -1,7 +1,9 @@
-// Stands in for the ways macOS reaches a running app from outside: opening a link with it, and
-// system notifications such as sleep and wake. Each line on standard input is one event, run on
-// the main loop:
+// Stands in for the ways macOS and its user reach a running app from outside: opening a link with
+// it, system notifications such as sleep and wake, and clicks on the app's window and menu-bar
+// item. Each line on standard input is one event, run on the main loop:
 //   a line with a ':' is a URL (tel:5551234, beacon://...) handed to the app delegate's OpenUrl;
+//   close-window clicks the main window's close button;
+//   click-status-item clicks the app's menu-bar status item;
 //   any other word is a notification name posted to NSNotificationCenter.DefaultCenter
 //   (e.g. NSWorkspaceWillSleepNotification, NSWorkspaceDidWakeNotification).
 // The end of standard input ends nothing: the app keeps running.
@@ -38,6 +40,14 @@ internal static class SystemEvents
         {
             Console.WriteLine($"[MacHost] opening URL with the app: {text}");
             application.Delegate?.OpenUrl(application, new NSUrl(text), new NSDictionary());
+        }
+        else if (text == "close-window")
+        {
+            AppKitHost.CloseWindow();
+        }
+        else if (text == "click-status-item")
+        {
+            AppKitHost.ClickStatusItem();
         }
         else
         {

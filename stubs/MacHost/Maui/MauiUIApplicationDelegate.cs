@@ -47,6 +47,7 @@ public abstract class MauiUIApplicationDelegate : UIResponder, IUIApplicationDel
         var windowHandler = new HostWindowHandler();
         windowHandler.Attach(window, windowContext);
         application.KeyWindow = windowHandler.PlatformView;
+        AppKitHost.AddWindow(windowHandler.PlatformView);
 
         window.Created();
         window.Activated();

@@ -1,8 +1,7 @@
 // Stands in for UIKit's UIApplication and UIApplicationMain on Mac Catalyst. Main creates the app
 // delegate, calls FinishedLaunching on the main thread, and runs the main loop until the process is
-// told to stop (Ctrl+C / SIGTERM). What the system would send the running app arrives as lines on
-// standard input (see Stubs.MacHost.SystemEvents): a URL is handed to the delegate's OpenUrl, any
-// other word is posted as a notification of that name.
+// told to stop (Ctrl+C / SIGTERM). What the system or the user would send the running app arrives
+// as lines on standard input (see Stubs.MacHost.SystemEvents).
 using Foundation;
 using Stubs.MacHost;
 
@@ -47,6 +46,7 @@ public class UIApplication : UIResponder
     {
         var loop = MainLoop.Current;
         HostServices.Install(loop);
+        AppKitHost.Install(delegateClass!.Assembly);
 
         var application = SharedApplication;
         var appDelegate = (IUIApplicationDelegate)Activator.CreateInstance(delegateClass!)!;
