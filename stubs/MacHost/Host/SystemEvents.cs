@@ -4,6 +4,7 @@
 //   a line with a ':' is a URL (tel:5551234, beacon://...) handed to the app delegate's OpenUrl;
 //   close-window clicks the main window's close button;
 //   click-status-item clicks the app's menu-bar status item;
+//   choose N clicks button N of the alert on screen; type TEXT fills a prompt's text field;
 //   any other word is a notification name posted to NSNotificationCenter.DefaultCenter
 //   (e.g. NSWorkspaceWillSleepNotification, NSWorkspaceDidWakeNotification).
 // The end of standard input ends nothing: the app keeps running.
@@ -48,6 +49,18 @@ internal static class SystemEvents
         else if (text == "click-status-item")
         {
             AppKitHost.ClickStatusItem();
+        }
+        else if (text.StartsWith("choose ") || text.StartsWith("type "))
+        {
+            var alert = HostAlerts.Shown;
+            if (alert == null)
+                Console.WriteLine("[MacHost] no alert is shown");
+            else if (text.StartsWith("type "))
+                alert.TextFieldText = text[5..];
+            else if (int.TryParse(text[7..], out var index) && index >= 0 && index < alert.Actions.Length)
+                alert.Choose(index);
+            else
+                Console.WriteLine($"[MacHost] the alert has no button {text[7..]}");
         }
         else
         {

@@ -53,11 +53,12 @@ internal sealed class HostWindowHandler : ElementHandler<Microsoft.Maui.IWindow,
     {
         if (!_shown || VirtualView is not Microsoft.Maui.Controls.Window { Page: { } page })
             return;
+        HostPageHandler.Attach(page, MauiContext!);
         if (page is Microsoft.Maui.Controls.Shell shell)
         {
             var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
             if (content != null)
-                ((Microsoft.Maui.Controls.IShellContentController)content).GetOrCreateContent();
+                HostPageHandler.Attach(((Microsoft.Maui.Controls.IShellContentController)content).GetOrCreateContent(), MauiContext!);
         }
         ((Microsoft.Maui.Controls.IPageController)page).SendAppearing();
     }
@@ -68,5 +69,28 @@ internal sealed class HostWindowHandler : ElementHandler<Microsoft.Maui.IWindow,
     {
         SetMauiContext(context);
         SetVirtualView(window);
+    }
+}
+
+/// <summary>
+/// Stands in for the handler of a page on screen: the page's platform view is a UIView, and having
+/// a handler is what makes MAUI treat the page as shown (it then delivers the page's alerts).
+/// </summary>
+internal sealed class HostPageHandler : ViewHandler<Microsoft.Maui.IView, UIView>
+{
+    public HostPageHandler()
+        : base(new Microsoft.Maui.PropertyMapper<Microsoft.Maui.IView, HostPageHandler>())
+    {
+    }
+
+    protected override UIView CreatePlatformView() => new UIView();
+
+    public static void Attach(Microsoft.Maui.Controls.Page page, Microsoft.Maui.IMauiContext context)
+    {
+        if (page.Handler != null)
+            return;
+        var handler = new HostPageHandler();
+        handler.SetMauiContext(context);
+        handler.SetVirtualView(page);
     }
 }

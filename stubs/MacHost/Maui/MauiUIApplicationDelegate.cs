@@ -43,7 +43,7 @@ public abstract class MauiUIApplicationDelegate : UIResponder, IUIApplicationDel
         new HostApplicationHandler(application).Attach(_application, applicationContext);
 
         var window = _application.CreateWindow(new ActivationState(applicationContext));
-        var windowContext = new MauiContext(Services);
+        var windowContext = new MauiContext(new WindowServices(Services));
         var windowHandler = new HostWindowHandler();
         windowHandler.Attach(window, windowContext);
         application.KeyWindow = windowHandler.PlatformView;

@@ -25,7 +25,8 @@ public class UIViewController : UIResponder
         viewControllerToPresent.PresentingViewController = this;
         if (viewControllerToPresent is UIAlertController alert)
         {
-            Console.WriteLine($"[MacHost] alert '{alert.Title}': {string.Join(" | ", alert.Actions.Select((a, i) => $"{i}={a.Title}"))}");
+            Console.WriteLine($"[MacHost] alert '{alert.Title}' {alert.Message}: {string.Join(" | ", alert.Actions.Select((a, i) => $"{i}={a.Title}"))}"
+                + (alert.TextFieldText != null ? $" (text: '{alert.TextFieldText}')" : string.Empty));
         }
         completionHandler?.Invoke();
     }
@@ -107,6 +108,11 @@ public class UIAlertController : UIViewController
     public UIAlertAction[] Actions => _actions.ToArray();
 
     public UIPopoverPresentationController? PopoverPresentationController { get; }
+
+    /// <summary>
+    /// The text in the alert's text field, when it has one.
+    /// </summary>
+    public string? TextFieldText { get; set; }
 
     public static UIAlertController Create(string? title, string? message, UIAlertControllerStyle preferredStyle)
     {
