@@ -41,11 +41,14 @@ internal sealed class HostWindowHandler : ElementHandler<Microsoft.Maui.IWindow,
 
     /// <summary>
     /// The window is on screen: its page is built down to the page the user sees, and that page
-    /// appears. A page set on the window later is shown the same way.
+    /// appears. A page set on the window later, a modal page pushed on it and a page its shell
+    /// navigates to are shown the same way.
     /// </summary>
     public void Show()
     {
         _shown = true;
+        if (VirtualView is Microsoft.Maui.Controls.Window window)
+            window.ModalPushed += (_, e) => HostPageHandler.Attach(e.Modal, MauiContext!);
         ShowContent();
     }
 
@@ -56,11 +59,22 @@ internal sealed class HostWindowHandler : ElementHandler<Microsoft.Maui.IWindow,
         HostPageHandler.Attach(page, MauiContext!);
         if (page is Microsoft.Maui.Controls.Shell shell)
         {
+            shell.Navigated -= OnShellNavigated;
+            shell.Navigated += OnShellNavigated;
             var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
             if (content != null)
                 HostPageHandler.Attach(((Microsoft.Maui.Controls.IShellContentController)content).GetOrCreateContent(), MauiContext!);
         }
         ((Microsoft.Maui.Controls.IPageController)page).SendAppearing();
+    }
+
+    /// <summary>
+    /// A page the shell navigates to is on screen too.
+    /// </summary>
+    private void OnShellNavigated(object? sender, Microsoft.Maui.Controls.ShellNavigatedEventArgs e)
+    {
+        if (sender is Microsoft.Maui.Controls.Shell { CurrentPage: { } current })
+            HostPageHandler.Attach(current, MauiContext!);
     }
 
     protected override UIWindow CreatePlatformElement() => new UIWindow { RootViewController = new UIViewController() };
