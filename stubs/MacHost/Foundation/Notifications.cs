@@ -37,7 +37,7 @@ public class NSNotificationCenter : NSObject
     public void RemoveObserver(NSObject observer)
     {
         lock (_observers)
-            _observers.Remove((Observer)observer);
+            _observers.RemoveAll(o => o.Equals(observer));
     }
 
     public void PostNotificationName(string name, NSObject? obj)

@@ -13,13 +13,6 @@ namespace Microsoft.Maui;
 
 public abstract class MauiUIApplicationDelegate : UIResponder, IUIApplicationDelegate, IPlatformApplication
 {
-    protected MauiUIApplicationDelegate()
-    {
-        Current = this;
-    }
-
-    public static MauiUIApplicationDelegate Current { get; private set; } = null!;
-
     public IServiceProvider Services { get; protected set; } = null!;
 
     /// <summary>
