@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Authentication;
 using Foundation;
+using System.Security.Authentication;
 using Softphone.Shared.Services.Auth;
 
 namespace Softphone.Desktop.Platforms.MacCatalyst.Services;
