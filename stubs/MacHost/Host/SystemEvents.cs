@@ -1,10 +1,11 @@
 // Stands in for the ways macOS and its user reach a running app from outside: opening a link with
 // it, system notifications such as sleep and wake, and clicks on the app's window and menu-bar
 // item. Each line on standard input is one event, run on the main loop:
-//   a line with a ':' is a URL (tel:5551234, beacon://...) handed to the app delegate's OpenUrl;
+//   choose N clicks button N of the alert on screen; type TEXT fills a prompt's text field;
 //   close-window clicks the main window's close button;
 //   click-status-item clicks the app's menu-bar status item;
-//   choose N clicks button N of the alert on screen; type TEXT fills a prompt's text field;
+//   any other line with a ':' is a URL (tel:5551234, beacon://...) handed to the app delegate's
+//   OpenUrl;
 //   any other word is a notification name posted to NSNotificationCenter.DefaultCenter
 //   (e.g. NSWorkspaceWillSleepNotification, NSWorkspaceDidWakeNotification).
 // The end of standard input ends nothing: the app keeps running.
@@ -37,20 +38,7 @@ internal static class SystemEvents
 
     private static void Deliver(UIApplication application, string text)
     {
-        if (text.Contains(':'))
-        {
-            Console.WriteLine($"[MacHost] opening URL with the app: {text}");
-            application.Delegate?.OpenUrl(application, new NSUrl(text), new NSDictionary());
-        }
-        else if (text == "close-window")
-        {
-            AppKitHost.CloseWindow();
-        }
-        else if (text == "click-status-item")
-        {
-            AppKitHost.ClickStatusItem();
-        }
-        else if (text.StartsWith("choose ") || text.StartsWith("type "))
+        if (text.StartsWith("choose ") || text.StartsWith("type "))
         {
             var alert = HostAlerts.Shown;
             if (alert == null)
@@ -61,6 +49,19 @@ internal static class SystemEvents
                 alert.Choose(index);
             else
                 Console.WriteLine($"[MacHost] the alert has no button {text[7..]}");
+        }
+        else if (text == "close-window")
+        {
+            AppKitHost.CloseWindow();
+        }
+        else if (text == "click-status-item")
+        {
+            AppKitHost.ClickStatusItem();
+        }
+        else if (text.Contains(':'))
+        {
+            Console.WriteLine($"[MacHost] opening URL with the app: {text}");
+            application.Delegate?.OpenUrl(application, new NSUrl(text), new NSDictionary());
         }
         else
         {
