@@ -7,6 +7,11 @@ namespace Softphone.Desktop.Views;
 public partial class ActiveCallPage : ContentPage, IQueryAttributable
 {
     /// <summary>
+    /// The page has no XAML: the constructor's InitializeComponent sets the layout built below.
+    /// </summary>
+    private void InitializeComponent() => Content = CreateCallLayout();
+
+    /// <summary>
     /// Builds the call view in code; every binding is relative to the page's BindingContext, so the
     /// context must be an ActiveCallViewModel for these property names to resolve.
     /// </summary>
