@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Softphone.Mobile.Core.Interfaces;
 using Softphone.Mobile.Core.ViewModels;
-using Softphone.Shared.Enums;
 using Softphone.Shared.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

@@ -3,7 +3,6 @@ namespace Softphone.Desktop.Views;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
-[XamlFilePath("Views/CallWindow.xaml")]
 public partial class CallWindow : ContentPage
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Softphone.Desktop.Resources.Styles;
 using Softphone.Desktop.ViewModels;
 
 namespace Softphone.Desktop.Views;

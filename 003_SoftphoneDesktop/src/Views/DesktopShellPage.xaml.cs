@@ -13,8 +13,6 @@ using Softphone.Mobile.Core.Services;
 using Softphone.Mobile.Core.ViewModels.Account;
 using Softphone.Mobile.Core.ViewModels.Voicemail;
 using Softphone.Mobile.Core.Views;
-using Softphone.Mobile.Core.ViewModels.Crm;
-using OperatorModels = DataModels.OperatorConsole;
 using Softphone.Shared.Services.OperatorConsole;
 
 namespace Softphone.Desktop.Views;

@@ -2,12 +2,10 @@ using System.Windows.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Softphone.Desktop.ViewModels;
-using Softphone.Mobile.Core.Pages;
 using Microsoft.Maui.Controls.Xaml;
 
 namespace Softphone.Desktop.Views;
 
-[XamlFilePath("Views/SettingsPage.xaml")]
 public partial class SettingsPage : ContentView
 {
     /// <summary>

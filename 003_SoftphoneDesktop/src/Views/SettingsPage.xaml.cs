@@ -9,6 +9,10 @@ public partial class SettingsPage : ContentView
     public SettingsPage(SettingsViewModel viewModel)
     {
         InitializeComponent();
+        // The sections are built in code (the two other parts of this class) under the XAML's
+        // accounts button.
+        SettingsSections.Children.Add(BuildSettingsLayout());
+        SettingsSections.Children.Add(CreateDesktopSettingsLayout());
         _viewModel = viewModel;
         // Bindings in the XAML resolve against the injected view model.
         BindingContext = viewModel;
