@@ -52,6 +52,12 @@ namespace Softphone.Shared.ViewModels
 
         public event EventHandler<string>? CallStarted;
 
+        /// <summary>
+        /// When set, a digit added during an active call is sent to that call as DTMF instead of
+        /// being added to the number.
+        /// </summary>
+        public bool SendDigitsAsDtmf { get; set; }
+
         public DialViewModel(
             CallLifecycleService callLifecycleService,
             SipService sipService,
@@ -80,7 +86,22 @@ namespace Softphone.Shared.ViewModels
         [RelayCommand]
         private void AddDigit(string digit)
         {
+            if (SendDigitsAsDtmf && HasActiveCall && !string.IsNullOrEmpty(ActiveCallId))
+            {
+                _ = _callLifecycleService.SendDtmfAsync(ActiveCallId, digit);
+                return;
+            }
             PhoneNumber += digit;
+        }
+
+        /// <summary>
+        /// Binds the pad to a call that is already up (answered, or placed from elsewhere), so its
+        /// digits and hang-up go to that call.
+        /// </summary>
+        public void BindToCall(string callId)
+        {
+            ActiveCallId = callId;
+            HasActiveCall = true;
         }
 
         [RelayCommand]

@@ -1,6 +1,6 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using Softphone.Desktop.ViewModels;
+using Softphone.Shared.ViewModels;
 
 namespace Softphone.Desktop.Views;
 
@@ -70,7 +70,7 @@ public partial class ActiveCallPage : ContentPage, IQueryAttributable
         devicePickers.SetBinding(VisualElement.IsVisibleProperty, nameof(ActiveCallViewModel.ShowDevicePickers));
 
         var hangupButton = new Button { Text = "Hang up" };
-        hangupButton.SetBinding(Button.CommandProperty, nameof(ActiveCallViewModel.HangupCommand));
+        hangupButton.SetBinding(Button.CommandProperty, nameof(ActiveCallViewModel.EndCallCommand));
 
         return new VerticalStackLayout
         {

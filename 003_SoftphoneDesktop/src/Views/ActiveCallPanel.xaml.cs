@@ -2,7 +2,7 @@ namespace Softphone.Desktop.Views;
 
 using Microsoft.Maui.Controls;
 
-using Softphone.Desktop.ViewModels;
+using Softphone.Shared.ViewModels;
 
 public partial class ActiveCallPanel : ContentView
 {

@@ -5,6 +5,7 @@ using Softphone.Desktop.Markup;
 using Softphone.Desktop.ViewModels;
 using Softphone.Shared.Models.Crm;
 using Softphone.Shared.Services.Interfaces;
+using Softphone.Shared.ViewModels;
 
 namespace Softphone.Desktop.Views;
 
@@ -62,6 +63,19 @@ public partial class DesktopShellPage
         {
             _logger?.LogWarning(ex, "Failed to open CRM contact from incoming call popup");
         }
+    }
+
+    /// <summary>
+    /// Opens the contact's record in the CRM in the system browser; the given URL, when there is
+    /// one, is opened instead. Nothing opens when neither is set.
+    /// </summary>
+    private async Task OpenCrmContactAsync(CrmContact contact, string? url)
+    {
+        url ??= contact.CrmUrl;
+        if (string.IsNullOrWhiteSpace(url)) return;
+        var browser = _serviceProvider.GetService<IBrowserService>();
+        if (browser != null)
+            await browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
     }
 
     // ─── Call bar (top of window) — Active Call bar ─────────────────────────
@@ -231,13 +245,13 @@ public partial class DesktopShellPage
     private async void OnAnswerTapped(object? sender, EventArgs e)
     {
         if (_incomingCallViewModel == null) return;
-        await _incomingCallViewModel.AnswerCallCommand.ExecuteAsync(null);
+        await _incomingCallViewModel.AnswerCommand.ExecuteAsync(null);
     }
 
     private async void OnDeclineTapped(object? sender, EventArgs e)
     {
         if (_incomingCallViewModel == null) return;
-        await _incomingCallViewModel.DeclineCallCommand.ExecuteAsync(null);
+        await _incomingCallViewModel.RejectCommand.ExecuteAsync(null);
     }
 
     private void UpdateHoldButtonVisual()
@@ -285,13 +299,13 @@ public partial class DesktopShellPage
     private async void OnCompleteTransferTapped(object? sender, EventArgs e)
     {
         if (_activeCallViewModel == null) return;
-        await _activeCallViewModel.CompleteAttendedTransferCommand.ExecuteAsync(null);
+        await _activeCallViewModel.CompleteTransferCommand.ExecuteAsync(null);
     }
 
     private async void OnCancelTransferTapped(object? sender, EventArgs e)
     {
         if (_activeCallViewModel == null) return;
-        await _activeCallViewModel.CancelAttendedTransferCommand.ExecuteAsync(null);
+        await _activeCallViewModel.CancelTransferCommand.ExecuteAsync(null);
     }
 
     private async void OnEndCallTapped(object? sender, EventArgs e)

@@ -96,7 +96,7 @@ public partial class DesktopShellPage : ContentPage
         // from _activeIndex -1 guarantees this first call is not skipped.
         NavigateTo(0);
 
-        _ = InitializeAudioDevicePickers();
+        InitializeAudioDevicePickers();
     }
 
     private void OnAuthStateChanged(object? sender, EventArgs e)

@@ -1,4 +1,4 @@
-using Softphone.Desktop.ViewModels;
+using Softphone.Shared.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.ApplicationModel;

@@ -72,4 +72,12 @@ public enum ConsoleLamp
     /// The extension is not registered or not reachable.
     /// </summary>
     Offline,
+    /// <summary>
+    /// No live state feed is subscribed for the extension.
+    /// </summary>
+    Unsubscribed,
+    /// <summary>
+    /// The extension is on the board but its state is not monitored.
+    /// </summary>
+    Unmonitored,
 }
