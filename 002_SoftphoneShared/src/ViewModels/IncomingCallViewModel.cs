@@ -1,4 +1,6 @@
+using Softphone.Shared.Models.Crm;
 using Softphone.Shared.Services;
+using Softphone.Shared.Services.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
@@ -9,6 +11,8 @@ public partial class IncomingCallViewModel : BaseViewModel
 {
     private readonly CallLifecycleService _callLifecycleService;
     private readonly ILogger<IncomingCallViewModel>? _logger;
+    private readonly ICrmService? _crmService;
+    private readonly IBrowserService? _browserService;
 
     [ObservableProperty]
     private CallViewModel? _callViewModel;
@@ -19,6 +23,22 @@ public partial class IncomingCallViewModel : BaseViewModel
     [ObservableProperty]
     private bool _isRejecting;
 
+    /// <summary>The caller as found in the connected CRM (screen-pop), once the lookup returns.</summary>
+    [ObservableProperty]
+    private CrmContact? _crmContact;
+
+    [ObservableProperty]
+    private bool _isLoadingContact;
+
+    /// <summary>Raised when answering starts, so the incoming screens and the ringtone can close.</summary>
+    public event EventHandler? CallAnswerInitiated;
+
+    /// <summary>Raised when the call has been declined.</summary>
+    public event EventHandler? CallDeclined;
+
+    public string CallerName => CallViewModel?.DisplayName ?? string.Empty;
+    public string CallerNumber => CallViewModel?.Number ?? string.Empty;
+
     public IncomingCallViewModel(
         CallLifecycleService callLifecycleService,
         ILogger<IncomingCallViewModel>? logger = null)
@@ -27,6 +47,54 @@ public partial class IncomingCallViewModel : BaseViewModel
         _logger = logger;
         Title = "Incoming Call";
         _logger?.LogDebug("[IncomingCallVM] ViewModel created");
+    }
+
+    /// <summary>
+    /// For one given call, with the CRM lookup of its caller.
+    /// </summary>
+    public IncomingCallViewModel(
+        CallViewModel callViewModel,
+        CallLifecycleService callLifecycleService,
+        ICrmService? crmService = null,
+        IBrowserService? browserService = null,
+        ILogger<IncomingCallViewModel>? logger = null)
+        : this(callLifecycleService, logger)
+    {
+        _crmService = crmService;
+        _browserService = browserService;
+        CallViewModel = callViewModel;
+        _ = LoadCrmContactAsync();
+    }
+
+    private async Task LoadCrmContactAsync()
+    {
+        var call = CallViewModel;
+        if (_crmService == null || call == null || string.IsNullOrWhiteSpace(call.Number)
+            || _callLifecycleService.GetCallAccountId(call.CallId) is not { } extensionId)
+            return;
+        try
+        {
+            IsLoadingContact = true;
+            var contacts = await _crmService.SearchContactsByPhoneAsync(extensionId, call.Number);
+            CrmContact = contacts.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            _logger?.LogWarning(ex, "[IncomingCallVM] CRM lookup failed for {Number}", call.Number);
+        }
+        finally
+        {
+            IsLoadingContact = false;
+        }
+    }
+
+    /// <summary>Opens the caller's CRM record in the browser.</summary>
+    [RelayCommand]
+    private async Task OpenCrmContact()
+    {
+        var url = CrmContact?.CrmUrl;
+        if (string.IsNullOrWhiteSpace(url) || _browserService == null) return;
+        await _browserService.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
     }
 
     [RelayCommand]
@@ -43,6 +111,7 @@ public partial class IncomingCallViewModel : BaseViewModel
             }
 
             IsAnswering = true;
+            CallAnswerInitiated?.Invoke(this, EventArgs.Empty);
             _logger?.LogInformation("[IncomingCallVM] Answering call {CallId}", CallViewModel.CallId);
 
             // IsAnswering stays true for the whole await, so the busy state covers the service
@@ -77,6 +146,7 @@ public partial class IncomingCallViewModel : BaseViewModel
             _logger?.LogInformation("[IncomingCallVM] Rejecting call {CallId}", CallViewModel.CallId);
 
             await _callLifecycleService.RejectCallAsync(CallViewModel.CallId);
+            CallDeclined?.Invoke(this, EventArgs.Empty);
         }
         catch (Exception ex)
         {
@@ -98,6 +168,8 @@ public partial class IncomingCallViewModel : BaseViewModel
 
     partial void OnCallViewModelChanged(CallViewModel? value)
     {
+        OnPropertyChanged(nameof(CallerName));
+        OnPropertyChanged(nameof(CallerNumber));
         // Clearing the call to null is not logged.
         if (value != null)
         {
