@@ -1,4 +1,3 @@
-using SIP.Softphone.Shared.Api;
 
 namespace Softphone.Desktop.Services.Interfaces;
 
