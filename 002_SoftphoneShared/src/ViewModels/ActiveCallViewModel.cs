@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DataModels.ApiModels.SoftPhone;
 using Microsoft.Extensions.Logging;
-using Microsoft.Maui.ApplicationModel;
 using Softphone.Shared.Models;
 using Softphone.Shared.Models.Crm;
 using Softphone.Shared.Services;
@@ -321,7 +320,7 @@ public partial class ActiveCallViewModel : BaseViewModel, IDisposable
     {
         var url = (contact ?? CrmContact)?.CrmUrl;
         if (string.IsNullOrWhiteSpace(url) || _browserService == null) return;
-        await _browserService.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
+        await _browserService.OpenAsync(url, Softphone.Shared.Services.Interfaces.BrowserLaunchMode.SystemPreferred);
     }
 
     /// <summary>Listens to the call again and restarts the duration, after <see cref="Cleanup"/>.</summary>

@@ -143,7 +143,7 @@ public partial class CallHistoryDetailViewModel : BaseViewModel
     private async Task DownloadRecording()
     {
         if (!HasRecording || _browserService == null) return;
-        await _browserService.OpenAsync(RecordingUrl!, BrowserLaunchMode.SystemPreferred);
+        await _browserService.OpenAsync(RecordingUrl!, Softphone.Shared.Services.Interfaces.BrowserLaunchMode.SystemPreferred);
     }
 
     [RelayCommand]

@@ -94,7 +94,7 @@ public partial class IncomingCallViewModel : BaseViewModel
     {
         var url = CrmContact?.CrmUrl;
         if (string.IsNullOrWhiteSpace(url) || _browserService == null) return;
-        await _browserService.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
+        await _browserService.OpenAsync(url, Softphone.Shared.Services.Interfaces.BrowserLaunchMode.SystemPreferred);
     }
 
     [RelayCommand]

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
@@ -49,11 +50,24 @@ public partial class SettingsViewModel : ObservableObject
         _clickToDialService = clickToDialService;
         _logger = logger;
 
+        RegisterTelProtocolCommand = new RelayCommand(RegisterTelProtocol);
+        UnregisterTelProtocolCommand = new RelayCommand(UnregisterTelProtocol);
+        CheckProtocolStatusCommand = new RelayCommand(CheckProtocolStatus);
+        CheckForUpdatesCommand = new AsyncRelayCommand(CheckForUpdates);
+        ApplyUpdateCommand = new RelayCommand(ApplyUpdate);
+
         AppVersion = $"Version {typeof(SettingsViewModel).Assembly.GetName().Version}";
         LoadAudioDevices();
         RefreshProtocolStatus();
         _ = LoadAsync();
     }
+
+    // The settings page binds these with typed bindings, which need the plain command type.
+    public ICommand RegisterTelProtocolCommand { get; }
+    public ICommand UnregisterTelProtocolCommand { get; }
+    public ICommand CheckProtocolStatusCommand { get; }
+    public ICommand CheckForUpdatesCommand { get; }
+    public ICommand ApplyUpdateCommand { get; }
 
     // ─── Account ────────────────────────────────────────────────────────────
 
@@ -306,7 +320,6 @@ public partial class SettingsViewModel : ObservableObject
             : "This app does not open tel: links.";
     }
 
-    [RelayCommand]
     private void RegisterTelProtocol()
     {
         if (_protocolRegistrationService == null) return;
@@ -315,7 +328,6 @@ public partial class SettingsViewModel : ObservableObject
         RefreshProtocolStatus();
     }
 
-    [RelayCommand]
     private void UnregisterTelProtocol()
     {
         if (_protocolRegistrationService == null) return;
@@ -324,7 +336,6 @@ public partial class SettingsViewModel : ObservableObject
         RefreshProtocolStatus();
     }
 
-    [RelayCommand]
     private void CheckProtocolStatus()
     {
         IsCheckingStatus = true;
@@ -403,7 +414,6 @@ public partial class SettingsViewModel : ObservableObject
 
     // ─── Updates ────────────────────────────────────────────────────────────
 
-    [RelayCommand]
     private async Task CheckForUpdates()
     {
         if (_updateService == null || IsCheckingForUpdates) return;
@@ -427,7 +437,6 @@ public partial class SettingsViewModel : ObservableObject
         }
     }
 
-    [RelayCommand]
     private void ApplyUpdate()
     {
         if (_updateService?.IsUpdateReady == true)

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Softphone.Mobile.Core.ViewModels;
+using Softphone.Shared.ViewModels;
 using Softphone.Shared.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

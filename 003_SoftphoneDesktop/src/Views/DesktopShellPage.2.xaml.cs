@@ -75,7 +75,7 @@ public partial class DesktopShellPage
         if (string.IsNullOrWhiteSpace(url)) return;
         var browser = _serviceProvider.GetService<IBrowserService>();
         if (browser != null)
-            await browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
+            await browser.OpenAsync(url, Softphone.Shared.Services.Interfaces.BrowserLaunchMode.SystemPreferred);
     }
 
     // ─── Call bar (top of window) — Active Call bar ─────────────────────────
