@@ -304,6 +304,7 @@ public partial class DesktopShellPage : ContentPage
         accountsVm.OnNavigateToAddAccount = ShowAddAccountPage;
         accountsVm.OnNavigateToEditAccount = ShowEditAccountPage;
         accountsVm.OnNavigateToVoicemailSettings = ShowVoicemailSettingsPage;
+        accountsVm.OnNavigateToCrmIntegration = ShowCrmIntegrationPage;
 
         PushContent(accountsPage, "Accounts");
         accountsPage.OnActivated();
@@ -378,6 +379,21 @@ public partial class DesktopShellPage : ContentPage
 
         // Manually invoke the load logic, since the page itself is never shown
         vm.LoadAsync();
+    }
+
+    private void ShowCrmIntegrationPage(Softphone.Shared.Models.SipAccount account)
+    {
+        var vm = ActivatorUtilities.CreateInstance<CrmIntegrationViewModel>(_serviceProvider);
+        vm.Account = account;
+
+        // As with the settings pages above, the page's content is hosted without the page.
+        var page = new CrmIntegrationPage();
+        var content = page.Content;
+        page.Content = null!;
+        PushContent(new ContentView { BindingContext = vm, Content = content }, "CRM Integration");
+
+        // The page has no logic of its own, so the status is loaded here once the account is set.
+        _ = vm.LoadCrmStatusAsync();
     }
 
     private void OnNavDialTapped(object? sender, EventArgs e) => NavigateTo(0);
