@@ -147,6 +147,9 @@ public partial class ActiveCallViewModel : BaseViewModel, IDisposable
         if (e.PropertyName == nameof(CallViewModel.IsMuted)) IsMuted = _callViewModel!.IsMuted;
         if (e.PropertyName == nameof(CallViewModel.IsOnHold)) IsOnHold = _callViewModel!.IsOnHold;
         RaiseCallProperties();
+        // The consultation call of an announced transfer is shown before the lifecycle service
+        // records the transfer, so the transfer state is read again as the call progresses.
+        RaiseTransferProperties();
         UpdateDurationTimer();
     }
 

@@ -91,10 +91,14 @@ namespace Softphone.Desktop.Services
             await navigation.PushModalAsync(page, false);
         }
 
-        /// <summary>Takes the call bars down and closes a call window left on top.</summary>
+        /// <summary>
+        /// Takes the call bars down and closes a call window left on top. A call still up (the
+        /// first caller, resumed after an announced transfer is cancelled) gets its bar back.
+        /// </summary>
         public async Task DismissAsync(INavigation navigation)
         {
-            FindShellPage()?.DismissCallBars();
+            var shellPage = FindShellPage();
+            shellPage?.DismissCallBars();
 
             if (navigation.ModalStack.LastOrDefault() is IncomingCallPage or ActiveCallPage or CallWindow)
             {
@@ -107,6 +111,12 @@ namespace Softphone.Desktop.Services
                     _logger?.LogWarning(ex, "Could not close the call window");
                 }
             }
+
+            var remaining = _callLifecycleService.GetActiveCallSnapshots()
+                .FirstOrDefault(c => c.CallState is DataModels.ApiModels.SoftPhone.CallState.Connected
+                    or DataModels.ApiModels.SoftPhone.CallState.OnHold);
+            if (shellPage != null && remaining != null)
+                await ShowActiveAsync(remaining, navigation);
         }
     }
 }
