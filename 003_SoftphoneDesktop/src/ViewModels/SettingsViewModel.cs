@@ -205,7 +205,8 @@ public partial class SettingsViewModel : ObservableObject
             await ApplyDeviceAsync(SelectedOutputDevice, input: false);
         }
         await ApplyClickToDialServerAsync();
-        await ApplyLogStreamingAsync();
+        if (IsLogStreamingEnabled)
+            await ApplyLogStreamingAsync();
     }
 
     private async Task SaveAsync()
