@@ -1,11 +1,16 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using Softphone.Desktop.ViewModels;
+using Softphone.Shared.ViewModels;
 
 namespace Softphone.Desktop.Views;
 
 public partial class ActiveCallPage : ContentPage, IQueryAttributable
 {
+    /// <summary>
+    /// The page has no XAML: the constructor's InitializeComponent sets the layout built below.
+    /// </summary>
+    private void InitializeComponent() => Content = CreateCallLayout();
+
     /// <summary>
     /// Builds the call view in code; every binding is relative to the page's BindingContext, so the
     /// context must be an ActiveCallViewModel for these property names to resolve.
@@ -65,7 +70,7 @@ public partial class ActiveCallPage : ContentPage, IQueryAttributable
         devicePickers.SetBinding(VisualElement.IsVisibleProperty, nameof(ActiveCallViewModel.ShowDevicePickers));
 
         var hangupButton = new Button { Text = "Hang up" };
-        hangupButton.SetBinding(Button.CommandProperty, nameof(ActiveCallViewModel.HangupCommand));
+        hangupButton.SetBinding(Button.CommandProperty, nameof(ActiveCallViewModel.EndCallCommand));
 
         return new VerticalStackLayout
         {
