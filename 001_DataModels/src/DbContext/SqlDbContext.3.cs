@@ -19,6 +19,7 @@ using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using ServerRole = DataModels.EntityModels.Platform.ServerRole;
 
 namespace DataModels.DbContext
 {
@@ -62,191 +63,103 @@ namespace DataModels.DbContext
                 .HasForeignKey(pb => pb.OrganisationId)
                 .OnDelete(DeleteBehavior.Restrict);
 
-            modelBuilder.Entity<RetailBrand>(entity =>
+            // Retail portal — provisioning catalog and buyer accounts.
+            modelBuilder.Entity<RetailBrand>(b =>
             {
-                entity.HasOne(brand => brand.Organisation)
-                    .WithMany()
-                    .HasForeignKey(brand => brand.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(brand => brand.DefaultPriceBook)
-                    .WithMany()
-                    .HasForeignKey(brand => brand.DefaultPriceBookId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(brand => brand.OperatorOrganisation)
-                    .WithMany()
-                    .HasForeignKey(brand => brand.OperatorOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
+                // Key is unique across all brands.
+                b.HasIndex(x => x.Key).IsUnique();
+                // The brand's organisation and both of its price books cannot be deleted while a brand
+                // references them.
+                b.HasOne(x => x.Organisation).WithMany().HasForeignKey(x => x.OrganisationId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.VoicePriceBook).WithMany().HasForeignKey(x => x.VoicePriceBookId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.ConnectivityPriceBook).WithMany().HasForeignKey(x => x.ConnectivityPriceBookId).OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailBrandPaymentConfig>(entity =>
+            modelBuilder.Entity<RetailBrandPaymentConfig>(b =>
             {
-                // This one-to-one is declared Cascade but comes before the blanket Restrict loop
-                // further down, so it ends up Restrict. Deleting a RetailBrand fails while its
-                // payment config row still exists.
-                entity.HasOne(config => config.RetailBrand)
-                    .WithOne(brand => brand.PaymentConfig)                   // Explicit inverse to prevent shadow FK
-                    .HasForeignKey<RetailBrandPaymentConfig>(config => config.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
+                // A brand may have configs for several providers, but only one per provider. The
+                // filtered index below lets only one of them have IsActive = 1, so the current config
+                // must be deactivated in an earlier statement before another is activated.
+                b.HasIndex(x => new { x.RetailBrandId, x.Provider }).IsUnique();
+                // At most one active config per brand.
+                b.HasIndex(x => x.RetailBrandId).IsUnique().HasDatabaseName("IX_RetailBrandPaymentConfigs_OneActivePerBrand").HasFilter("[IsActive] = 1");
+                b.HasOne(x => x.RetailBrand).WithMany(x => x.PaymentConfigs).HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Cascade);
             });
-
-            modelBuilder.Entity<RetailLead>(entity =>
+            modelBuilder.Entity<RetailLead>(b =>
             {
-                // Every Cascade and SetNull declared in the retail section is later replaced with
-                // Restrict by the loop further down. Dependent rows must be removed or detached in
-                // code before their principal is deleted.
-                entity.HasOne(lead => lead.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(lead => lead.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(lead => lead.PriceBook)
-                    .WithMany()
-                    .HasForeignKey(lead => lead.AppliedPriceBookId)
-                    .OnDelete(DeleteBehavior.Restrict);
+                b.HasIndex(x => x.Reference).IsUnique();
+                // Column order fits queries that filter on OrganisationId, then Status, then range
+                // over or sort on CreatedAtUtc. A query that does not filter on OrganisationId cannot
+                // seek on this index.
+                b.HasIndex(x => new { x.OrganisationId, x.Status, x.CreatedAtUtc });
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.Organisation).WithMany().HasForeignKey(x => x.OrganisationId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.PriceBookEntry).WithMany().HasForeignKey(x => x.PriceBookEntryId).OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailCustomer>(entity =>
+            modelBuilder.Entity<RetailCustomer>(b =>
             {
-                entity.HasOne(customer => customer.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(customer => customer.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(customer => customer.AppliedPriceBook)
-                    .WithMany()
-                    .HasForeignKey(customer => customer.AppliedPriceBookId)
-                    .OnDelete(DeleteBehavior.Restrict);
+                // Uniqueness is per brand, so one email address can hold separate customer accounts
+                // under different brands.
+                b.HasIndex(x => new { x.RetailBrandId, x.Email }).IsUnique();
+                b.HasIndex(x => x.EmailVerificationToken);
+                b.HasIndex(x => x.PasswordResetToken);
+                // Restrict: a brand cannot be deleted while customers, leads, SSO identities, receipts
+                // or pending claims still reference it.
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailCustomerCredential>(entity =>
+            modelBuilder.Entity<RetailCustomerCredential>(b =>
             {
-                entity.HasOne(credential => credential.Customer)
-                    .WithOne(customer => customer.PasswordCredential)            // Explicit inverse to prevent shadow FK
-                    .HasForeignKey<RetailCustomerCredential>(credential => credential.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
+                // Not unique: a customer can hold several credentials of the same type.
+                b.HasIndex(x => new { x.RetailCustomerId, x.CredentialType });
+                // Credentials, SSO identities and passkeys are deleted together with their customer.
+                b.HasOne(x => x.RetailCustomer).WithMany(c => c.Credentials).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
             });
-
-            modelBuilder.Entity<RetailSsoIdentity>(entity =>
+            modelBuilder.Entity<RetailSsoIdentity>(b =>
             {
-                entity.HasOne(identity => identity.LinkedCustomer)
-                    .WithMany()
-                    .HasForeignKey(identity => identity.LinkedCustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
+                // An external account is unique per brand and provider, so the same provider user can
+                // be linked once in each brand.
+                b.HasIndex(x => new { x.RetailBrandId, x.Provider, x.ProviderUserId }).IsUnique();
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.RetailCustomer).WithMany(c => c.SsoIdentities).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
             });
-
-            modelBuilder.Entity<RetailIapReceipt>(entity =>
+            modelBuilder.Entity<RetailIapReceipt>(b =>
             {
-                // SetNull here is overridden to Restrict by the loop further down, so
-                // LinkedCustomerId is not cleared automatically when the customer is deleted.
-                entity.HasOne(receipt => receipt.LinkedCustomer)
-                    .WithMany()
-                    .HasForeignKey(receipt => receipt.LinkedCustomerId)
-                    .OnDelete(DeleteBehavior.SetNull);
+                // A TransactionId is recorded only once per provider. Saving the same receipt again
+                // fails with a unique-key violation instead of creating a second row.
+                b.HasIndex(x => new { x.Provider, x.TransactionId }).IsUnique();
+                // Not unique, because many receipts may share one OriginalTransactionId. This index
+                // serves lookups of all of them together.
+                b.HasIndex(x => new { x.Provider, x.OriginalTransactionId });
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailPendingClaim>(entity =>
+            modelBuilder.Entity<RetailPendingClaim>(b =>
             {
-                entity.HasOne(claim => claim.ResolvedCustomer)
-                    .WithMany()
-                    .HasForeignKey(claim => claim.ResolvedCustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
+                // IsClaimed has no column. A LINQ query that filters or sorts on it cannot be
+                // translated to SQL, so such queries must use mapped columns instead.
+                b.Ignore(x => x.IsClaimed);
+                b.HasIndex(x => x.ClaimToken).IsUnique();
+                // Only one pending claim can exist per provider subscription; inserting a second one
+                // fails.
+                b.HasIndex(x => new { x.Provider, x.ProviderSubscriptionId }).IsUnique();
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.ReservedSubscription).WithMany().HasForeignKey(x => x.ReservedSubscriptionId).OnDelete(DeleteBehavior.Restrict);
+                // A reserved subscription or a customer referenced by a claim cannot be deleted until
+                // the claim is removed or repointed.
+                b.HasOne(x => x.ClaimedByCustomer).WithMany().HasForeignKey(x => x.ClaimedByCustomerId).OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailPasskeyCredential>(entity =>
+            modelBuilder.Entity<RetailPasskeyCredential>(b =>
             {
-                entity.HasOne(credential => credential.Customer)
-                    .WithMany()
-                    .HasForeignKey(credential => credential.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
+                // CredentialId is unique across all customers and brands, not only per customer.
+                b.HasIndex(x => x.CredentialId).IsUnique();
+                b.HasOne(x => x.RetailCustomer).WithMany(c => c.PasskeyCredentials).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
             });
-
-            modelBuilder.Entity<RetailRefreshToken>(entity =>
-            {
-                entity.HasOne(token => token.Customer)
-                    .WithMany()
-                    .HasForeignKey(token => token.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailSubscription>(entity =>
-            {
-                entity.HasOne(subscription => subscription.Customer)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(subscription => subscription.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(subscription => subscription.Service)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.ServiceId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(subscription => subscription.OperatorOrg)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.OperatorOrgId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(subscription => subscription.EndUserOrg)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.EndUserOrgId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<RetailVoucher>(entity =>
-            {
-                entity.HasOne(voucher => voucher.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(voucher => voucher.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<RetailVoucherUsage>(entity =>
-            {
-                entity.HasOne(usage => usage.Voucher)
-                    .WithMany()
-                    .HasForeignKey(usage => usage.VoucherId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(usage => usage.Customer)
-                    .WithMany()
-                    .HasForeignKey(usage => usage.CustomerId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            // All three SetNull links below become Restrict through the loop further down.
-            // Deleting a customer, lead or voucher that an attempt still points at is rejected
-            // rather than nulling the reference.
-            modelBuilder.Entity<RetailCheckoutAttempt>(entity =>
-            {
-                entity.HasOne(attempt => attempt.Customer)
-                    .WithMany()
-                    .HasForeignKey(attempt => attempt.CustomerId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(attempt => attempt.Lead)
-                    .WithMany()
-                    .HasForeignKey(attempt => attempt.LeadId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(attempt => attempt.Voucher)
-                    .WithMany()
-                    .HasForeignKey(attempt => attempt.VoucherId)
-                    .OnDelete(DeleteBehavior.SetNull);
-            });
-
-            modelBuilder.Entity<RetailWebhookLog>(entity =>
-            {
-                entity.HasOne(log => log.CheckoutAttempt)
-                    .WithMany()
-                    .HasForeignKey(log => log.CheckoutAttemptId)
-                    .OnDelete(DeleteBehavior.SetNull);
-            });
+            // These are registered with conventions only, so keys, relationships and indexes come from
+            // the entity classes themselves.
+            modelBuilder.Entity<RetailRefreshToken>();
+            modelBuilder.Entity<RetailSubscription>();
+            modelBuilder.Entity<RetailVoucher>();
+            modelBuilder.Entity<RetailVoucherUsage>();
+            modelBuilder.Entity<RetailCheckoutAttempt>();
+            modelBuilder.Entity<RetailWebhookLog>();
 
             // PriceBook and CallRateCard share the RateCards table
             modelBuilder.Entity<PriceBook>()
@@ -311,44 +224,268 @@ namespace DataModels.DbContext
 
             // Configure Addons relationships
 
+            // ── Commercial: Addon hierarchy — TPH with addon-type discriminator
             modelBuilder.Entity<Addon>(entity =>
             {
-                // The discriminator strings are stored in each row. Renaming one leaves existing
-                // rows unreadable as their subtype unless the data is migrated too.
-                entity.HasDiscriminator<string>("Discriminator")
-                    .HasValue<Addon>("Addon")
+                // Subtypes share this key and table under TPH; subtype-only properties become nullable
+                // columns in the same table.
+                entity.HasKey(e => e.Id);
+
+                entity.Property(e => e.Sku)
+                    .IsRequired()
+                    .HasMaxLength(100);
+
+                entity.Property(e => e.Name)
+                    .IsRequired()
+                    .HasMaxLength(200);
+
+                entity.Property(e => e.Description)
+                    .HasMaxLength(1000);
+
+                // TPH discriminator
+                entity.HasDiscriminator<string>("AddonType")
+                    .HasValue<SimpleAddon>("SimpleAddon")
                     .HasValue<IpAddon>("IpAddon")
                     .HasValue<HardwareAddon>("HardwareAddon")
                     .HasValue<ManagedRouterAddon>("ManagedRouterAddon");
+
+                // Indexes
+                entity.HasIndex(e => e.Sku);
+
+                // Filtered to live rows (IsDeleted = 0), so queries for deleted addons get no help
+                // from this index.
+                entity.HasIndex(e => e.IsDeleted)
+                    .HasFilter("[IsDeleted] = 0");
+
+                // FK to Organisation (nullable = platform-level addon)
+                entity.HasOne(e => e.Organisation)
+                    .WithMany()
+                    .HasForeignKey(e => e.OrganisationId)
+                    .OnDelete(DeleteBehavior.NoAction);
+
+                // FK to AddonGroup (nullable)
+                entity.HasOne(e => e.AddonGroup)
+                    .WithMany(ag => ag.Addons)
+                    .HasForeignKey(e => e.AddonGroupId)
+                    .OnDelete(DeleteBehavior.SetNull);
             });
 
+            // IpAddon-specific config
             modelBuilder.Entity<IpAddon>(entity =>
             {
-                // These members are not mapped to columns, so values set on them are never saved
-                // or loaded by EF.
-                entity.Ignore(ia => ia.AllIpAddresses);
+                // Under TPH this column exists on every Addon row and is null for non-IP addons.
+                entity.Property(e => e.IpAllocationType)
+                    .HasMaxLength(50);
             });
 
+            // HardwareAddon-specific config
             modelBuilder.Entity<HardwareAddon>(entity =>
             {
-                entity.Ignore(ha => ha.ArchitectureSpecificPartNumbers);
+                // Shared-table columns, so these lengths apply even though only HardwareAddon rows
+                // fill them.
+                entity.Property(e => e.Manufacturer)
+                    .HasMaxLength(100);
+
+                entity.Property(e => e.ModelNumber)
+                    .HasMaxLength(100);
             });
 
-            modelBuilder.Entity<ManagedRouterAddon>();
+            // ManagedRouterAddon-specific config
+            modelBuilder.Entity<ManagedRouterAddon>(entity =>
+            {
+                // Null on every Addon row that is not a ManagedRouterAddon.
+                entity.Property(e => e.DefaultFirmwareVersion)
+                    .HasMaxLength(50);
+            });
 
-            modelBuilder.Entity<AddonAvailability>();
+            // AddonAvailability — unique constraint on (AddonId, ServiceProductTypeId)
+            modelBuilder.Entity<AddonAvailability>(entity =>
+            {
+                // Cascade from both sides: deleting an Addon or a ServiceProductType removes its
+                // availability rows.
+                entity.HasKey(e => e.Id);
 
-            modelBuilder.Entity<AddonGroup>();
+                entity.HasOne(aa => aa.Addon)
+                    .WithMany(a => a.AddonAvailabilities)
+                    .HasForeignKey(aa => aa.AddonId)
+                    .OnDelete(DeleteBehavior.Cascade);
 
-            modelBuilder.Entity<AddonGroupAvailability>();
+                entity.HasOne(aa => aa.ServiceProductType)
+                    .WithMany(spt => spt.AddonAvailabilities)
+                    .HasForeignKey(aa => aa.ServiceProductTypeId)
+                    .OnDelete(DeleteBehavior.Cascade);
 
-            modelBuilder.Entity<ServiceAddon>();
+                // One availability row per addon and product type; inserting a duplicate pair fails.
+                entity.HasIndex(aa => new { aa.AddonId, aa.ServiceProductTypeId })
+                    .IsUnique();
+            });
 
-            modelBuilder.Entity<IpAddressServiceAddon>();
+            // AddonGroup
+            modelBuilder.Entity<AddonGroup>(entity =>
+            {
+                // NoSelectionLabel is required, so every group carries a label for the "none chosen"
+                // option.
+                entity.HasKey(e => e.Id);
 
-            modelBuilder.Entity<HardwareServiceAddon>();
+                entity.Property(e => e.Name)
+                    .IsRequired()
+                    .HasMaxLength(200);
 
-            modelBuilder.Entity<ManagedRouterServiceAddon>();
+                entity.Property(e => e.Description)
+                    .HasMaxLength(1000);
+
+                entity.Property(e => e.NoSelectionLabel)
+                    .IsRequired()
+                    .HasMaxLength(200);
+            });
+
+            // AddonGroupAvailability
+            modelBuilder.Entity<AddonGroupAvailability>(entity =>
+            {
+                // Unlike AddonAvailability, the pair index below is not unique, so one group can have
+                // several rows for the same product type, e.g. differing by OrderTypesJson.
+                entity.HasKey(e => e.Id);
+
+                entity.HasOne(aga => aga.AddonGroup)
+                    .WithMany(ag => ag.GroupAvailabilities)
+                    .HasForeignKey(aga => aga.AddonGroupId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                entity.HasOne(aga => aga.ServiceProductType)
+                    .WithMany()
+                    .HasForeignKey(aga => aga.ServiceProductTypeId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Stored as a string capped at 500 chars; the JSON is not validated by the database.
+                entity.Property(e => e.OrderTypesJson)
+                    .HasMaxLength(500);
+
+                // Non-unique, so it speeds lookups but does not prevent duplicate pairs.
+                entity.HasIndex(e => new { e.AddonGroupId, e.ServiceProductTypeId });
+            });
+
+            // ── Platform: ServiceAddon hierarchy (TPH) + indexes ──────────────────────
+            modelBuilder.Entity<ServiceAddon>(entity =>
+            {
+                // Snapshots are taken from the addon at attach time, so later price changes on Addon
+                // do not alter them.
+                entity.HasKey(e => e.Id);
+
+                // decimal(18,2) rounds to two places on save, e.g. 9.999 is stored as 10.00.
+                entity.Property(e => e.RecurringChargeSnapshot)
+                    .HasColumnType("decimal(18,2)");
+
+                entity.Property(e => e.SetupFeeSnapshot)
+                    .HasColumnType("decimal(18,2)");
+
+                // nvarchar(max) has no length limit but cannot be a key column in a normal index.
+                entity.Property(e => e.MetadataJson)
+                    .HasColumnType("nvarchar(max)");
+
+                // TPH discriminator
+                entity.HasDiscriminator<string>("ServiceAddonType")
+                    .HasValue<SimpleServiceAddon>("SimpleServiceAddon")
+                    .HasValue<IpAddressServiceAddon>("IpAddressServiceAddon")
+                    .HasValue<HardwareServiceAddon>("HardwareServiceAddon")
+                    .HasValue<ManagedRouterServiceAddon>("ManagedRouterServiceAddon");
+
+                // FK to Service
+                entity.HasOne(sa => sa.Service)
+                    .WithMany(s => s.ServiceAddons)
+                    .HasForeignKey(sa => sa.ServiceId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // FK to Addon
+                entity.HasOne(sa => sa.Addon)
+                    .WithMany()
+                    .HasForeignKey(sa => sa.AddonId)
+                    .OnDelete(DeleteBehavior.NoAction);
+
+                // Unique filtered index — a Service can only have one active instance of each Addon
+                entity.HasIndex(sa => new { sa.ServiceId, sa.AddonId })
+                    .IsUnique()
+                    .HasFilter("[IsActive] = 1");
+            });
+
+            // IpAddressServiceAddon-specific config and filtered index
+            modelBuilder.Entity<IpAddressServiceAddon>(entity =>
+            {
+                // 45 chars fits the longest IPv6 text form, e.g. an IPv4-mapped address with full
+                // groups.
+                entity.Property(e => e.IpAddress)
+                    .HasMaxLength(45);
+
+                entity.Property(e => e.SubnetMask)
+                    .HasMaxLength(20);
+
+                // Same 45-char width as IpAddress so either address family fits.
+                entity.Property(e => e.Gateway)
+                    .HasMaxLength(45);
+
+                entity.Property(e => e.DnsServers)
+                    .HasMaxLength(200);
+
+                entity.Property(e => e.IpType)
+                    .HasMaxLength(50);
+
+                // Secondary lookup index on IpAddress
+                entity.HasIndex(sa => sa.IpAddress)
+                    .HasFilter("[IpAddress] IS NOT NULL");
+            });
+
+            // HardwareServiceAddon-specific indexes
+            modelBuilder.Entity<HardwareServiceAddon>(entity =>
+            {
+                entity.Property(e => e.SerialNumber)
+                    .HasMaxLength(100);
+
+                // 17 chars is six hex pairs with five separators, e.g. "AA:BB:CC:DD:EE:FF";
+                // unseparated or longer forms must fit that width.
+                entity.Property(e => e.MacAddress)
+                    .HasMaxLength(17);
+
+                entity.Property(e => e.FirmwareVersion)
+                    .HasMaxLength(50);
+
+                entity.Property(e => e.PhysicalLocation)
+                    .HasMaxLength(200);
+
+                entity.Property(e => e.DeviceStatus)
+                    .HasMaxLength(50);
+
+                // Secondary lookup index on SerialNumber
+                entity.HasIndex(sa => sa.SerialNumber)
+                    .HasFilter("[SerialNumber] IS NOT NULL");
+
+                // Secondary lookup index on MacAddress
+                entity.HasIndex(sa => sa.MacAddress)
+                    .HasFilter("[MacAddress] IS NOT NULL");
+            });
+
+            // ManagedRouterServiceAddon-specific config
+            modelBuilder.Entity<ManagedRouterServiceAddon>(entity =>
+            {
+                entity.Property(e => e.AcsUrl)
+                    .HasMaxLength(500);
+
+                entity.Property(e => e.AcsUsername)
+                    .HasMaxLength(100);
+
+                // Stores the hash only; the 500 limit leaves room for encoded hash formats with salt
+                // and parameters.
+                entity.Property(e => e.AcsPasswordHash)
+                    .HasMaxLength(500);
+
+                entity.Property(e => e.ConfigurationJson)
+                    .HasColumnType("nvarchar(max)");
+
+                entity.Property(e => e.LanSubnet)
+                    .HasMaxLength(50);
+
+                // 45 chars, matching the IPv6-capable width used for IpAddress.
+                entity.Property(e => e.WanIpAddress)
+                    .HasMaxLength(45);
+            });
 
             modelBuilder.Entity<PriceBookEntry>();
 
@@ -1344,51 +1481,6 @@ namespace DataModels.DbContext
                 .HasDatabaseName("IX_ServiceProductCarrierMappings_ProductId_CarrierProductId");
 
             // Ticketing & Support Configuration
-            modelBuilder.Entity<Ticket>(entity =>
-            {
-                entity.HasOne(t => t.Organisation)
-                    .WithMany(o => o.Tickets)
-                    .HasForeignKey(t => t.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(t => t.AssignedAgentOrganisation)
-                    .WithMany()
-                    .HasForeignKey(t => t.AssignedAgentOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(t => t.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(t => t.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(t => t.AssignedAgentUser)
-                    .WithMany()
-                    .HasForeignKey(t => t.AssignedAgentUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<TicketMessage>(entity =>
-            {
-                // This and the other relationships after the Restrict loop keep their declared
-                // behaviour. Deleting a Ticket removes its TicketMessages, and deleting a message
-                // removes its attachments.
-                entity.HasOne(tm => tm.Ticket)
-                    .WithMany(t => t.TicketMessages)
-                    .HasForeignKey(tm => tm.TicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(tm => tm.Message)
-                    .WithMany()
-                    .HasForeignKey(tm => tm.MessageId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // Deleting the creating user also removes that user's ticket messages.
-                entity.HasOne(tm => tm.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(tm => tm.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
             modelBuilder.Entity<TicketAttachment>(entity =>
             {
                 entity.HasOne(ta => ta.TicketMessage)
@@ -1397,270 +1489,22 @@ namespace DataModels.DbContext
                     .OnDelete(DeleteBehavior.Cascade);
             });
 
-            modelBuilder.Entity<TicketLinkedEntity>(entity =>
+            modelBuilder.Entity<TicketLinkedEntity>(b =>
             {
-                entity.HasOne(tle => tle.Ticket)
-                    .WithMany(t => t.LinkedEntities)
-                    .HasForeignKey(tle => tle.TicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(tle => tle.LinkedOrganisation)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(tle => tle.LinkedUser)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(tle => tle.LinkedProduct)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedProductId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(tle => tle.LinkedLine)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedLineId)
-                    .OnDelete(DeleteBehavior.Restrict);
+                b.HasIndex(x => x.TicketId);
+                b.HasIndex(x => new { x.EntityType, x.EntityId });
+                b.HasOne(x => x.Ticket).WithMany(t => t.LinkedEntities).HasForeignKey(x => x.TicketId).OnDelete(DeleteBehavior.Restrict);
             });
 
-            modelBuilder.Entity<UpstreamTicket>(entity =>
-            {
-                entity.HasOne(ot => ot.TargetOrganisation)
-                    .WithMany(o => o.UpstreamTickets)
-                    .HasForeignKey(ot => ot.TargetOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
+            // Canned responses and tagged ticket users.
+            ConfigureSupportDeskEntities(modelBuilder);
 
-                entity.HasOne(ot => ot.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(ot => ot.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(ot => ot.UpdatedByUser)
-                    .WithMany()
-                    .HasForeignKey(ot => ot.UpdatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<UpstreamTicketMessage>(entity =>
-            {
-                // Messages are removed with their upstream ticket, and also when the user who
-                // wrote them is deleted.
-                entity.HasOne(otm => otm.UpstreamTicket)
-                    .WithMany(ot => ot.UpstreamTicketMessages)
-                    .HasForeignKey(otm => otm.UpstreamTicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(otm => otm.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(otm => otm.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<TicketNotificationRecipient>(entity =>
-            {
-                entity.HasOne(tnr => tnr.Ticket)
-                    .WithMany(t => t.NotificationRecipients)
-                    .HasForeignKey(tnr => tnr.TicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(tnr => tnr.UpstreamTicket)
-                    .WithMany(ut => ut.NotificationRecipients)
-                    .HasForeignKey(tnr => tnr.UpstreamTicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // NoAction leaves enforcement to the database at statement time, without a cascade
-                // path from Organisation. This keeps it apart from the cascades coming through
-                // Ticket and UpstreamTicket.
-                entity.HasOne(tnr => tnr.Organisation)
-                    .WithMany()
-                    .HasForeignKey(tnr => tnr.OrganisationId)
-                    .OnDelete(DeleteBehavior.NoAction);
-
-                entity.HasOne(tnr => tnr.User)
-                    .WithMany()
-                    .HasForeignKey(tnr => tnr.UserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // This constraint allows rows with no ticket, such as upstream-ticket recipients,
-                // to omit OrganisationId. Any row with a TicketId must carry an OrganisationId.
-                entity.ToTable(tb => tb.HasCheckConstraint(
-                    "CK_TicketNotificationRecipients_TicketRequiresOrganisation",
-                    "[TicketId] IS NULL OR [OrganisationId] IS NOT NULL"));
-            });
-
-            modelBuilder.Entity<TicketingIntegration>(entity =>
-            {
-                entity.HasOne(ti => ti.LocalTargetOrganisation)
-                    .WithMany()
-                    .HasForeignKey(ti => ti.LocalTargetOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<CannedResponse>(entity =>
-            {
-                entity.HasOne(cr => cr.Organisation)
-                    .WithMany(o => o.CannedResponses)
-                    .HasForeignKey(cr => cr.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                // Deleting the creating user removes that user's canned responses.
-                entity.HasOne(cr => cr.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(cr => cr.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<TicketTaggedUser>(entity =>
-            {
-                // Tag rows are removed when the message, the tagged user or the tagging user is
-                // deleted.
-                entity.HasOne(ttu => ttu.Message)
-                    .WithMany()
-                    .HasForeignKey(ttu => ttu.MessageId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(ttu => ttu.TaggedUser)
-                    .WithMany()
-                    .HasForeignKey(ttu => ttu.TaggedUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(ttu => ttu.TaggedByUser)
-                    .WithMany()
-                    .HasForeignKey(ttu => ttu.TaggedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<Resource>(entity =>
-            {
-                entity.HasOne(r => r.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(r => r.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(r => r.Organisation)
-                    .WithMany()
-                    .HasForeignKey(r => r.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<ResourcePropagation>(entity =>
-            {
-                // Propagations are removed with their resource. NoAction on Organisation leaves
-                // the check to the database when an organisation is deleted.
-                entity.HasOne(p => p.Resource)
-                    .WithMany(r => r.Propagations)
-                    .HasForeignKey(p => p.ResourceId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(p => p.Organisation)
-                    .WithMany()
-                    .HasForeignKey(p => p.OrganisationId)
-                    .OnDelete(DeleteBehavior.NoAction);
-            });
-
-            modelBuilder.Entity<CarrierRateSheet>(entity =>
-            {
-                entity.HasOne(rs => rs.Carrier)
-                    .WithMany()
-                    .HasForeignKey(rs => rs.CarrierId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            // Deleting a rate sheet removes its entries. It is blocked while a call bundle still
-            // uses the sheet.
-            modelBuilder.Entity<CarrierRateEntry>(entity =>
-            {
-                entity.HasOne(re => re.RateSheet)
-                    .WithMany(rs => rs.Entries)
-                    .HasForeignKey(re => re.RateSheetId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<CallBundle>(entity =>
-            {
-                entity.HasOne(b => b.Organisation)
-                    .WithMany()
-                    .HasForeignKey(b => b.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(b => b.RateSheet)
-                    .WithMany()
-                    .HasForeignKey(b => b.RateSheetId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<CallBundleAllowance>(entity =>
-            {
-                // Allowances are removed with their bundle.
-                entity.HasOne(a => a.Bundle)
-                    .WithMany(b => b.Allowances)
-                    .HasForeignKey(a => a.BundleId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<LineUsagePeriod>(entity =>
-            {
-                entity.HasOne(p => p.Organisation)
-                    .WithMany()
-                    .HasForeignKey(p => p.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            // Allowances are removed with their usage period. Each optional reference is cleared
-            // when its target is deleted.
-            modelBuilder.Entity<LineUsageAllowance>(entity =>
-            {
-                entity.HasOne(a => a.UsagePeriod)
-                    .WithMany(p => p.Allowances)
-                    .HasForeignKey(a => a.UsagePeriodId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // SetNull requires these key properties to be nullable. Deleting the referenced
-                // row clears the link but keeps the allowance.
-                entity.HasOne(a => a.ServiceProductType)
-                    .WithMany()
-                    .HasForeignKey(a => a.ServiceProductTypeId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(a => a.CallBundle)
-                    .WithMany()
-                    .HasForeignKey(a => a.CallBundleId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(a => a.VrfService)
-                    .WithMany()
-                    .HasForeignKey(a => a.VrfServiceId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(a => a.CallDestination)
-                    .WithMany()
-                    .HasForeignKey(a => a.CallDestinationId)
-                    .OnDelete(DeleteBehavior.SetNull);
-            });
-
-            modelBuilder.Entity<DestinationGroup>(entity =>
-            {
-                entity.HasOne(g => g.Organisation)
-                    .WithMany()
-                    .HasForeignKey(g => g.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<DestinationGroupMapping>(entity =>
-            {
-                entity.HasOne(m => m.Group)
-                    .WithMany(g => g.Mappings)
-                    .HasForeignKey(m => m.GroupId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // A mapping row is removed when either its group or its prefix is deleted.
-                entity.HasOne(m => m.DestinationPrefix)
-                    .WithMany(p => p.DestinationGroupMappings)
-                    .HasForeignKey(m => m.DestinationPrefixId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
+            ConfigureResourceSystem(modelBuilder);
+            ConfigureCarrierRateSheet(modelBuilder);
+            ConfigureCarrierRateEntry(modelBuilder);
+            ConfigureCallBundleEntities(modelBuilder);
+            ConfigureDestinationGroupEntities(modelBuilder);
+            ConfigureDestinationGroupMappingEntities(modelBuilder);
 
 
             // AreaCodes
@@ -2651,16 +2495,6 @@ namespace DataModels.DbContext
                     .HasDatabaseName("IX_AcsDevice_MacAddress");
             });
 
-            modelBuilder.Entity<CpeRouter>(entity =>
-            {
-                entity.HasIndex(e => e.WanIpAddress)
-                      .HasDatabaseName("IX_CpeRouter_WanIp");
-                entity.HasIndex(e => e.PublicIpAddress)
-                      .HasDatabaseName("IX_CpeRouter_PublicIp");
-                entity.HasIndex(e => e.PrefixV6)
-                      .HasDatabaseName("IX_CpeRouter_PrefixV6");
-            });
-
             // ACS - AcsConfigTemplate
             modelBuilder.Entity<AcsConfigTemplate>(entity =>
             {
@@ -2691,14 +2525,8 @@ namespace DataModels.DbContext
                     .OnDelete(DeleteBehavior.Cascade);
             });
 
-            // ACS - AcsVoicePort relationships
-            modelBuilder.Entity<AcsVoicePort>(entity =>
-            {
-                entity.HasOne(e => e.AcsDevice)
-                    .WithMany()
-                    .HasForeignKey(e => e.AcsDeviceId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
+            // ACS - AcsVoicePort: conventions only.
+            modelBuilder.Entity<AcsVoicePort>();
 
             // ACS - AcsFirmware
             modelBuilder.Entity<AcsFirmware>(entity =>

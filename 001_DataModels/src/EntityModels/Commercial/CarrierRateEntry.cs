@@ -12,8 +12,7 @@ namespace DataModels.EntityModels.Commercial;
 public class CarrierRateEntry
 {
     public Guid Id { get; set; }
-    public string RateSheet { get; set; } = string.Empty;
-    public string Sheet { get; set; } = string.Empty;
+    public virtual CarrierRateSheet? Sheet { get; set; }
     public Guid SheetId { get; set; }
     public string Prefix { get; set; } = string.Empty;
 }

@@ -13,6 +13,6 @@ public class DestinationGroup
 {
     public Guid Id { get; set; }
     public virtual Organisation? Organisation { get; set; }
-    public string Mappings { get; set; } = string.Empty;
-    public Guid OrganisationId { get; set; }
+    public virtual ICollection<DestinationGroupMapping> Mappings { get; set; } = new List<DestinationGroupMapping>();
+    public Guid? OrganisationId { get; set; }
 }

@@ -13,5 +13,5 @@ public class PriceBookEntry
 {
     public Guid Id { get; set; }
     public virtual ServiceProductType? ServiceProductType { get; set; }
-    public Guid ServiceProductTypeId { get; set; }
+    public Guid? ServiceProductTypeId { get; set; }
 }

@@ -12,6 +12,7 @@ namespace DataModels.EntityModels.Platform;
 public class MobileDevice
 {
     public Guid Id { get; set; }
-    public string DeviceLines { get; set; } = string.Empty;
-    public string User { get; set; } = string.Empty;
+    public virtual ICollection<MobileDeviceLine> DeviceLines { get; set; } = new List<MobileDeviceLine>();
+    public virtual ApplicationUser? User { get; set; }
+    public string UserId { get; set; } = string.Empty;
 }

@@ -12,5 +12,6 @@ namespace DataModels.EntityModels.Platform;
 public class PasskeyCredential
 {
     public Guid Id { get; set; }
-    public string User { get; set; } = string.Empty;
+    public virtual ApplicationUser? User { get; set; }
+    public string UserId { get; set; } = string.Empty;
 }

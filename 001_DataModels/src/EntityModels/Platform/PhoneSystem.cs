@@ -15,8 +15,10 @@ public class PhoneSystem
     public virtual TrunkGroup? TrunkGroup { get; set; }
     public virtual ICollection<DestinationBarringRule> DestinationBarringRules { get; set; } = new List<DestinationBarringRule>();
     public virtual Domain? Domain { get; set; }
-    public string AudioLibrary { get; set; } = string.Empty;
+    public virtual ICollection<AudioLibraryItem> AudioLibrary { get; set; } = new List<AudioLibraryItem>();
     public virtual ICollection<AudioPlayoutItem> AudioPlayoutItems { get; set; } = new List<AudioPlayoutItem>();
     public Guid DomainId { get; set; }
     public Guid TrunkGroupId { get; set; }
+    public virtual PstnNumberAllocation? DefaultOutboundPresentationNumber { get; set; }
+    public Guid DefaultOutboundPresentationNumberId { get; set; }
 }

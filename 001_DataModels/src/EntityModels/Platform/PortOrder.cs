@@ -12,7 +12,7 @@ namespace DataModels.EntityModels.Platform;
 public class PortOrder
 {
     public Guid Id { get; set; }
-    public string RequestedByOrganisation { get; set; } = string.Empty;
+    public virtual Organisation? RequestedByOrganisation { get; set; }
     public virtual Carrier? Carrier { get; set; }
     public virtual CarrierApiIntegration? CarrierApiIntegration { get; set; }
     public Guid RequestedByOrganisationId { get; set; }

@@ -14,14 +14,14 @@ public class PstnNumberAllocation
     public Guid Id { get; set; }
     public Guid? AllocatedToId { get; set; }
     public virtual Organisation? AllocatedTo { get; set; }
-    public string AllocatedBy { get; set; } = string.Empty;
-    public string ExtensionsUsingAsDDI { get; set; } = string.Empty;
-    public int ExtensionsUsingAsOutboundNumber { get; set; }
-    public string PhoneSystemsUsingAsDefaultOutbound { get; set; } = string.Empty;
-    public string SingleLinesUsingAsDDI { get; set; } = string.Empty;
-    public int SingleLinesUsingAsOutboundNumber { get; set; }
+    public virtual Organisation? AllocatedBy { get; set; }
+    public virtual ICollection<Extension> ExtensionsUsingAsDDI { get; set; } = new List<Extension>();
+    public virtual ICollection<Extension> ExtensionsUsingAsOutboundNumber { get; set; } = new List<Extension>();
+    public virtual ICollection<PhoneSystem> PhoneSystemsUsingAsDefaultOutbound { get; set; } = new List<PhoneSystem>();
+    public virtual ICollection<SingleLine> SingleLinesUsingAsDDI { get; set; } = new List<SingleLine>();
+    public virtual ICollection<SingleLine> SingleLinesUsingAsOutboundNumber { get; set; } = new List<SingleLine>();
     public virtual ICollection<EntryPointBlock> EntryPointBlocks { get; set; } = new List<EntryPointBlock>();
-    public string InboundRoutingBlock { get; set; } = string.Empty;
+    public virtual SystemRoutingBlock? InboundRoutingBlock { get; set; }
     public Guid AllocatedById { get; set; }
     public Guid InboundRoutingBlockId { get; set; }
 }

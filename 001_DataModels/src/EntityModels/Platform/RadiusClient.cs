@@ -12,6 +12,6 @@ namespace DataModels.EntityModels.Platform;
 public class RadiusClient
 {
     public Guid Id { get; set; }
-    public string ResponseProfile { get; set; } = string.Empty;
-    public Guid ResponseProfileId { get; set; }
+    public virtual RadiusResponseProfile? ResponseProfile { get; set; }
+    public Guid? ResponseProfileId { get; set; }
 }

@@ -11,6 +11,6 @@ namespace DataModels.EntityModels.Platform;
 
 public class RadiusServerRole : ServerRole
 {
-    public string ResponseProfile { get; set; } = string.Empty;
-    public Guid ResponseProfileId { get; set; }
+    public virtual RadiusResponseProfile? ResponseProfile { get; set; }
+    public Guid? ResponseProfileId { get; set; }
 }

@@ -12,7 +12,7 @@ namespace DataModels.EntityModels.Platform;
 public class Recording
 {
     public Guid Id { get; set; }
-    public Guid PhoneSystemId { get; set; }
+    public Guid? PhoneSystemId { get; set; }
     public DateTime RecordedAtUtc { get; set; }
     public Guid CallId { get; set; }
     public Guid VoicemailItemId { get; set; }

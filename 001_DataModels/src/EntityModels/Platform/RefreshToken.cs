@@ -12,6 +12,6 @@ namespace DataModels.EntityModels.Platform;
 public class RefreshToken
 {
     public Guid Id { get; set; }
-    public string User { get; set; } = string.Empty;
-    public Guid UserId { get; set; }
+    public virtual ApplicationUser? User { get; set; }
+    public string? UserId { get; set; }
 }

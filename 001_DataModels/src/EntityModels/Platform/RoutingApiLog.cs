@@ -14,7 +14,7 @@ public class RoutingApiLog
     public Guid Id { get; set; }
     public DateTime TimestampUtc { get; set; }
     public Guid ServerId { get; set; }
-    public Guid PhoneSystemId { get; set; }
+    public Guid? PhoneSystemId { get; set; }
     public string DateOnly { get; set; } = string.Empty;
     public string HourOfDay { get; set; } = string.Empty;
 }

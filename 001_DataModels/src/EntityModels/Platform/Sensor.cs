@@ -15,13 +15,13 @@ public class Sensor
     public virtual Organisation? Organisation { get; set; }
     public virtual Site? Site { get; set; }
     public virtual Appliance? Appliance { get; set; }
-    public string LastHeardByDevice { get; set; } = string.Empty;
+    public virtual SupervisorDevice? LastHeardByDevice { get; set; }
     public string HardwareIdentifier { get; set; } = string.Empty;
-    public Guid SiteId { get; set; }
+    public Guid? SiteId { get; set; }
     public virtual SensorType? SensorType { get; set; }
     public string DiscoveryState { get; set; } = string.Empty;
     public bool IsDeleted { get; set; }
-    public Guid OrganisationId { get; set; }
+    public Guid? OrganisationId { get; set; }
     public Guid ApplianceId { get; set; }
     public Guid LastHeardByDeviceId { get; set; }
 }

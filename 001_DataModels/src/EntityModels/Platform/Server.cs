@@ -14,4 +14,5 @@ public class Server
     public Guid Id { get; set; }
     public virtual Datacentre? Datacentre { get; set; }
     public Guid DatacentreId { get; set; }
+    public virtual ICollection<ServerRole> Roles { get; set; } = new List<ServerRole>();
 }

@@ -27,6 +27,8 @@ public abstract class Service
     /// <summary>
     /// Whether the first month is charged pro rata.
     /// </summary>
+    public virtual ICollection<ServiceAddon> ServiceAddons { get; set; } = new List<ServiceAddon>();
+
     public virtual bool ProRateFirstMonth => true;
 
     public virtual string GetBillingDescription() => Reference;

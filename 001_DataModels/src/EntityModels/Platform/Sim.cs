@@ -18,7 +18,7 @@ public class Sim
     public string IMSI { get; set; } = string.Empty;
     public Guid MobileCarrierId { get; set; }
     public string Status { get; set; } = string.Empty;
-    public string Allocations { get; set; } = string.Empty;
+    public virtual ICollection<SimAllocation> Allocations { get; set; } = new List<SimAllocation>();
     public virtual ICollection<IpAllocation> IpAllocations { get; set; } = new List<IpAllocation>();
     public Guid SimSolutionId { get; set; }
 }

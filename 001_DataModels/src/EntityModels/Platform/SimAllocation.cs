@@ -13,11 +13,11 @@ public class SimAllocation
 {
     public Guid Id { get; set; }
     public virtual Sim? Sim { get; set; }
-    public string AllocatedTo { get; set; } = string.Empty;
-    public string AllocatedBy { get; set; } = string.Empty;
-    public string HardwareProductType { get; set; } = string.Empty;
-    public string DataProductType { get; set; } = string.Empty;
-    public Guid SimId { get; set; }
+    public virtual Organisation? AllocatedTo { get; set; }
+    public virtual Organisation? AllocatedBy { get; set; }
+    public virtual ServiceProductType? HardwareProductType { get; set; }
+    public virtual ServiceProductType? DataProductType { get; set; }
+    public Guid? SimId { get; set; }
     public Guid AllocatedToId { get; set; }
     public Guid DataProductTypeId { get; set; }
     public string PrimaryAllocation { get; set; } = string.Empty;

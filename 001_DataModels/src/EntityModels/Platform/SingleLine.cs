@@ -9,14 +9,19 @@ using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
-public class SingleLine : Service
+public class SingleLine : CallingPoint
 {
     public virtual TrunkGroup? TrunkGroup { get; set; }
     public virtual Voicemail? Voicemail { get; set; }
     public virtual Domain? Domain { get; set; }
-    public string ClosedHoursAnnouncement { get; set; } = string.Empty;
-    public string AudioLibrary { get; set; } = string.Empty;
+    public virtual AudioPlayoutItem? ClosedHoursAnnouncement { get; set; }
+    public virtual ICollection<AudioPlayoutItem> AudioLibrary { get; set; } = new List<AudioPlayoutItem>();
     public Guid DomainId { get; set; }
-    public Guid ClosedHoursAnnouncementId { get; set; }
+    public Guid? ClosedHoursAnnouncementId { get; set; }
     public Guid TrunkGroupId { get; set; }
+    public Guid? VoicemailId { get; set; }
+    public virtual PstnNumberAllocation? DDI { get; set; }
+    public virtual PstnNumberAllocation? OutboundPresentationNumber { get; set; }
+    public Guid DDIId { get; set; }
+    public Guid OutboundPresentationNumberId { get; set; }
 }

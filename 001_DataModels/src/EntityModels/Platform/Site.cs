@@ -18,8 +18,8 @@ public class Site
     public virtual ICollection<Appliance> Appliances { get; set; } = new List<Appliance>();
     public string Latitude { get; set; } = string.Empty;
     public string Longitude { get; set; } = string.Empty;
-    public string InstallerOverlays { get; set; } = string.Empty;
+    public virtual ICollection<InstallerSiteOverlay> InstallerOverlays { get; set; } = new List<InstallerSiteOverlay>();
     public virtual ICollection<SupervisorDevice> SupervisorDevices { get; set; } = new List<SupervisorDevice>();
     public virtual ICollection<Sensor> Sensors { get; set; } = new List<Sensor>();
-    public string Memberships { get; set; } = string.Empty;
+    public virtual ICollection<SiteMembership> Memberships { get; set; } = new List<SiteMembership>();
 }

@@ -13,7 +13,7 @@ public class SiteMembership
 {
     public Guid Id { get; set; }
     public virtual Site? Site { get; set; }
-    public string User { get; set; } = string.Empty;
-    public Guid SiteId { get; set; }
-    public Guid UserId { get; set; }
+    public virtual ApplicationUser? User { get; set; }
+    public Guid? SiteId { get; set; }
+    public string? UserId { get; set; }
 }

@@ -13,9 +13,9 @@ public class SupervisorAlert
 {
     public Guid Id { get; set; }
     public virtual SupervisorDevice? SupervisorDevice { get; set; }
-    public string AcknowledgedByUser { get; set; } = string.Empty;
+    public virtual ApplicationUser? AcknowledgedByUser { get; set; }
     public Guid SupervisorDeviceId { get; set; }
     public DateTime CreatedAtUtc { get; set; }
     public bool IsActive { get; set; }
-    public Guid AcknowledgedByUserId { get; set; }
+    public string? AcknowledgedByUserId { get; set; }
 }

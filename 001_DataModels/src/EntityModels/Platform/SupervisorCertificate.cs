@@ -14,4 +14,5 @@ public class SupervisorCertificate
     public Guid Id { get; set; }
     public string Thumbprint { get; set; } = string.Empty;
     public string NotAfter { get; set; } = string.Empty;
+    public virtual SupervisorDevice? SupervisorDevice { get; set; }
 }

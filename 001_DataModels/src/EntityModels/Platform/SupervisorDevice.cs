@@ -13,25 +13,26 @@ public class SupervisorDevice
 {
     public Guid Id { get; set; }
     public virtual Site? Site { get; set; }
-    public string InstallerOrg { get; set; } = string.Empty;
-    public string ArcOrg { get; set; } = string.Empty;
-    public string CommissionedByUser { get; set; } = string.Empty;
-    public Guid InstallerOrgId { get; set; }
-    public Guid ArcOrgId { get; set; }
-    public string Certificate { get; set; } = string.Empty;
-    public string PrimarySim { get; set; } = string.Empty;
-    public string SecondarySim { get; set; } = string.Empty;
+    public virtual Organisation? InstallerOrg { get; set; }
+    public virtual Organisation? ArcOrg { get; set; }
+    public virtual ApplicationUser? CommissionedByUser { get; set; }
+    public Guid? InstallerOrgId { get; set; }
+    public Guid? ArcOrgId { get; set; }
+    public virtual SupervisorCertificate? Certificate { get; set; }
+    public virtual Sim? PrimarySim { get; set; }
+    public virtual Sim? SecondarySim { get; set; }
     public int SerialNumber { get; set; }
-    public Guid SiteId { get; set; }
+    public Guid? SiteId { get; set; }
     public string Status { get; set; } = string.Empty;
     public string ProvisioningState { get; set; } = string.Empty;
-    public string UserAssignments { get; set; } = string.Empty;
+    public virtual ICollection<DeviceUserAssignment> UserAssignments { get; set; } = new List<DeviceUserAssignment>();
     public virtual SignallingProfile? SignallingProfile { get; set; }
-    public string PathStates { get; set; } = string.Empty;
-    public Guid CommissionedByUserId { get; set; }
+    public virtual ICollection<SupervisorPathState> PathStates { get; set; } = new List<SupervisorPathState>();
+    public string? CommissionedByUserId { get; set; }
     public Guid PrimarySimId { get; set; }
     public Guid SecondarySimId { get; set; }
-    public string Alerts { get; set; } = string.Empty;
+    public virtual ICollection<SupervisorAlert> Alerts { get; set; } = new List<SupervisorAlert>();
     public Guid SignallingProfileId { get; set; }
-    public string Paths { get; set; } = string.Empty;
+    public virtual ICollection<SupervisorDevicePath> Paths { get; set; } = new List<SupervisorDevicePath>();
+    public Guid CertificateId { get; set; }
 }

@@ -13,11 +13,11 @@ public class TrunkGroup
 {
     public Guid Id { get; set; }
     public virtual Organisation? Organisation { get; set; }
-    public Guid OrganisationId { get; set; }
-    public string OrganisationsUsingAsDefault { get; set; } = string.Empty;
-    public string CustomerTrunks { get; set; } = string.Empty;
-    public string Members { get; set; } = string.Empty;
-    public string PermittedOrganisations { get; set; } = string.Empty;
+    public Guid? OrganisationId { get; set; }
+    public virtual ICollection<Organisation> OrganisationsUsingAsDefault { get; set; } = new List<Organisation>();
+    public virtual ICollection<CustomerSipTrunk> CustomerTrunks { get; set; } = new List<CustomerSipTrunk>();
+    public virtual ICollection<TrunkGroupMember> Members { get; set; } = new List<TrunkGroupMember>();
+    public virtual ICollection<OrganisationPermittedTrunkGroup> PermittedOrganisations { get; set; } = new List<OrganisationPermittedTrunkGroup>();
     public virtual ICollection<PhoneSystem> PhoneSystems { get; set; } = new List<PhoneSystem>();
     public virtual ICollection<SingleLine> SingleLines { get; set; } = new List<SingleLine>();
 }

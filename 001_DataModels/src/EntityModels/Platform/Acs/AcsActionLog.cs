@@ -13,7 +13,7 @@ public class AcsActionLog
 {
     public Guid Id { get; set; }
     public virtual AcsDevice? AcsDevice { get; set; }
-    public string Firmware { get; set; } = string.Empty;
+    public virtual AcsFirmware? Firmware { get; set; }
     public Guid AcsDeviceId { get; set; }
-    public Guid FirmwareId { get; set; }
+    public Guid? FirmwareId { get; set; }
 }

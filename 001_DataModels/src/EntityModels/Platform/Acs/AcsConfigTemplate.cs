@@ -12,6 +12,7 @@ namespace DataModels.EntityModels.Platform.Acs;
 public class AcsConfigTemplate
 {
     public Guid Id { get; set; }
-    public string Profile { get; set; } = string.Empty;
+    public virtual AcsDeviceProfile? Profile { get; set; }
     public Guid ProfileId { get; set; }
+    public virtual ICollection<AcsConfigTemplateEntry> Entries { get; set; } = new List<AcsConfigTemplateEntry>();
 }

@@ -12,7 +12,8 @@ namespace DataModels.EntityModels.Platform.Acs;
 public class AcsConfigTemplateEntry
 {
     public Guid Id { get; set; }
-    public string ConfigTemplate { get; set; } = string.Empty;
-    public string ParameterMapping { get; set; } = string.Empty;
-    public Guid ParameterMappingId { get; set; }
+    public virtual AcsConfigTemplate? ConfigTemplate { get; set; }
+    public virtual AcsParameterMapping? ParameterMapping { get; set; }
+    public Guid? ParameterMappingId { get; set; }
+    public Guid ConfigTemplateId { get; set; }
 }

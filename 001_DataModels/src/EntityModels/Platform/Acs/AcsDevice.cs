@@ -13,13 +13,13 @@ public class AcsDevice
 {
     public Guid Id { get; set; }
     public virtual Organisation? Organisation { get; set; }
-    public string Manufacturer { get; set; } = string.Empty;
-    public string Profile { get; set; } = string.Empty;
+    public virtual AcsManufacturer? Manufacturer { get; set; }
+    public virtual AcsDeviceProfile? Profile { get; set; }
     public virtual CpeRouter? CpeRouter { get; set; }
     public int SerialNumber { get; set; }
     public string MacAddress { get; set; } = string.Empty;
-    public Guid OrganisationId { get; set; }
+    public Guid? OrganisationId { get; set; }
     public Guid ManufacturerId { get; set; }
     public Guid ProfileId { get; set; }
-    public Guid CpeRouterId { get; set; }
+    public Guid? CpeRouterId { get; set; }
 }

@@ -11,8 +11,10 @@ namespace DataModels.EntityModels.Platform.CallingPoints;
 
 public class Extension : CallingPoint
 {
-    public string DDI { get; set; } = string.Empty;
-    public Guid DDIId { get; set; }
+    public virtual PstnNumberAllocation? DDI { get; set; }
+    public Guid? DDIId { get; set; }
     public virtual Voicemail? Voicemail { get; set; }
     public Guid? ExtensionVoicemailId { get; set; }
+    public virtual PstnNumberAllocation? OutboundPresentationNumber { get; set; }
+    public Guid OutboundPresentationNumberId { get; set; }
 }

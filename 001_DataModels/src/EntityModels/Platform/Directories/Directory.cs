@@ -14,7 +14,7 @@ public abstract class Directory
     public Guid Id { get; set; }
     public string Type { get; set; } = string.Empty;
     public virtual PhoneSystem? PhoneSystem { get; set; }
-    public Guid PhoneSystemId { get; set; }
+    public Guid? PhoneSystemId { get; set; }
     public string Name { get; set; } = string.Empty;
     public virtual ICollection<StaticContact> StaticContacts { get; set; } = new List<StaticContact>();
     public virtual ICollection<DirectoryMembership> DirectoryMemberships { get; set; } = new List<DirectoryMembership>();

@@ -11,10 +11,10 @@ namespace DataModels.EntityModels.Platform.SystemModules;
 
 public class Ivr : SystemModule
 {
-    public string AnnouncementOnStart { get; set; } = string.Empty;
-    public string AnnouncementOnInputError { get; set; } = string.Empty;
+    public virtual AudioPlayoutItem? AnnouncementOnStart { get; set; }
+    public virtual AudioPlayoutItem? AnnouncementOnInputError { get; set; }
     public virtual ICollection<IvrOption> IvrOptions { get; set; } = new List<IvrOption>();
     public int InputTimeoutSeconds { get; set; }
-    public Guid AnnouncementOnStartId { get; set; }
-    public Guid AnnouncementOnInputErrorId { get; set; }
+    public Guid? AnnouncementOnStartId { get; set; }
+    public Guid? AnnouncementOnInputErrorId { get; set; }
 }
