@@ -12,6 +12,6 @@ namespace DataModels.EntityModels.Platform;
 public class NotificationSubscription
 {
     public Guid Id { get; set; }
-    public Guid? UserId { get; set; }
+    public string? UserId { get; set; }
     public virtual NotificationType? NotificationType { get; set; }
 }

@@ -13,6 +13,6 @@ public class RecordingAccessLog
 {
     public Guid Id { get; set; }
     public virtual Recording? Recording { get; set; }
-    public Guid AccessedByUserId { get; set; }
+    public string? AccessedByUserId { get; set; }
     public Guid RecordingId { get; set; }
 }

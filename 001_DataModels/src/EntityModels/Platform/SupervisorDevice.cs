@@ -21,7 +21,7 @@ public class SupervisorDevice
     public virtual SupervisorCertificate? Certificate { get; set; }
     public virtual Sim? PrimarySim { get; set; }
     public virtual Sim? SecondarySim { get; set; }
-    public int SerialNumber { get; set; }
+    public string SerialNumber { get; set; } = string.Empty;
     public Guid? SiteId { get; set; }
     public string Status { get; set; } = string.Empty;
     public string ProvisioningState { get; set; } = string.Empty;

@@ -12,5 +12,5 @@ namespace DataModels.EntityModels.Platform;
 public class Vrf
 {
     public Guid Id { get; set; }
-    public string GloballyAvailableForServiceTypes { get; set; } = string.Empty;
+    public List<VrfServiceTypeEnum> GloballyAvailableForServiceTypes { get; set; } = new();
 }

@@ -12,5 +12,5 @@ namespace DataModels.EntityModels.Platform;
 public class VrfOrganisationAccess
 {
     public Guid Id { get; set; }
-    public virtual ICollection<ServiceType> ServiceTypes { get; set; } = new List<ServiceType>();
+    public List<VrfServiceTypeEnum> ServiceTypes { get; set; } = new();
 }

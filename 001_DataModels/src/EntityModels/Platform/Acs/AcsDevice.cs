@@ -16,7 +16,7 @@ public class AcsDevice
     public virtual AcsManufacturer? Manufacturer { get; set; }
     public virtual AcsDeviceProfile? Profile { get; set; }
     public virtual CpeRouter? CpeRouter { get; set; }
-    public int SerialNumber { get; set; }
+    public string SerialNumber { get; set; } = string.Empty;
     public string MacAddress { get; set; } = string.Empty;
     public Guid? OrganisationId { get; set; }
     public Guid ManufacturerId { get; set; }

@@ -12,7 +12,7 @@ namespace DataModels.EntityModels.Platform.Acs;
 public class AcsFirmware
 {
     public Guid Id { get; set; }
-    public virtual AcsManufacturer? Manufacturer { get; set; }
+    public string Manufacturer { get; set; } = string.Empty;
     public string Model { get; set; } = string.Empty;
     public string MinSoftwareVersion { get; set; } = string.Empty;
     public string MaxSoftwareVersion { get; set; } = string.Empty;
