@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20251202124524_AddCheckUserOrganisationAccessSP")]
     public partial class AddCheckUserOrganisationAccessSP : Migration
     {
     }

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations
 {
-    [DbContextAttribute(typeof(SqlDbContext))]
-    [Migration("20260305103102_AddCpeRouterEntity")]
     partial class AddCpeRouterEntity
     {
     }

@@ -9,8 +9,6 @@ using DataModels.DbContext;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260312152453_AddDhcpServerRole")]
     partial class AddDhcpServerRole
     {
     }

@@ -4,8 +4,6 @@ using DataModels.DbContext;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260224102802_AddDualLogoSupport")]
     public partial class AddDualLogoSupport : Migration
     {
     }

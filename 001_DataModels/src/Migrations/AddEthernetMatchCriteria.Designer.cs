@@ -10,8 +10,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260313143740_AddEthernetMatchCriteria")]
     public partial class AddEthernetMatchCriteria : Migration
     {
     }

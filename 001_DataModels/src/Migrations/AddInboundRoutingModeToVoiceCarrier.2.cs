@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(DataModels.DbContext.SqlDbContext))]
-    [Migration("20260112101641_AddInboundRoutingModeToVoiceCarrier")]
     public partial class AddInboundRoutingModeToVoiceCarrier : Migration
     {
     }

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260109140438_AddMusicOnHoldClassToPhoneSystem")]
     public partial class AddMusicOnHoldClassToPhoneSystem : Migration
     {
     }

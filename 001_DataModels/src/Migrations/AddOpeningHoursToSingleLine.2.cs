@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(DataModels.DbContext.SqlDbContext))]
-    [Migration("20260113122955_AddOpeningHoursToSingleLine")]
     public partial class AddOpeningHoursToSingleLine : Migration
     {
     }

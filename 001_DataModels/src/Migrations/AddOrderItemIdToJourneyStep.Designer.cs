@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260228142739_AddOrderItemIdToJourneyStep")]
     partial class AddOrderItemIdToJourneyStep
     {
         /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(DbContext.SqlDbContext))]
-    [Migration("20251215072409_AddOrganisationIdToAccessProfile")]
     public partial class AddOrganisationIdToAccessProfile : Migration
     {
     }

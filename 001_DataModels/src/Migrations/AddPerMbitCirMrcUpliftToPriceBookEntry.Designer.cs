@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260302210038_AddPerMbitCirMrcUpliftToPriceBookEntry")]
     public partial class AddPerMbitCirMrcUpliftToPriceBookEntry : Migration
     {
     }

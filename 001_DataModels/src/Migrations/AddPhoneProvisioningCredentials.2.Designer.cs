@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260409201303_AddPhoneProvisioningCredentials")]
     public partial class AddPhoneProvisioningCredentials : Migration
     {
     }

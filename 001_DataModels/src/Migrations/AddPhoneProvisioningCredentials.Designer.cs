@@ -8,7 +8,5 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260409201303_AddPhoneProvisioningCredentials")]
     public partial class AddPhoneProvisioningCredentials : Migration { }
 }

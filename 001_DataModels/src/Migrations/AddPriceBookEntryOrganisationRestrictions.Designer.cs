@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260303103729_AddPriceBookEntryOrganisationRestrictions")]
     public partial class AddPriceBookEntryOrganisationRestrictions : Migration
     {
     }

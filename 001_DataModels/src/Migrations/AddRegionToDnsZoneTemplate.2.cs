@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260401190623_AddRegionToDnsZoneTemplate")]
     public partial class AddRegionToDnsZoneTemplate : Migration
     {
     }

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(DbContext.SqlDbContext))]
-    [Migration("20251130180004_AddSsoTenantDomains")]
     public partial class AddSsoTenantDomains : Migration
     {
     }

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260109130731_AddTranscriptionAndAiSettings")]
     public partial class AddTranscriptionAndAiSettings : Migration
     {
     }

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContextAttribute(typeof(SqlDbContext))]
-    [Migration("20260103065909_AddVoiceMediaRoleApiConfig")]
     public partial class AddVoiceMediaRoleApiConfig : Migration
     {
 

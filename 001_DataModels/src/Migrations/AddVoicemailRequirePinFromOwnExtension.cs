@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260414102958_AddVoicemailRequirePinFromOwnExtension")]
     public partial class AddVoicemailRequirePinFromOwnExtension : Migration
     {
     }

@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore.Migrations;
 using DataModels.DbContext;
 using Microsoft.EntityFrameworkCore;
-using DataModels.Models.Entities;
 
 #nullable disable
 

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations
 {
-    [DbContextAttribute(typeof(SqlDbContext))]
-    [Migration("20260420183344_AllowSameIpForDifferentClientTypes")]
     public partial class AllowSameIpForDifferentClientTypes
     {
     }

@@ -8,8 +8,6 @@ using DataModels.DbContext;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260106124110_AudioPlayoutItemSingleLineScope")]
     public partial class AudioPlayoutItemSingleLineScope : Migration
     {
     }

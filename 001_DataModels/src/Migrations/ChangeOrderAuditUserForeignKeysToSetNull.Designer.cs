@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260225101710_ChangeOrderAuditUserForeignKeysToSetNull")]
     public partial class ChangeOrderAuditUserForeignKeysToSetNull
     {
     }

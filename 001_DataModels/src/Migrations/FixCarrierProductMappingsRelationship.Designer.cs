@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20251209101725_FixCarrierProductMappingsRelationship")]
     public partial class FixCarrierProductMappingsRelationship : Migration
     {
     }

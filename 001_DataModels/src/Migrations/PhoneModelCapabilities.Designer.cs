@@ -11,8 +11,6 @@ using OpenIddict.EntityFrameworkCore.Models;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260410082132_PhoneModelCapabilities")]
     partial class PhoneModelCapabilities
     {
     }

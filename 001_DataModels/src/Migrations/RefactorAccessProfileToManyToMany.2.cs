@@ -6,8 +6,6 @@ using DataModels.DbContext;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20251126154716_RefactorAccessProfileToManyToMany")]
     public partial class RefactorAccessProfileToManyToMany : Migration
     {
         /// <summary>

@@ -6,8 +6,6 @@ using DataModels.DbContext;
 
 namespace DataModels.Migrations;
 
-[DbContext(typeof(SqlDbContext))]
-[Migration("20260209094716_RemoveAccountReferenceFromCarrierApiIntegration")]
 public partial class RemoveAccountReferenceFromCarrierApiIntegration : Migration
 {
 }

@@ -9,8 +9,6 @@ using OpenIddict.EntityFrameworkCore.Models;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20251123120424_RemoveBillingGroupEntity")]
     public partial class RemoveBillingGroupEntity : Migration
     {
     }

@@ -14,8 +14,6 @@ namespace DataModels.Migrations
 	/// <summary>
 	/// Partial migration for RemoveDynamicFieldsFromAcsDevice class.
 	/// </summary>
-	[DbContext(typeof(SqlDbContext))]
-	[Migration("20260313191840_RemoveDynamicFieldsFromAcsDevice")]
 	#pragma warning disable CS1573
 	public partial class RemoveDynamicFieldsFromAcsDevice : Migration
 	#pragma warning restore CS1573

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.SqlServer;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(DbContext.SqlDbContext))]
-    [Migration("20260220104059_RemoveOldHardwarePhoneTables")]
     public partial class RemoveOldHardwarePhoneTables : Migration
     {
     }

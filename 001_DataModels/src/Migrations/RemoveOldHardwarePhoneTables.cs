@@ -12,7 +12,7 @@ namespace DataModels.Migrations
     /// </summary>
     [DbContext(typeof(DataModels.DbContext.SqlDbContext))]
     [Migration("20260220104059_RemoveOldHardwarePhoneTables")]
-    public class RemoveOldHardwarePhoneTables : Migration
+    public partial class RemoveOldHardwarePhoneTables : Migration
     {
         /// <summary>
         /// Every step after the two charge-column drops checks sys catalog views or OBJECT_ID

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260226195620_RemoveStartedAtAndAddCompletedByUserEmail")]
     public partial class RemoveStartedAtAndAddCompletedByUserEmail : Migration
     {
     }

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(DataModels.DbContext.SqlDbContext))]
-    [Migration("20260209111434_RemoveSupervisorDeviceConnectivityTypes")]
     public partial class RemoveSupervisorDeviceConnectivityTypes : Migration
     {
     }

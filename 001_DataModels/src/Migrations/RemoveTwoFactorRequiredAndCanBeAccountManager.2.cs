@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260122123527_RemoveTwoFactorRequiredAndCanBeAccountManager")]
     public partial class RemoveTwoFactorRequiredAndCanBeAccountManager : Migration
     {
     }

@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260122123527_RemoveTwoFactorRequiredAndCanBeAccountManager")]
     partial class RemoveTwoFactorRequiredAndCanBeAccountManager
     {
     }

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    public class SeedAccountBalanceCheckerApp : Migration
+    public partial class SeedAccountBalanceCheckerApp : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)

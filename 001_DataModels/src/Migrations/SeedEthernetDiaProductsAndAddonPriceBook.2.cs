@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContextAttribute(typeof(DataModels.DbContext.SqlDbContext))]
-    [Migration("20260318120848_SeedEthernetDiaProductsAndAddonPriceBook")]
     public partial class SeedEthernetDiaProductsAndAddonPriceBook : Migration
     {
     }

@@ -9,7 +9,7 @@ namespace DataModels.Migrations
     /// <inheritdoc />
     [DbContext(typeof(DataModels.DbContext.SqlDbContext))]
     [Migration("20260220110000_SeedPhoneModels")]
-    public class SeedPhoneModels : Migration
+    public partial class SeedPhoneModels : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)

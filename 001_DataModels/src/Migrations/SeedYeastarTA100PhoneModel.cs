@@ -13,7 +13,7 @@ namespace DataModels.Migrations
     [Migration("20260520100000_SeedYeastarTA100PhoneModel")]
     public partial class SeedYeastarTA100PhoneModel : Migration
     {
-        private static readonly string TA100Id;
+        private static readonly string TA100Id = "55555555-0000-0000-0000-000000000001";
 
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace DataModels.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(DataModels.DbContext.SqlDbContext))]
-    [Migration("20260227161151_UpdateBroadbandLineToUseCarrierProduct")]
     public partial class UpdateBroadbandLineToUseCarrierProduct : Migration
     {
     }

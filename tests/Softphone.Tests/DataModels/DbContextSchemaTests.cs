@@ -20,4 +20,16 @@ public class DbContextSchemaTests
         Assert.Contains("CREATE TABLE [RetailBrands]", script);
         Assert.Contains("CREATE TABLE [AspNetUsers]", script);
     }
+
+    [Fact]
+    public void RecordsDbContext_GeneratesCreateScript()
+    {
+        var options = new DbContextOptionsBuilder<RecordsDbContext>().UseSqlServer(Offline).Options;
+        using var db = new RecordsDbContext(options);
+
+        var script = db.Database.GenerateCreateScript();
+
+        Assert.Contains("CREATE TABLE [CallDetailRecords]", script);
+        Assert.Contains("CREATE TABLE [Recordings]", script);
+    }
 }

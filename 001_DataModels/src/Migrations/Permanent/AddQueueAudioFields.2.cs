@@ -3,8 +3,6 @@ namespace DataModels.Migrations.Permanent;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
-[DbContext(typeof(DataModels.DbContext.SqlDbContext))]
-[Migration("20260723210204_AddQueueAudioFields")]
 public partial class AddQueueAudioFields : Migration
 {
     /// <summary>

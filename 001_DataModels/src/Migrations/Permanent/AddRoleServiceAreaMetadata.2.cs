@@ -10,8 +10,6 @@ using DataModels.DbContext;
 namespace DataModels.Migrations.Permanent
 {
     /// <inheritdoc />
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260729071617_AddRoleServiceAreaMetadata")]
     public partial class AddRoleServiceAreaMetadata : Migration
     {
     }

@@ -8,7 +8,5 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations.Permanent
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260729062238_CallMonitoringNotifyAgent")]
     public partial class CallMonitoringNotifyAgent : Migration { }
 }

@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 namespace DataModels.Migrations.Permanent
 {
     [DbContext(typeof(SqlDbContext))]
-    [Migration("20260725100747_RemoveLegacyCallPackages")]
     public partial class RemoveLegacyCallPackages : Migration
     {
     }

@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations.Permanent
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260726181955_RetailCheckoutAttemptRecovery")]
     public partial class RetailCheckoutAttemptRecovery : Migration
     {
     }

@@ -7,8 +7,6 @@ using DataModels.DbContext;
 
 namespace DataModels.Migrations.Permanent
 {
-    [DbContext(typeof(SqlDbContext))]
-    [Migration("20260727154510_RetailPaymentProviderDrivers")]
     public partial class RetailPaymentProviderDrivers : Migration
     {
     }
