@@ -9,7 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataModels.Migrations.Permanent
 {
-    [DbContext(typeof(SqlDbContext))]
     public partial class RemoveLegacyCallPackages : Migration
     {
     }
