@@ -25,7 +25,13 @@ public class NotificationCategoryAttribute : Attribute
     /// Never null: the constructor replaces a null argument with an empty array.
     /// </summary>
     public string[] RequiredPermissions { get; }
+    /// <summary>
+    /// Set as a named argument on types that can only be subscribed per organisation.
+    /// </summary>
     public bool OrgScopeOnly { get; set; }
+    /// <summary>
+    /// Set as a named argument; null means no role restriction.
+    /// </summary>
     public string[]? RequiredRoles { get; set; }
 
     public NotificationCategoryAttribute(NotificationCategory category, string? description = null, bool isOperational = false, string[]? requiredPermissions = null)
