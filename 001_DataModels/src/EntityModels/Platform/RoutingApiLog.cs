@@ -1,12 +1,3 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform;
 
 public class RoutingApiLog
@@ -15,6 +6,6 @@ public class RoutingApiLog
     public DateTime TimestampUtc { get; set; }
     public Guid ServerId { get; set; }
     public Guid? PhoneSystemId { get; set; }
-    public string DateOnly { get; set; } = string.Empty;
-    public string HourOfDay { get; set; } = string.Empty;
+    public DateOnly DateOnly { get; set; }
+    public int HourOfDay { get; set; }
 }

@@ -1,11 +1,5 @@
 using DataModels.Enums;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
@@ -18,8 +12,8 @@ public class Sensor
     public virtual SupervisorDevice? LastHeardByDevice { get; set; }
     public string HardwareIdentifier { get; set; } = string.Empty;
     public Guid? SiteId { get; set; }
-    public virtual SensorType? SensorType { get; set; }
-    public string DiscoveryState { get; set; } = string.Empty;
+    public SensorType SensorType { get; set; }
+    public SensorDiscoveryState DiscoveryState { get; set; }
     public bool IsDeleted { get; set; }
     public Guid? OrganisationId { get; set; }
     public Guid ApplianceId { get; set; }

@@ -1,11 +1,4 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
@@ -17,7 +10,7 @@ public class Sim
     public string ICCID { get; set; } = string.Empty;
     public string IMSI { get; set; } = string.Empty;
     public Guid MobileCarrierId { get; set; }
-    public string Status { get; set; } = string.Empty;
+    public SimStatus Status { get; set; }
     public virtual ICollection<SimAllocation> Allocations { get; set; } = new List<SimAllocation>();
     public virtual ICollection<IpAllocation> IpAllocations { get; set; } = new List<IpAllocation>();
     public Guid SimSolutionId { get; set; }

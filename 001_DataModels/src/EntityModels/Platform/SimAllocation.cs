@@ -1,11 +1,5 @@
 using DataModels.Enums;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
@@ -20,7 +14,8 @@ public class SimAllocation
     public Guid? SimId { get; set; }
     public Guid AllocatedToId { get; set; }
     public Guid DataProductTypeId { get; set; }
-    public string PrimaryAllocation { get; set; } = string.Empty;
+    public bool PrimaryAllocation { get; set; }
+    public bool IsDeleted { get; set; }
     public Guid AllocatedById { get; set; }
     public Guid HardwareProductTypeId { get; set; }
 }

@@ -1,11 +1,4 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
 using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
@@ -22,6 +15,6 @@ public class SingleLine : CallingPoint
     public Guid? VoicemailId { get; set; }
     public virtual PstnNumberAllocation? DDI { get; set; }
     public virtual PstnNumberAllocation? OutboundPresentationNumber { get; set; }
-    public Guid DDIId { get; set; }
-    public Guid OutboundPresentationNumberId { get; set; }
+    public Guid? DDIId { get; set; }
+    public Guid? OutboundPresentationNumberId { get; set; }
 }

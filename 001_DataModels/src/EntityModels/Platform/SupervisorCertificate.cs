@@ -1,18 +1,9 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform;
 
 public class SupervisorCertificate
 {
     public Guid Id { get; set; }
     public string Thumbprint { get; set; } = string.Empty;
-    public string NotAfter { get; set; } = string.Empty;
+    public DateTime NotAfter { get; set; }
     public virtual SupervisorDevice? SupervisorDevice { get; set; }
 }

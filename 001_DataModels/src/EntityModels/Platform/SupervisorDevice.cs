@@ -1,11 +1,5 @@
 using DataModels.Enums;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
@@ -23,8 +17,8 @@ public class SupervisorDevice
     public virtual Sim? SecondarySim { get; set; }
     public string SerialNumber { get; set; } = string.Empty;
     public Guid? SiteId { get; set; }
-    public string Status { get; set; } = string.Empty;
-    public string ProvisioningState { get; set; } = string.Empty;
+    public SupervisorDeviceStatus Status { get; set; }
+    public SupervisorProvisioningState ProvisioningState { get; set; }
     public virtual ICollection<DeviceUserAssignment> UserAssignments { get; set; } = new List<DeviceUserAssignment>();
     public virtual SignallingProfile? SignallingProfile { get; set; }
     public virtual ICollection<SupervisorPathState> PathStates { get; set; } = new List<SupervisorPathState>();

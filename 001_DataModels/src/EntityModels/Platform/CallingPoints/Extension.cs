@@ -1,11 +1,4 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
 using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform.CallingPoints;
 
@@ -16,5 +9,5 @@ public class Extension : CallingPoint
     public virtual Voicemail? Voicemail { get; set; }
     public Guid? ExtensionVoicemailId { get; set; }
     public virtual PstnNumberAllocation? OutboundPresentationNumber { get; set; }
-    public Guid OutboundPresentationNumberId { get; set; }
+    public Guid? OutboundPresentationNumberId { get; set; }
 }

@@ -1,11 +1,4 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
 
 namespace DataModels.EntityModels.Platform.SystemModules;
 
@@ -13,5 +6,5 @@ public class QueueModule : SystemModule
 {
     public int MaxWaitMinutes { get; set; }
     public virtual ICollection<QueueAgentMembership> QueueAgentMemberships { get; set; } = new List<QueueAgentMembership>();
-    public virtual RingStrategy? RingStrategy { get; set; }
+    public RingStrategy RingStrategy { get; set; }
 }
