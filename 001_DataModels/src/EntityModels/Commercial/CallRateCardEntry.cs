@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// One rate line of a call rate card.
+/// </summary>
 public class CallRateCardEntry
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// One carrier price for a dialled prefix within a rate sheet.
+/// </summary>
 public class CarrierRateEntry
 {
     public Guid Id { get; set; }

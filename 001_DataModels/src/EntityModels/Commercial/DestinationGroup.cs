@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// A named group of dialled prefixes that bundles and allowances price together.
+/// </summary>
 public class DestinationGroup
 {
     public Guid Id { get; set; }

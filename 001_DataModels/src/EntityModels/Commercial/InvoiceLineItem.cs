@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// One line of an invoice.
+/// </summary>
 public class InvoiceLineItem
 {
     public Guid Id { get; set; }

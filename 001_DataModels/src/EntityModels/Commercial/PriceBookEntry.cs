@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// A product priced in a price book.
+/// </summary>
 public class PriceBookEntry
 {
     public Guid Id { get; set; }

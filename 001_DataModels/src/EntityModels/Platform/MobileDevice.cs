@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A user's mobile device and the lines on it.
+/// </summary>
 public class MobileDevice
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// MQTT broker role.
+/// </summary>
 public class MqttBrokerRole : ServerRole
 {
 }

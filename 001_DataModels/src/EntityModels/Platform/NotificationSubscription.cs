@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A user's subscription to one notification type.
+/// </summary>
 public class NotificationSubscription
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Lets an organisation use a trunk group.
+/// </summary>
 public class OrganisationPermittedTrunkGroup
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A user's passkey.
+/// </summary>
 public class PasskeyCredential
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A hosted phone system: its domain, trunk group, numbers and audio.
+/// </summary>
 public class PhoneSystem
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A request to port numbers in from a carrier.
+/// </summary>
 public class PortOrder
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A public telephone number held by a carrier, with its costs.
+/// </summary>
 public class PstnNumber
 {
     public Guid Id { get; set; }

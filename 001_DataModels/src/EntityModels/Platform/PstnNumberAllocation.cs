@@ -4,6 +4,9 @@ using DataModels.EntityModels.Platform.CallingPoints;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A number allocated to an organisation and what uses it (extensions, lines, entry points).
+/// </summary>
 public class PstnNumberAllocation
 {
     public Guid Id { get; set; }

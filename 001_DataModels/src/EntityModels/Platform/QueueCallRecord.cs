@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A queued call as recorded for reporting.
+/// </summary>
 public class QueueCallRecord
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A RADIUS client and the response profile it gets.
+/// </summary>
 public class RadiusClient
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// RADIUS server role.
+/// </summary>
 public class RadiusServerRole : ServerRole
 {
     public virtual RadiusResponseProfile? ResponseProfile { get; set; }

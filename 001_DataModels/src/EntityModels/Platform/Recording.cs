@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A call or voicemail recording and who opened it.
+/// </summary>
 public class Recording
 {
     public Guid Id { get; set; }

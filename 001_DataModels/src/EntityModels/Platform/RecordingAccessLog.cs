@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// One access to a recording.
+/// </summary>
 public class RecordingAccessLog
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A user's refresh token.
+/// </summary>
 public class RefreshToken
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A router.
+/// </summary>
 public class RouterNetworkDevice : NetworkDevice
 {
 }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// One call of the routing API, for metrics by day and hour.
+/// </summary>
 public class RoutingApiLog
 {
     public Guid Id { get; set; }

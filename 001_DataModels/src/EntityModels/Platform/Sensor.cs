@@ -3,6 +3,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A sensor reporting through a supervisor device.
+/// </summary>
 public class Sensor
 {
     public Guid Id { get; set; }

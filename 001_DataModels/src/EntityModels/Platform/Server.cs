@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A server in a datacentre and the roles it runs.
+/// </summary>
 public class Server
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A role a server runs (stored TPH by Discriminator).
+/// </summary>
 public abstract class ServerRole
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A SIM card: identifiers, carrier, solution and where it is allocated.
+/// </summary>
 public class Sim
 {
     public Guid Id { get; set; }

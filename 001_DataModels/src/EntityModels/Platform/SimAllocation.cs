@@ -3,6 +3,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Allocation of a SIM to an organisation; at most one primary, non-deleted allocation per SIM.
+/// </summary>
 public class SimAllocation
 {
     public Guid Id { get; set; }

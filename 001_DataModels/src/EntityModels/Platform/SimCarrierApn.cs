@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Links an APN to a mobile carrier.
+/// </summary>
 public class SimCarrierApn
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform.CallingPoints;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A single phone line with its own DDI, voicemail and closed-hours announcement.
+/// </summary>
 public class SingleLine : CallingPoint
 {
     public virtual TrunkGroup? TrunkGroup { get; set; }

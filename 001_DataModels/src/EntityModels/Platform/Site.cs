@@ -2,6 +2,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A physical site of an end-user organisation, with its devices and sensors.
+/// </summary>
 public class Site
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A user's access to a site.
+/// </summary>
 public class SiteMembership
 {
     public Guid Id { get; set; }

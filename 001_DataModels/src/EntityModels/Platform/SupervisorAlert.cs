@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// An alert raised by a supervisor device.
+/// </summary>
 public class SupervisorAlert
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Client certificate of a supervisor device.
+/// </summary>
 public class SupervisorCertificate
 {
     public Guid Id { get; set; }

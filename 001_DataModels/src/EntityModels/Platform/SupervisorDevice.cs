@@ -3,6 +3,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A supervisor (alarm/monitoring) device at a site: SIMs, certificate, paths and alerts.
+/// </summary>
 public class SupervisorDevice
 {
     public Guid Id { get; set; }

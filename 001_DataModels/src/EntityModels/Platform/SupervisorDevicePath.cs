@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A transmission path of a supervisor device.
+/// </summary>
 public class SupervisorDevicePath
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A switch.
+/// </summary>
 public class SwitchNetworkDevice : NetworkDevice
 {
 }

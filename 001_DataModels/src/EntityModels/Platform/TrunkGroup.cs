@@ -2,6 +2,9 @@ using DataModels.EntityModels.Commercial;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A group of voice carriers calls go out through, in priority order.
+/// </summary>
 public class TrunkGroup
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A carrier in a trunk group with its priority.
+/// </summary>
 public class TrunkGroupMember
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A user's dashboard choice.
+/// </summary>
 public class UserDashboardPreference
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A voicemail message.
+/// </summary>
 public class VoicemailItem
 {
     public Guid Id { get; set; }

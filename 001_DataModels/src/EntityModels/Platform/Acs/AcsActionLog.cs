@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// An action the ACS ran on a device.
+/// </summary>
 public class AcsActionLog
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// A configuration template for a device profile.
+/// </summary>
 public class AcsConfigTemplate
 {
     public Guid Id { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// One parameter value of a configuration template.
+/// </summary>
 public class AcsConfigTemplateEntry
 {
     public Guid Id { get; set; }

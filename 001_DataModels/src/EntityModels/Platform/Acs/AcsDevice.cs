@@ -3,6 +3,9 @@ using DataModels.EntityModels.Platform;
 
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// A TR-069 device seen by the ACS.
+/// </summary>
 public class AcsDevice
 {
     public Guid Id { get; set; }

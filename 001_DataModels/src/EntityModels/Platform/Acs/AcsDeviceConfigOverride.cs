@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// A parameter value set for one device.
+/// </summary>
 public class AcsDeviceConfigOverride
 {
     public Guid Id { get; set; }

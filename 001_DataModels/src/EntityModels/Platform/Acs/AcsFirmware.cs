@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// Firmware for a maker and model within a version range.
+/// </summary>
 public class AcsFirmware
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform;
 
 namespace DataModels.EntityModels.Platform.CallingPoints;
 
+/// <summary>
+/// Anything a call can be delivered to (stored TPH): extensions, external numbers, voicemail boxes, single lines.
+/// </summary>
 public abstract class CallingPoint
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform;
 
 namespace DataModels.EntityModels.Platform.CallingPoints;
 
+/// <summary>
+/// A phone system user's extension, with its DDI, outbound number and voicemail box.
+/// </summary>
 public class Extension : CallingPoint
 {
     public virtual PstnNumberAllocation? DDI { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform;
 
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// A phone system directory (stored TPH by Type).
+/// </summary>
 public abstract class Directory
 {
     public Guid Id { get; set; }

@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform.CallingPoints;
 
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// Lets an extension use a directory.
+/// </summary>
 public class DirectoryAccessPermission
 {
     public Guid Id { get; set; }

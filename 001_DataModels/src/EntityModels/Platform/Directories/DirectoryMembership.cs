@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform.CallingPoints;
 
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// A calling point listed in a directory.
+/// </summary>
 public class DirectoryMembership
 {
     public Guid Id { get; set; }

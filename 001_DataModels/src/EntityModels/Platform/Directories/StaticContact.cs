@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// A contact stored in a directory.
+/// </summary>
 public class StaticContact
 {
     public Guid Id { get; set; }

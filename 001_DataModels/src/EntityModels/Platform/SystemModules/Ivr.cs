@@ -2,6 +2,9 @@ using DataModels.EntityModels.Platform;
 
 namespace DataModels.EntityModels.Platform.SystemModules;
 
+/// <summary>
+/// Voice menu: greeting, options and how long to wait for input.
+/// </summary>
 public class Ivr : SystemModule
 {
     public virtual AudioPlayoutItem? AnnouncementOnStart { get; set; }

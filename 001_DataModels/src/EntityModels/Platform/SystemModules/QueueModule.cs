@@ -2,6 +2,9 @@ using DataModels.Enums;
 
 namespace DataModels.EntityModels.Platform.SystemModules;
 
+/// <summary>
+/// Call queue: agents, ring strategy and the longest wait.
+/// </summary>
 public class QueueModule : SystemModule
 {
     public int MaxWaitMinutes { get; set; }

@@ -1,5 +1,8 @@
 namespace DataModels.EntityModels.Platform.SystemModules;
 
+/// <summary>
+/// A window on given days; both ends inclusive, and TimeTo before TimeFrom wraps over midnight.
+/// </summary>
 public class TimeOfDayEntry
 {
     public Guid Id { get; set; }
