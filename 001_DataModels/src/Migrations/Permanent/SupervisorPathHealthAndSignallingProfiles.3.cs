@@ -7,6 +7,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace DataModels.Migrations.Permanent
 {
+    [DbContext(typeof(SqlDbContext))]
+    [Migration("20260720144442_SupervisorPathHealthAndSignallingProfiles")]
     public partial class SupervisorPathHealthAndSignallingProfiles : Migration
     {
     }
