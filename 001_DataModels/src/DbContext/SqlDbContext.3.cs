@@ -152,14 +152,147 @@ namespace DataModels.DbContext
                 b.HasIndex(x => x.CredentialId).IsUnique();
                 b.HasOne(x => x.RetailCustomer).WithMany(c => c.PasskeyCredentials).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
             });
-            // These are registered with conventions only, so keys, relationships and indexes come from
-            // the entity classes themselves.
-            modelBuilder.Entity<RetailRefreshToken>();
-            modelBuilder.Entity<RetailSubscription>();
-            modelBuilder.Entity<RetailVoucher>();
-            modelBuilder.Entity<RetailVoucherUsage>();
-            modelBuilder.Entity<RetailCheckoutAttempt>();
-            modelBuilder.Entity<RetailWebhookLog>();
+            // The remaining retail entities, with their indexes and relationships.
+            // ── Retail refresh-token indexes ──────────────────────────────────────────
+            modelBuilder.Entity<RetailRefreshToken>(b =>
+            {
+                // Unique token value; a duplicate insert fails at the database rather than producing
+                // two rows that match one lookup.
+                b.HasIndex(x => x.Token).IsUnique();
+                // Composite index for "live tokens of a customer" queries. The leading column is
+                // RetailCustomerId, so filters that omit the customer cannot seek on it.
+                b.HasIndex(x => new { x.RetailCustomerId, x.IsRevoked, x.IsUsed, x.ExpiresAtUtc });
+
+                // FK constraint — RetailCustomer must exist before a refresh token can be inserted
+                b.HasOne(x => x.RetailCustomer)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailCustomerId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Self-referential FK — links a rotated token to its replacement
+                b.HasOne(x => x.ReplacedByToken)
+                    .WithMany()
+                    .HasForeignKey(x => x.ReplacedByTokenId)
+                    .OnDelete(DeleteBehavior.NoAction);
+            });
+            // ── Retail subscription indexes ───────────────────────────────────────────
+            modelBuilder.Entity<RetailSubscription>(b =>
+            {
+                // Idempotency guard — same invoice/charge from Stripe = one DB row.
+                // Filtered index: enforces uniqueness only for non-null ProviderSubscriptionId values.
+                b.HasIndex(x => new { x.RetailBrandId, x.ProviderSubscriptionId })
+                    .IsUnique()
+                    .HasFilter("[ProviderSubscriptionId] IS NOT NULL");
+
+                // FK → RetailBrand (org) must exist before subscription
+                b.HasOne(x => x.RetailBrand)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailBrandId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // FK → RetailCustomer must exist before subscription.
+                b.HasOne(x => x.RetailCustomer)
+                    .WithMany(c => c.Subscriptions)
+                    .HasForeignKey(x => x.RetailCustomerId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // FK → RetailVoucher must exist when a voucher is referenced
+                b.HasOne(x => x.RetailVoucher)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailVoucherId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // ServiceId has no uniqueness here, so several subscriptions may point at one service.
+                b.HasIndex(x => x.ServiceId);
+                b.HasIndex(x => x.Status);
+                // Covers customer-plus-status lookups. The single RetailCustomerId index implied by
+                // the FK is overlapped by this one's leading column.
+                b.HasIndex(x => new { x.RetailCustomerId, x.Status });
+            });
+            // ── Retail voucher indexes ────────────────────────────────────────────────
+            modelBuilder.Entity<RetailVoucher>(b =>
+            {
+                // Voucher codes are unique per brand only; the same code may exist under two brands.
+                b.HasIndex(x => new { x.RetailBrandId, x.Code }).IsUnique();
+
+                // Restrict: a brand cannot be deleted while vouchers reference it; the vouchers must
+                // be removed or moved first.
+                b.HasOne(x => x.RetailBrand)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailBrandId)
+                    .OnDelete(DeleteBehavior.Restrict);
+            });
+            // ── Retail voucher usage indexes ──────────────────────────────────────────
+            modelBuilder.Entity<RetailVoucherUsage>(b =>
+            {
+                // FK → voucher
+                b.HasOne(x => x.RetailVoucher)
+                    .WithMany(v => v.Usages)
+                    .HasForeignKey(x => x.RetailVoucherId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // FK → subscription — must exist before usage is recorded
+                b.HasOne(x => x.RetailSubscription)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailSubscriptionId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // FK → customer — must exist before usage is recorded
+                b.HasOne(x => x.RetailCustomer)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailCustomerId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Plain indexes for per-voucher and per-customer usage counts; nothing here stops one
+                // voucher being used twice by the same customer.
+                b.HasIndex(x => x.RetailVoucherId);
+                b.HasIndex(x => x.RetailCustomerId);
+            });
+            // ── Retail checkout attempt indexes ───────────────────────────────────────
+            modelBuilder.Entity<RetailCheckoutAttempt>(b =>
+            {
+                // Primary recovery lookup — filter by email for resume prompt
+                b.HasIndex(x => x.Email);
+
+                // Idempotency from Stripe confirmation — one row per session
+                b.HasIndex(x => x.ProviderSessionId)
+                    .IsUnique()
+                    .HasFilter("[ProviderSessionId] IS NOT NULL");
+
+                // Worker query: find incomplete attempts with no recovery email sent
+                b.HasIndex(x => new { x.IsCompleted, x.RecoveryEmailSent });
+
+                // Purge old attempts
+                b.HasIndex(x => x.CreatedAtUtc);
+
+                // Recovery token lookup — filtered so null tokens (pre-completion rows) don't violate uniqueness
+                b.HasIndex(x => x.RecoveryToken)
+                    .IsUnique()
+                    .HasFilter("[RecoveryToken] IS NOT NULL");
+
+                // FK → RetailBrand (brand)
+                b.HasOne(x => x.RetailBrand)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailBrandId)
+                    .OnDelete(DeleteBehavior.Restrict);
+            });
+            // ── Retail webhook log indexes ────────────────────────────────────────────
+            modelBuilder.Entity<RetailWebhookLog>(b =>
+            {
+                // Dedupe guard — Stripe retries webhooks on 5xx; same event_id must
+                // return 200 without re-processing. Pattern matches RetailSubscription.
+                b.HasIndex(x => new { x.Provider, x.EventId })
+                    .IsUnique();
+
+                // Audit queries and replay-window eviction order on this column.
+                b.HasIndex(x => x.ReceivedAtUtc);
+
+                // FK → RetailBrand
+                b.HasOne(x => x.RetailBrand)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailBrandId)
+                    .OnDelete(DeleteBehavior.Restrict);
+            });
 
             // PriceBook and CallRateCard share the RateCards table
             modelBuilder.Entity<PriceBook>()
@@ -487,11 +620,60 @@ namespace DataModels.DbContext
                     .HasMaxLength(45);
             });
 
-            modelBuilder.Entity<PriceBookEntry>();
+            modelBuilder.Entity<PriceBookEntry>(entity =>
+            {
+                // NoAction means deleting an addon that price book entries still reference fails
+                // in the database, with no cascade and no nulling.
+                entity.HasOne(pbe => pbe.Addon)
+                    .WithMany(a => a.PriceBookEntries)
+                    .HasForeignKey(pbe => pbe.AddonId)
+                    .OnDelete(DeleteBehavior.NoAction);
 
-            modelBuilder.Entity<PriceBookEntryOrganisationRestriction>();
+                // Restriction rows go with their price book entry. The organisation side is
+                // Restrict, so an organisation that still has restriction rows cannot be deleted
+                // until those rows are removed.
+                entity.HasMany(pbe => pbe.RestrictedOrganisations)
+                    .WithOne(r => r.PriceBookEntry)
+                    .HasForeignKey(r => r.PriceBookEntryId)
+                    .OnDelete(DeleteBehavior.Cascade);
 
-            modelBuilder.Entity<SupplementaryBroadbandCoverage>();
+                // Enforce XOR: exactly one of ServiceProductTypeId, AddonId, EthernetMatchCriteria
+                entity.ToTable(t => t.HasCheckConstraint(
+                    "CK_PriceBookEntries_ServiceProductOrAddon",
+                    "([ServiceProductTypeId] IS NOT NULL AND [AddonId] IS NULL AND [EthernetMatchCriteria] IS NULL) OR " +
+                    "([ServiceProductTypeId] IS NULL AND [AddonId] IS NOT NULL AND [EthernetMatchCriteria] IS NULL) OR " +
+                    "([ServiceProductTypeId] IS NULL AND [AddonId] IS NULL AND [EthernetMatchCriteria] IS NOT NULL)"));
+            });
+
+            modelBuilder.Entity<PriceBookEntryOrganisationRestriction>(entity =>
+            {
+                entity.HasOne(r => r.Organisation)
+                    .WithMany(o => o.PriceBookEntryRestrictions)
+                    .HasForeignKey(r => r.OrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Each organisation can appear at most once in an entry's restriction list. A
+                // duplicate pair fails on insert.
+                entity.HasIndex(r => new { r.PriceBookEntryId, r.OrganisationId })
+                    .IsUnique()
+                    .HasDatabaseName("IX_PriceBookEntryOrgRestrictions_EntryId_OrganisationId");
+            });
+
+            //FK for SupplementaryBroadbandCoverage, without a navigation property on coverage side (to satisfy the organisation delete cascade),
+            //and with a unique index on the cache key (CarrierCode + Uprn).
+            modelBuilder.Entity<SupplementaryBroadbandCoverage>(entity =>
+            {
+                // Unique index on the cache key (CarrierCode + Uprn)
+                entity.HasIndex(e => new { e.CarrierCode, e.Uprn })
+                    .IsUnique();
+
+                // FK with no navigation property on the SupplementaryBroadbandCoverage side
+                // (required because organisation delete cascade would create a hugh chain of dependencies otherwise that would prevent the delete.)
+                entity.HasOne(e => e.Organisation)
+                    .WithMany()
+                    .HasForeignKey(e => e.OrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+            });
 
             // BroadbandLine relations
             modelBuilder.Entity<BroadbandLine>()
@@ -996,8 +1178,76 @@ namespace DataModels.DbContext
                 .OnDelete(DeleteBehavior.Cascade);
 
 
-            modelBuilder.Entity<OrganisationAccessRestriction>();
-            modelBuilder.Entity<OrganisationAccessRestrictionCleanupLog>();
+            modelBuilder.Entity<OrganisationAccessRestriction>(entity =>
+            {
+                // Of the three links, only the owning organisation cascades. The role and the
+                // target organisation are Restrict, so they cannot be deleted while a restriction
+                // points at them.
+                entity.HasOne(r => r.Organisation)
+                    .WithMany()
+                    .HasForeignKey(r => r.OrganisationId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                entity.HasOne(r => r.RestrictedRole)
+                    .WithMany()
+                    .HasForeignKey(r => r.RestrictedRoleId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                entity.HasOne(r => r.TargetOrganisation)
+                    .WithMany()
+                    .HasForeignKey(r => r.TargetOrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Reason longer than 500 characters is rejected by the column.
+                entity.Property(r => r.Reason)
+                    .HasMaxLength(500);
+
+                // The key order supports lookups by organisation alone as well as by organisation
+                // plus restriction type.
+                entity.HasIndex(r => new { r.OrganisationId, r.RestrictionType })
+                    .HasDatabaseName("IX_AccessRestrictions_OrgId_Type");
+
+                entity.HasIndex(r => r.RestrictedRoleId)
+                    .HasDatabaseName("IX_AccessRestrictions_RoleId");
+
+                entity.HasIndex(r => r.TargetOrganisationId)
+                    .HasDatabaseName("IX_AccessRestrictions_TargetOrgId");
+            });
+            modelBuilder.Entity<OrganisationAccessRestrictionCleanupLog>(entity =>
+            {
+                // Cascade from parent restriction: log is an audit trail of the restriction's life; they belong
+                // together and must go together when the restriction is deleted
+                entity.HasOne(log => log.Restriction)
+                    .WithMany()
+                    .HasForeignKey(log => log.RestrictionId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // No cascade on orgs: deleting an org must also delete its restrictions, which it can only do once
+                // the cleanup logs on those restrictions are gone - avoid SQL Server cascade chain/multiple cascade path limitations
+                entity.HasOne(log => log.AffectedOrganisation)
+                    .WithMany()
+                    .HasForeignKey(log => log.AffectedOrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Profiles and roles referenced by a cleanup log cannot be deleted while the log
+                // exists.
+                entity.HasOne(log => log.AccessProfile)
+                    .WithMany()
+                    .HasForeignKey(log => log.AccessProfileId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                entity.HasOne(log => log.RemovedRole)
+                    .WithMany()
+                    .HasForeignKey(log => log.RemovedRoleId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // ActionDescription longer than 1000 characters is rejected by the column.
+                entity.Property(log => log.ActionDescription)
+                    .HasMaxLength(1000);
+
+                entity.HasIndex(log => log.RestrictionId)
+                    .HasDatabaseName("IX_CleanupLogs_RestrictionId");
+            });
 
             modelBuilder.Entity<CallMonitoringAudit>()
                 .HasOne<ApplicationUser>()
@@ -1058,19 +1308,28 @@ namespace DataModels.DbContext
             // Number porting orders
             modelBuilder.Entity<PortOrder>(entity =>
             {
-                entity.HasOne(portOrder => portOrder.RequestedByOrganisation)
+                entity.HasIndex(p => p.CarrierOrderId)
+                    .HasDatabaseName("IX_PortOrders_CarrierOrderId");
+
+                entity.HasIndex(p => p.MainBillingNo)
+                    .HasDatabaseName("IX_PortOrders_MainBillingNo");
+
+                entity.HasIndex(p => new { p.OrganisationId, p.Status })
+                    .HasDatabaseName("IX_PortOrders_OrganisationId_Status");
+
+                // A carrier cannot be deleted while port orders reference it.
+                entity.HasOne(p => p.Carrier)
                     .WithMany()
-                    .HasForeignKey(portOrder => portOrder.RequestedByOrganisationId)
+                    .HasForeignKey(p => p.CarrierId)
                     .OnDelete(DeleteBehavior.Restrict);
 
-                entity.HasOne(portOrder => portOrder.Carrier)
+                // OrganisationId is optional, so a port order can exist before it is linked to an
+                // organisation. Restrict blocks deleting an organisation that still has port
+                // orders.
+                entity.HasOne(p => p.Organisation)
                     .WithMany()
-                    .HasForeignKey(portOrder => portOrder.CarrierId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(portOrder => portOrder.CarrierApiIntegration)
-                    .WithMany()
-                    .HasForeignKey(portOrder => portOrder.CarrierApiIntegrationId)
+                    .HasForeignKey(p => p.OrganisationId)
+                    .IsRequired(false)
                     .OnDelete(DeleteBehavior.Restrict);
             });
 
@@ -1100,9 +1359,58 @@ namespace DataModels.DbContext
                 .OnDelete(DeleteBehavior.Restrict);
 
 
-            modelBuilder.Entity<FunctionsAppServerRole>();
-            modelBuilder.Entity<FunctionApp>();
-            modelBuilder.Entity<FunctionAppServer>();
+            modelBuilder.Entity<FunctionsAppServerRole>(entity =>
+            {
+                entity.Property(e => e.OrchestratorApiUrl)
+                    .HasMaxLength(500);
+
+                // On insert EF Core treats false as unset and omits the value, so the column
+                // default of true applies. The same happens to IsActive below.
+                entity.Property(e => e.UseHttps)
+                    .HasDefaultValue(true);
+
+                // Likewise, an ApiPort of 0 on insert is treated as unset and the database stores
+                // 5000.
+                entity.Property(e => e.ApiPort)
+                    .HasDefaultValue(5000);
+            });
+            modelBuilder.Entity<FunctionApp>(entity =>
+            {
+                entity.HasKey(e => e.Id);
+
+                entity.HasIndex(e => e.Name)
+                    .HasDatabaseName("IX_FunctionApps_Name");
+
+                entity.Property(e => e.IsActive)
+                    .HasDefaultValue(true);
+            });
+            modelBuilder.Entity<FunctionAppServer>(entity =>
+            {
+                entity.HasKey(e => e.Id);
+
+                entity.HasIndex(e => e.FunctionAppId)
+                    .HasDatabaseName("IX_FunctionAppServers_FunctionAppId");
+
+                entity.HasIndex(e => e.ServerId)
+                    .HasDatabaseName("IX_FunctionAppServers_ServerId");
+
+                // A function app can be placed on a given server only once. A second row for the
+                // same pair fails on insert.
+                entity.HasIndex(e => new { e.FunctionAppId, e.ServerId })
+                    .IsUnique()
+                    .HasDatabaseName("IX_FunctionAppServers_FunctionAppId_ServerId");
+
+                entity.HasOne(e => e.FunctionApp)
+                    .WithMany(fa => fa.FunctionAppServers)
+                    .HasForeignKey(e => e.FunctionAppId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Deleting either the function app or the server removes its placement rows.
+                entity.HasOne(e => e.Server)
+                    .WithMany()
+                    .HasForeignKey(e => e.ServerId)
+                    .OnDelete(DeleteBehavior.Cascade);
+            });
 
 
 
@@ -1360,10 +1668,89 @@ namespace DataModels.DbContext
             modelBuilder.Entity<NetworkApplianceLicence>()
                 .ToTable("NetworkApplianceLicences");
 
-            modelBuilder.Entity<NetworkApplianceInstance>();
-            modelBuilder.Entity<NetworkApplianceFingerprintChange>();
-            modelBuilder.Entity<NetworkApplianceActivationToken>();
-            modelBuilder.Entity<NetworkApplianceLeaseIssuance>();
+            modelBuilder.Entity<NetworkApplianceInstance>(entity =>
+            {
+                // Licence -> Instances (Restrict: delete an instance explicitly, which also clears its collected IPs/fingerprints)
+                entity.HasOne(i => i.NetworkApplianceLicence)
+                    .WithMany(l => l.Instances)
+                    .HasForeignKey(i => i.NetworkApplianceLicenceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // The key order supports listing a licence's instances, optionally narrowed by
+                // status.
+                entity.HasIndex(i => new { i.NetworkApplianceLicenceId, i.Status })
+                    .HasDatabaseName("IX_NetworkApplianceInstances_Licence_Status");
+
+                // These lookup indexes are not unique, so several instances may share a
+                // fingerprint or thumbprint.
+                entity.HasIndex(i => i.FingerprintCurrent)
+                    .HasDatabaseName("IX_NetworkApplianceInstances_FingerprintCurrent");
+
+                entity.HasIndex(i => i.ClientCertThumbprint)
+                    .HasDatabaseName("IX_NetworkApplianceInstances_ClientCertThumbprint");
+            });
+            modelBuilder.Entity<NetworkApplianceFingerprintChange>(entity =>
+            {
+                // Instance -> FingerprintChanges (Cascade: keep these with their instance)
+                entity.HasOne(f => f.NetworkApplianceInstance)
+                    .WithMany(i => i.FingerprintChanges)
+                    .HasForeignKey(f => f.NetworkApplianceInstanceId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // The index serves per-instance change history in time order.
+                entity.HasIndex(f => new { f.NetworkApplianceInstanceId, f.ChangedAtUtc })
+                    .HasDatabaseName("IX_NetworkApplianceFingerprintChanges_Instance_ChangedAt");
+            });
+            modelBuilder.Entity<NetworkApplianceActivationToken>(entity =>
+            {
+                // Licence -> ActivationTokens (Cascade: keep these with their licence)
+                entity.HasOne(t => t.NetworkApplianceLicence)
+                    .WithMany(l => l.ActivationTokens)
+                    .HasForeignKey(t => t.NetworkApplianceLicenceId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Instance -> Token consumed by (TrackInstance quirk, avoid influencing cascade behaviour)
+                entity.HasOne(t => t.ConsumedByInstance)
+                    .WithMany()
+                    .HasForeignKey(t => t.ConsumedByInstanceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Each token hash may exist only once. A token is therefore found by its hash, and
+                // a repeated hash fails on insert.
+                entity.HasIndex(t => t.TokenHash)
+                    .IsUnique()
+                    .HasDatabaseName("IX_NetworkApplianceActivationTokens_TokenHash");
+            });
+            modelBuilder.Entity<NetworkApplianceLeaseIssuance>(entity =>
+            {
+                // Licence -> Issuances (TrackInstance quirk, avoid influencing cascade behaviour)
+                entity.HasOne(r => r.NetworkApplianceLicence)
+                    .WithMany()
+                    .HasForeignKey(r => r.NetworkApplianceLicenceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Instance -> Issuances
+                entity.HasOne(r => r.NetworkApplianceInstance)
+                    .WithMany(i => i.LeaseIssuances)
+                    .HasForeignKey(r => r.NetworkApplianceInstanceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // The index serves per-instance lease history in time order.
+                entity.HasIndex(r => new { r.NetworkApplianceInstanceId, r.IssuedAtUtc })
+                    .HasDatabaseName("IX_NetworkApplianceLeaseIssuances_Instance_IssuedAt");
+
+                // Distinct counters enforced per LIVE instance; ActivationLease rows share the same filtered index but should never seed counters.
+                entity.HasIndex(r => new { r.NetworkApplianceInstanceId, r.Counter })
+                    .IsUnique()
+                    .HasDatabaseName("IX_NetworkApplianceLeaseIssuances_Instance_Counter")
+                    .HasFilter("[NetworkApplianceInstanceId] IS NOT NULL");
+
+                // The index serves per-licence lease history in time order. Because both the
+                // licence and instance links are Restrict, issuances must be removed before either
+                // parent can be deleted.
+                entity.HasIndex(r => new { r.NetworkApplianceLicenceId, r.IssuedAtUtc })
+                    .HasDatabaseName("IX_NetworkApplianceLeaseIssuances_Licence_IssuedAt");
+            });
             modelBuilder.Entity<NetworkApplianceTelemetrySample>();
 
             // ServiceProductTypes entity configuration

@@ -6,4 +6,7 @@ namespace DataModels.EntityModels.NetworkAppliances;
 public class NetworkApplianceFingerprintChange
 {
     public Guid Id { get; set; }
+    public virtual NetworkApplianceInstance? NetworkApplianceInstance { get; set; }
+    public Guid NetworkApplianceInstanceId { get; set; }
+    public DateTime ChangedAtUtc { get; set; }
 }

@@ -6,4 +6,10 @@ namespace DataModels.EntityModels.NetworkAppliances;
 public class NetworkApplianceLeaseIssuance
 {
     public Guid Id { get; set; }
+    public virtual NetworkApplianceLicence? NetworkApplianceLicence { get; set; }
+    public virtual NetworkApplianceInstance? NetworkApplianceInstance { get; set; }
+    public Guid? NetworkApplianceInstanceId { get; set; }
+    public DateTime IssuedAtUtc { get; set; }
+    public long Counter { get; set; }
+    public Guid NetworkApplianceLicenceId { get; set; }
 }

@@ -7,4 +7,7 @@ namespace DataModels.EntityModels.Platform;
 /// </summary>
 public class FunctionsAppServerRole : ServerRole
 {
+    public string OrchestratorApiUrl { get; set; } = string.Empty;
+    public bool UseHttps { get; set; }
+    public int ApiPort { get; set; }
 }

@@ -8,10 +8,11 @@ namespace DataModels.EntityModels.Platform;
 public class PortOrder
 {
     public Guid Id { get; set; }
-    public virtual Organisation? RequestedByOrganisation { get; set; }
     public virtual Carrier? Carrier { get; set; }
-    public virtual CarrierApiIntegration? CarrierApiIntegration { get; set; }
-    public Guid RequestedByOrganisationId { get; set; }
     public Guid CarrierId { get; set; }
-    public Guid CarrierApiIntegrationId { get; set; }
+    public string? CarrierOrderId { get; set; }
+    public string MainBillingNo { get; set; } = string.Empty;
+    public Guid? OrganisationId { get; set; }
+    public string Status { get; set; } = string.Empty;
+    public virtual Organisation? Organisation { get; set; }
 }

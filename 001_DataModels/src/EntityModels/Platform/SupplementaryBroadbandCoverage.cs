@@ -1,3 +1,5 @@
+using DataModels.EntityModels.Commercial;
+
 namespace DataModels.EntityModels.Platform;
 
 /// <summary>
@@ -6,4 +8,8 @@ namespace DataModels.EntityModels.Platform;
 public class SupplementaryBroadbandCoverage
 {
     public Guid Id { get; set; }
+    public string CarrierCode { get; set; } = string.Empty;
+    public string Uprn { get; set; } = string.Empty;
+    public virtual Organisation? Organisation { get; set; }
+    public Guid? OrganisationId { get; set; }
 }
