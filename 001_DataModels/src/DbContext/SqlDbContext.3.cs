@@ -2869,8 +2869,8 @@ namespace DataModels.DbContext
                 // Deleting a CPE router clears CpeRouterId on ACS devices instead of deleting
                 // them.
                 entity.HasOne(e => e.CpeRouter)
-                    .WithMany()
-                    .HasForeignKey(e => e.CpeRouterId)
+                    .WithOne(r => r.AcsDevice)
+                    .HasForeignKey<AcsDevice>(e => e.CpeRouterId)
                     .OnDelete(DeleteBehavior.SetNull);
 
                 // These indexes on SerialNumber and MacAddress are not unique, so duplicate values

@@ -12,7 +12,6 @@ public abstract class Directory
     public virtual PhoneSystem? PhoneSystem { get; set; }
     public Guid? PhoneSystemId { get; set; }
     public string Name { get; set; } = string.Empty;
-    public virtual ICollection<StaticContact> StaticContacts { get; set; } = new List<StaticContact>();
     public virtual ICollection<DirectoryMembership> DirectoryMemberships { get; set; } = new List<DirectoryMembership>();
     public virtual ICollection<DirectoryAccessPermission> DirectoryAccessPermissions { get; set; } = new List<DirectoryAccessPermission>();
 }
