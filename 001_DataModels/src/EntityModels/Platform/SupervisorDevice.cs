@@ -26,10 +26,10 @@ public class SupervisorDevice
     public virtual SignallingProfile? SignallingProfile { get; set; }
     public virtual ICollection<SupervisorPathState> PathStates { get; set; } = new List<SupervisorPathState>();
     public string? CommissionedByUserId { get; set; }
-    public Guid PrimarySimId { get; set; }
-    public Guid SecondarySimId { get; set; }
+    public Guid? PrimarySimId { get; set; }
+    public Guid? SecondarySimId { get; set; }
     public virtual ICollection<SupervisorAlert> Alerts { get; set; } = new List<SupervisorAlert>();
-    public Guid SignallingProfileId { get; set; }
+    public Guid? SignallingProfileId { get; set; }
     public virtual ICollection<SupervisorDevicePath> Paths { get; set; } = new List<SupervisorDevicePath>();
-    public Guid CertificateId { get; set; }
+    public Guid? CertificateId { get; set; }
 }
