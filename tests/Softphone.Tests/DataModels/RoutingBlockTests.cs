@@ -26,6 +26,8 @@ public class RoutingBlockTests
         var hangup = new HangupBlock { Name = "Bye", HangupReason = "Closed" }.HandleCall(call);
         Assert.True(hangup.IsComplete);
         Assert.Equal("Closed", hangup.Context["hangup_reason"]);
+        Assert.Equal("Voicemail", new CallingPointBlock { CallingPoint = new Voicemail() }.GetRoutingBlockType());
+        Assert.Equal("ExternalNumber", new CallingPointBlock { CallingPoint = new ExternalNumber() }.GetRoutingBlockType());
     }
 
     [Theory]

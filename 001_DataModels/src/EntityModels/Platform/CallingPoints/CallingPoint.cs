@@ -5,7 +5,7 @@ namespace DataModels.EntityModels.Platform.CallingPoints;
 /// <summary>
 /// Anything a call can be delivered to (stored TPH): extensions, external numbers, voicemail boxes, single lines.
 /// </summary>
-public abstract class CallingPoint
+public class CallingPoint
 {
     public Guid Id { get; set; }
     public string? AssociatedUserId { get; set; }
