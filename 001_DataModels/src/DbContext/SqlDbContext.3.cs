@@ -19,6 +19,7 @@ using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using ServerRole = DataModels.EntityModels.Platform.ServerRole;
 
 namespace DataModels.DbContext
 {
@@ -62,190 +63,235 @@ namespace DataModels.DbContext
                 .HasForeignKey(pb => pb.OrganisationId)
                 .OnDelete(DeleteBehavior.Restrict);
 
-            modelBuilder.Entity<RetailBrand>(entity =>
+            // Retail portal — provisioning catalog and buyer accounts.
+            modelBuilder.Entity<RetailBrand>(b =>
             {
-                entity.HasOne(brand => brand.Organisation)
+                // Key is unique across all brands.
+                b.HasIndex(x => x.Key).IsUnique();
+                // The brand's organisation and both of its price books cannot be deleted while a brand
+                // references them.
+                b.HasOne(x => x.Organisation).WithMany().HasForeignKey(x => x.OrganisationId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.VoicePriceBook).WithMany().HasForeignKey(x => x.VoicePriceBookId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.ConnectivityPriceBook).WithMany().HasForeignKey(x => x.ConnectivityPriceBookId).OnDelete(DeleteBehavior.Restrict);
+            });
+            modelBuilder.Entity<RetailBrandPaymentConfig>(b =>
+            {
+                // A brand may have configs for several providers, but only one per provider. The
+                // filtered index below lets only one of them have IsActive = 1, so the current config
+                // must be deactivated in an earlier statement before another is activated.
+                b.HasIndex(x => new { x.RetailBrandId, x.Provider }).IsUnique();
+                // At most one active config per brand.
+                b.HasIndex(x => x.RetailBrandId).IsUnique().HasDatabaseName("IX_RetailBrandPaymentConfigs_OneActivePerBrand").HasFilter("[IsActive] = 1");
+                b.HasOne(x => x.RetailBrand).WithMany(x => x.PaymentConfigs).HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Cascade);
+            });
+            modelBuilder.Entity<RetailLead>(b =>
+            {
+                b.HasIndex(x => x.Reference).IsUnique();
+                // Column order fits queries that filter on OrganisationId, then Status, then range
+                // over or sort on CreatedAtUtc. A query that does not filter on OrganisationId cannot
+                // seek on this index.
+                b.HasIndex(x => new { x.OrganisationId, x.Status, x.CreatedAtUtc });
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.Organisation).WithMany().HasForeignKey(x => x.OrganisationId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.PriceBookEntry).WithMany().HasForeignKey(x => x.PriceBookEntryId).OnDelete(DeleteBehavior.Restrict);
+            });
+            modelBuilder.Entity<RetailCustomer>(b =>
+            {
+                // Uniqueness is per brand, so one email address can hold separate customer accounts
+                // under different brands.
+                b.HasIndex(x => new { x.RetailBrandId, x.Email }).IsUnique();
+                b.HasIndex(x => x.EmailVerificationToken);
+                b.HasIndex(x => x.PasswordResetToken);
+                // Restrict: a brand cannot be deleted while customers, leads, SSO identities, receipts
+                // or pending claims still reference it.
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+            });
+            modelBuilder.Entity<RetailCustomerCredential>(b =>
+            {
+                // Not unique: a customer can hold several credentials of the same type.
+                b.HasIndex(x => new { x.RetailCustomerId, x.CredentialType });
+                // Credentials, SSO identities and passkeys are deleted together with their customer.
+                b.HasOne(x => x.RetailCustomer).WithMany(c => c.Credentials).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
+            });
+            modelBuilder.Entity<RetailSsoIdentity>(b =>
+            {
+                // An external account is unique per brand and provider, so the same provider user can
+                // be linked once in each brand.
+                b.HasIndex(x => new { x.RetailBrandId, x.Provider, x.ProviderUserId }).IsUnique();
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.RetailCustomer).WithMany(c => c.SsoIdentities).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
+            });
+            modelBuilder.Entity<RetailIapReceipt>(b =>
+            {
+                // A TransactionId is recorded only once per provider. Saving the same receipt again
+                // fails with a unique-key violation instead of creating a second row.
+                b.HasIndex(x => new { x.Provider, x.TransactionId }).IsUnique();
+                // Not unique, because many receipts may share one OriginalTransactionId. This index
+                // serves lookups of all of them together.
+                b.HasIndex(x => new { x.Provider, x.OriginalTransactionId });
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+            });
+            modelBuilder.Entity<RetailPendingClaim>(b =>
+            {
+                // IsClaimed has no column. A LINQ query that filters or sorts on it cannot be
+                // translated to SQL, so such queries must use mapped columns instead.
+                b.Ignore(x => x.IsClaimed);
+                b.HasIndex(x => x.ClaimToken).IsUnique();
+                // Only one pending claim can exist per provider subscription; inserting a second one
+                // fails.
+                b.HasIndex(x => new { x.Provider, x.ProviderSubscriptionId }).IsUnique();
+                b.HasOne(x => x.RetailBrand).WithMany().HasForeignKey(x => x.RetailBrandId).OnDelete(DeleteBehavior.Restrict);
+                b.HasOne(x => x.ReservedSubscription).WithMany().HasForeignKey(x => x.ReservedSubscriptionId).OnDelete(DeleteBehavior.Restrict);
+                // A reserved subscription or a customer referenced by a claim cannot be deleted until
+                // the claim is removed or repointed.
+                b.HasOne(x => x.ClaimedByCustomer).WithMany().HasForeignKey(x => x.ClaimedByCustomerId).OnDelete(DeleteBehavior.Restrict);
+            });
+            modelBuilder.Entity<RetailPasskeyCredential>(b =>
+            {
+                // CredentialId is unique across all customers and brands, not only per customer.
+                b.HasIndex(x => x.CredentialId).IsUnique();
+                b.HasOne(x => x.RetailCustomer).WithMany(c => c.PasskeyCredentials).HasForeignKey(x => x.RetailCustomerId).OnDelete(DeleteBehavior.Cascade);
+            });
+            // The remaining retail entities, with their indexes and relationships.
+            // ── Retail refresh-token indexes ──────────────────────────────────────────
+            modelBuilder.Entity<RetailRefreshToken>(b =>
+            {
+                // Unique token value; a duplicate insert fails at the database rather than producing
+                // two rows that match one lookup.
+                b.HasIndex(x => x.Token).IsUnique();
+                // Composite index for "live tokens of a customer" queries. The leading column is
+                // RetailCustomerId, so filters that omit the customer cannot seek on it.
+                b.HasIndex(x => new { x.RetailCustomerId, x.IsRevoked, x.IsUsed, x.ExpiresAtUtc });
+
+                // FK constraint — RetailCustomer must exist before a refresh token can be inserted
+                b.HasOne(x => x.RetailCustomer)
                     .WithMany()
-                    .HasForeignKey(brand => brand.OrganisationId)
+                    .HasForeignKey(x => x.RetailCustomerId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Self-referential FK — links a rotated token to its replacement
+                b.HasOne(x => x.ReplacedByToken)
+                    .WithMany()
+                    .HasForeignKey(x => x.ReplacedByTokenId)
+                    .OnDelete(DeleteBehavior.NoAction);
+            });
+            // ── Retail subscription indexes ───────────────────────────────────────────
+            modelBuilder.Entity<RetailSubscription>(b =>
+            {
+                // Idempotency guard — same invoice/charge from Stripe = one DB row.
+                // Filtered index: enforces uniqueness only for non-null ProviderSubscriptionId values.
+                b.HasIndex(x => new { x.RetailBrandId, x.ProviderSubscriptionId })
+                    .IsUnique()
+                    .HasFilter("[ProviderSubscriptionId] IS NOT NULL");
+
+                // FK → RetailBrand (org) must exist before subscription
+                b.HasOne(x => x.RetailBrand)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailBrandId)
                     .OnDelete(DeleteBehavior.Restrict);
 
-                entity.HasOne(brand => brand.DefaultPriceBook)
-                    .WithMany()
-                    .HasForeignKey(brand => brand.DefaultPriceBookId)
+                // FK → RetailCustomer must exist before subscription.
+                b.HasOne(x => x.RetailCustomer)
+                    .WithMany(c => c.Subscriptions)
+                    .HasForeignKey(x => x.RetailCustomerId)
                     .OnDelete(DeleteBehavior.Restrict);
 
-                entity.HasOne(brand => brand.OperatorOrganisation)
+                // FK → RetailVoucher must exist when a voucher is referenced
+                b.HasOne(x => x.RetailVoucher)
                     .WithMany()
-                    .HasForeignKey(brand => brand.OperatorOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<RetailBrandPaymentConfig>(entity =>
-            {
-                // This one-to-one is declared Cascade but comes before the blanket Restrict loop
-                // further down, so it ends up Restrict. Deleting a RetailBrand fails while its
-                // payment config row still exists.
-                entity.HasOne(config => config.RetailBrand)
-                    .WithOne(brand => brand.PaymentConfig)                   // Explicit inverse to prevent shadow FK
-                    .HasForeignKey<RetailBrandPaymentConfig>(config => config.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailLead>(entity =>
-            {
-                // Every Cascade and SetNull declared in the retail section is later replaced with
-                // Restrict by the loop further down. Dependent rows must be removed or detached in
-                // code before their principal is deleted.
-                entity.HasOne(lead => lead.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(lead => lead.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(lead => lead.PriceBook)
-                    .WithMany()
-                    .HasForeignKey(lead => lead.AppliedPriceBookId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<RetailCustomer>(entity =>
-            {
-                entity.HasOne(customer => customer.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(customer => customer.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(customer => customer.AppliedPriceBook)
-                    .WithMany()
-                    .HasForeignKey(customer => customer.AppliedPriceBookId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<RetailCustomerCredential>(entity =>
-            {
-                entity.HasOne(credential => credential.Customer)
-                    .WithOne(customer => customer.PasswordCredential)            // Explicit inverse to prevent shadow FK
-                    .HasForeignKey<RetailCustomerCredential>(credential => credential.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailSsoIdentity>(entity =>
-            {
-                entity.HasOne(identity => identity.LinkedCustomer)
-                    .WithMany()
-                    .HasForeignKey(identity => identity.LinkedCustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailIapReceipt>(entity =>
-            {
-                // SetNull here is overridden to Restrict by the loop further down, so
-                // LinkedCustomerId is not cleared automatically when the customer is deleted.
-                entity.HasOne(receipt => receipt.LinkedCustomer)
-                    .WithMany()
-                    .HasForeignKey(receipt => receipt.LinkedCustomerId)
-                    .OnDelete(DeleteBehavior.SetNull);
-            });
-
-            modelBuilder.Entity<RetailPendingClaim>(entity =>
-            {
-                entity.HasOne(claim => claim.ResolvedCustomer)
-                    .WithMany()
-                    .HasForeignKey(claim => claim.ResolvedCustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailPasskeyCredential>(entity =>
-            {
-                entity.HasOne(credential => credential.Customer)
-                    .WithMany()
-                    .HasForeignKey(credential => credential.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailRefreshToken>(entity =>
-            {
-                entity.HasOne(token => token.Customer)
-                    .WithMany()
-                    .HasForeignKey(token => token.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<RetailSubscription>(entity =>
-            {
-                entity.HasOne(subscription => subscription.Customer)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.CustomerId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(subscription => subscription.RetailBrand)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.RetailBrandId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(subscription => subscription.Service)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.ServiceId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(subscription => subscription.OperatorOrg)
-                    .WithMany()
-                    .HasForeignKey(subscription => subscription.OperatorOrgId)
+                    .HasForeignKey(x => x.RetailVoucherId)
                     .OnDelete(DeleteBehavior.Restrict);
 
-                entity.HasOne(subscription => subscription.EndUserOrg)
+                // ServiceId has no uniqueness here, so several subscriptions may point at one service.
+                b.HasIndex(x => x.ServiceId);
+                b.HasIndex(x => x.Status);
+                // Covers customer-plus-status lookups. The single RetailCustomerId index implied by
+                // the FK is overlapped by this one's leading column.
+                b.HasIndex(x => new { x.RetailCustomerId, x.Status });
+            });
+            // ── Retail voucher indexes ────────────────────────────────────────────────
+            modelBuilder.Entity<RetailVoucher>(b =>
+            {
+                // Voucher codes are unique per brand only; the same code may exist under two brands.
+                b.HasIndex(x => new { x.RetailBrandId, x.Code }).IsUnique();
+
+                // Restrict: a brand cannot be deleted while vouchers reference it; the vouchers must
+                // be removed or moved first.
+                b.HasOne(x => x.RetailBrand)
                     .WithMany()
-                    .HasForeignKey(subscription => subscription.EndUserOrgId)
+                    .HasForeignKey(x => x.RetailBrandId)
                     .OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailVoucher>(entity =>
+            // ── Retail voucher usage indexes ──────────────────────────────────────────
+            modelBuilder.Entity<RetailVoucherUsage>(b =>
             {
-                entity.HasOne(voucher => voucher.RetailBrand)
+                // FK → voucher
+                b.HasOne(x => x.RetailVoucher)
+                    .WithMany(v => v.Usages)
+                    .HasForeignKey(x => x.RetailVoucherId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // FK → subscription — must exist before usage is recorded
+                b.HasOne(x => x.RetailSubscription)
                     .WithMany()
-                    .HasForeignKey(voucher => voucher.RetailBrandId)
+                    .HasForeignKey(x => x.RetailSubscriptionId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // FK → customer — must exist before usage is recorded
+                b.HasOne(x => x.RetailCustomer)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailCustomerId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Plain indexes for per-voucher and per-customer usage counts; nothing here stops one
+                // voucher being used twice by the same customer.
+                b.HasIndex(x => x.RetailVoucherId);
+                b.HasIndex(x => x.RetailCustomerId);
+            });
+            // ── Retail checkout attempt indexes ───────────────────────────────────────
+            modelBuilder.Entity<RetailCheckoutAttempt>(b =>
+            {
+                // Primary recovery lookup — filter by email for resume prompt
+                b.HasIndex(x => x.Email);
+
+                // Idempotency from Stripe confirmation — one row per session
+                b.HasIndex(x => x.ProviderSessionId)
+                    .IsUnique()
+                    .HasFilter("[ProviderSessionId] IS NOT NULL");
+
+                // Worker query: find incomplete attempts with no recovery email sent
+                b.HasIndex(x => new { x.IsCompleted, x.RecoveryEmailSent });
+
+                // Purge old attempts
+                b.HasIndex(x => x.CreatedAtUtc);
+
+                // Recovery token lookup — filtered so null tokens (pre-completion rows) don't violate uniqueness
+                b.HasIndex(x => x.RecoveryToken)
+                    .IsUnique()
+                    .HasFilter("[RecoveryToken] IS NOT NULL");
+
+                // FK → RetailBrand (brand)
+                b.HasOne(x => x.RetailBrand)
+                    .WithMany()
+                    .HasForeignKey(x => x.RetailBrandId)
                     .OnDelete(DeleteBehavior.Restrict);
             });
-
-            modelBuilder.Entity<RetailVoucherUsage>(entity =>
+            // ── Retail webhook log indexes ────────────────────────────────────────────
+            modelBuilder.Entity<RetailWebhookLog>(b =>
             {
-                entity.HasOne(usage => usage.Voucher)
-                    .WithMany()
-                    .HasForeignKey(usage => usage.VoucherId)
-                    .OnDelete(DeleteBehavior.Cascade);
+                // Dedupe guard — Stripe retries webhooks on 5xx; same event_id must
+                // return 200 without re-processing. Pattern matches RetailSubscription.
+                b.HasIndex(x => new { x.Provider, x.EventId })
+                    .IsUnique();
 
-                entity.HasOne(usage => usage.Customer)
+                // Audit queries and replay-window eviction order on this column.
+                b.HasIndex(x => x.ReceivedAtUtc);
+
+                // FK → RetailBrand
+                b.HasOne(x => x.RetailBrand)
                     .WithMany()
-                    .HasForeignKey(usage => usage.CustomerId)
+                    .HasForeignKey(x => x.RetailBrandId)
                     .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            // All three SetNull links below become Restrict through the loop further down.
-            // Deleting a customer, lead or voucher that an attempt still points at is rejected
-            // rather than nulling the reference.
-            modelBuilder.Entity<RetailCheckoutAttempt>(entity =>
-            {
-                entity.HasOne(attempt => attempt.Customer)
-                    .WithMany()
-                    .HasForeignKey(attempt => attempt.CustomerId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(attempt => attempt.Lead)
-                    .WithMany()
-                    .HasForeignKey(attempt => attempt.LeadId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(attempt => attempt.Voucher)
-                    .WithMany()
-                    .HasForeignKey(attempt => attempt.VoucherId)
-                    .OnDelete(DeleteBehavior.SetNull);
-            });
-
-            modelBuilder.Entity<RetailWebhookLog>(entity =>
-            {
-                entity.HasOne(log => log.CheckoutAttempt)
-                    .WithMany()
-                    .HasForeignKey(log => log.CheckoutAttemptId)
-                    .OnDelete(DeleteBehavior.SetNull);
             });
 
             // PriceBook and CallRateCard share the RateCards table
@@ -311,50 +357,323 @@ namespace DataModels.DbContext
 
             // Configure Addons relationships
 
+            // ── Commercial: Addon hierarchy — TPH with addon-type discriminator
             modelBuilder.Entity<Addon>(entity =>
             {
-                // The discriminator strings are stored in each row. Renaming one leaves existing
-                // rows unreadable as their subtype unless the data is migrated too.
-                entity.HasDiscriminator<string>("Discriminator")
-                    .HasValue<Addon>("Addon")
+                // Subtypes share this key and table under TPH; subtype-only properties become nullable
+                // columns in the same table.
+                entity.HasKey(e => e.Id);
+
+                entity.Property(e => e.Sku)
+                    .IsRequired()
+                    .HasMaxLength(100);
+
+                entity.Property(e => e.Name)
+                    .IsRequired()
+                    .HasMaxLength(200);
+
+                entity.Property(e => e.Description)
+                    .HasMaxLength(1000);
+
+                // TPH discriminator
+                entity.HasDiscriminator<string>("AddonType")
+                    .HasValue<SimpleAddon>("SimpleAddon")
                     .HasValue<IpAddon>("IpAddon")
                     .HasValue<HardwareAddon>("HardwareAddon")
                     .HasValue<ManagedRouterAddon>("ManagedRouterAddon");
+
+                // Indexes
+                entity.HasIndex(e => e.Sku);
+
+                // Filtered to live rows (IsDeleted = 0), so queries for deleted addons get no help
+                // from this index.
+                entity.HasIndex(e => e.IsDeleted)
+                    .HasFilter("[IsDeleted] = 0");
+
+                // FK to Organisation (nullable = platform-level addon)
+                entity.HasOne(e => e.Organisation)
+                    .WithMany()
+                    .HasForeignKey(e => e.OrganisationId)
+                    .OnDelete(DeleteBehavior.NoAction);
+
+                // FK to AddonGroup (nullable)
+                entity.HasOne(e => e.AddonGroup)
+                    .WithMany(ag => ag.Addons)
+                    .HasForeignKey(e => e.AddonGroupId)
+                    .OnDelete(DeleteBehavior.SetNull);
             });
 
+            // IpAddon-specific config
             modelBuilder.Entity<IpAddon>(entity =>
             {
-                // These members are not mapped to columns, so values set on them are never saved
-                // or loaded by EF.
-                entity.Ignore(ia => ia.AllIpAddresses);
+                // Under TPH this column exists on every Addon row and is null for non-IP addons.
+                entity.Property(e => e.IpAllocationType)
+                    .HasMaxLength(50);
             });
 
+            // HardwareAddon-specific config
             modelBuilder.Entity<HardwareAddon>(entity =>
             {
-                entity.Ignore(ha => ha.ArchitectureSpecificPartNumbers);
+                // Shared-table columns, so these lengths apply even though only HardwareAddon rows
+                // fill them.
+                entity.Property(e => e.Manufacturer)
+                    .HasMaxLength(100);
+
+                entity.Property(e => e.ModelNumber)
+                    .HasMaxLength(100);
             });
 
-            modelBuilder.Entity<ManagedRouterAddon>();
+            // ManagedRouterAddon-specific config
+            modelBuilder.Entity<ManagedRouterAddon>(entity =>
+            {
+                // Null on every Addon row that is not a ManagedRouterAddon.
+                entity.Property(e => e.DefaultFirmwareVersion)
+                    .HasMaxLength(50);
+            });
 
-            modelBuilder.Entity<AddonAvailability>();
+            // AddonAvailability — unique constraint on (AddonId, ServiceProductTypeId)
+            modelBuilder.Entity<AddonAvailability>(entity =>
+            {
+                // Cascade from both sides: deleting an Addon or a ServiceProductType removes its
+                // availability rows.
+                entity.HasKey(e => e.Id);
 
-            modelBuilder.Entity<AddonGroup>();
+                entity.HasOne(aa => aa.Addon)
+                    .WithMany(a => a.AddonAvailabilities)
+                    .HasForeignKey(aa => aa.AddonId)
+                    .OnDelete(DeleteBehavior.Cascade);
 
-            modelBuilder.Entity<AddonGroupAvailability>();
+                entity.HasOne(aa => aa.ServiceProductType)
+                    .WithMany(spt => spt.AddonAvailabilities)
+                    .HasForeignKey(aa => aa.ServiceProductTypeId)
+                    .OnDelete(DeleteBehavior.Cascade);
 
-            modelBuilder.Entity<ServiceAddon>();
+                // One availability row per addon and product type; inserting a duplicate pair fails.
+                entity.HasIndex(aa => new { aa.AddonId, aa.ServiceProductTypeId })
+                    .IsUnique();
+            });
 
-            modelBuilder.Entity<IpAddressServiceAddon>();
+            // AddonGroup
+            modelBuilder.Entity<AddonGroup>(entity =>
+            {
+                // NoSelectionLabel is required, so every group carries a label for the "none chosen"
+                // option.
+                entity.HasKey(e => e.Id);
 
-            modelBuilder.Entity<HardwareServiceAddon>();
+                entity.Property(e => e.Name)
+                    .IsRequired()
+                    .HasMaxLength(200);
 
-            modelBuilder.Entity<ManagedRouterServiceAddon>();
+                entity.Property(e => e.Description)
+                    .HasMaxLength(1000);
 
-            modelBuilder.Entity<PriceBookEntry>();
+                entity.Property(e => e.NoSelectionLabel)
+                    .IsRequired()
+                    .HasMaxLength(200);
+            });
 
-            modelBuilder.Entity<PriceBookEntryOrganisationRestriction>();
+            // AddonGroupAvailability
+            modelBuilder.Entity<AddonGroupAvailability>(entity =>
+            {
+                // Unlike AddonAvailability, the pair index below is not unique, so one group can have
+                // several rows for the same product type, e.g. differing by OrderTypesJson.
+                entity.HasKey(e => e.Id);
 
-            modelBuilder.Entity<SupplementaryBroadbandCoverage>();
+                entity.HasOne(aga => aga.AddonGroup)
+                    .WithMany(ag => ag.GroupAvailabilities)
+                    .HasForeignKey(aga => aga.AddonGroupId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                entity.HasOne(aga => aga.ServiceProductType)
+                    .WithMany()
+                    .HasForeignKey(aga => aga.ServiceProductTypeId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Stored as a string capped at 500 chars; the JSON is not validated by the database.
+                entity.Property(e => e.OrderTypesJson)
+                    .HasMaxLength(500);
+
+                // Non-unique, so it speeds lookups but does not prevent duplicate pairs.
+                entity.HasIndex(e => new { e.AddonGroupId, e.ServiceProductTypeId });
+            });
+
+            // ── Platform: ServiceAddon hierarchy (TPH) + indexes ──────────────────────
+            modelBuilder.Entity<ServiceAddon>(entity =>
+            {
+                // Snapshots are taken from the addon at attach time, so later price changes on Addon
+                // do not alter them.
+                entity.HasKey(e => e.Id);
+
+                // decimal(18,2) rounds to two places on save, e.g. 9.999 is stored as 10.00.
+                entity.Property(e => e.RecurringChargeSnapshot)
+                    .HasColumnType("decimal(18,2)");
+
+                entity.Property(e => e.SetupFeeSnapshot)
+                    .HasColumnType("decimal(18,2)");
+
+                // nvarchar(max) has no length limit but cannot be a key column in a normal index.
+                entity.Property(e => e.MetadataJson)
+                    .HasColumnType("nvarchar(max)");
+
+                // TPH discriminator
+                entity.HasDiscriminator<string>("ServiceAddonType")
+                    .HasValue<SimpleServiceAddon>("SimpleServiceAddon")
+                    .HasValue<IpAddressServiceAddon>("IpAddressServiceAddon")
+                    .HasValue<HardwareServiceAddon>("HardwareServiceAddon")
+                    .HasValue<ManagedRouterServiceAddon>("ManagedRouterServiceAddon");
+
+                // FK to Service
+                entity.HasOne(sa => sa.Service)
+                    .WithMany(s => s.ServiceAddons)
+                    .HasForeignKey(sa => sa.ServiceId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // FK to Addon
+                entity.HasOne(sa => sa.Addon)
+                    .WithMany()
+                    .HasForeignKey(sa => sa.AddonId)
+                    .OnDelete(DeleteBehavior.NoAction);
+
+                // Unique filtered index — a Service can only have one active instance of each Addon
+                entity.HasIndex(sa => new { sa.ServiceId, sa.AddonId })
+                    .IsUnique()
+                    .HasFilter("[IsActive] = 1");
+            });
+
+            // IpAddressServiceAddon-specific config and filtered index
+            modelBuilder.Entity<IpAddressServiceAddon>(entity =>
+            {
+                // 45 chars fits the longest IPv6 text form, e.g. an IPv4-mapped address with full
+                // groups.
+                entity.Property(e => e.IpAddress)
+                    .HasMaxLength(45);
+
+                entity.Property(e => e.SubnetMask)
+                    .HasMaxLength(20);
+
+                // Same 45-char width as IpAddress so either address family fits.
+                entity.Property(e => e.Gateway)
+                    .HasMaxLength(45);
+
+                entity.Property(e => e.DnsServers)
+                    .HasMaxLength(200);
+
+                entity.Property(e => e.IpType)
+                    .HasMaxLength(50);
+
+                // Secondary lookup index on IpAddress
+                entity.HasIndex(sa => sa.IpAddress)
+                    .HasFilter("[IpAddress] IS NOT NULL");
+            });
+
+            // HardwareServiceAddon-specific indexes
+            modelBuilder.Entity<HardwareServiceAddon>(entity =>
+            {
+                entity.Property(e => e.SerialNumber)
+                    .HasMaxLength(100);
+
+                // 17 chars is six hex pairs with five separators, e.g. "AA:BB:CC:DD:EE:FF";
+                // unseparated or longer forms must fit that width.
+                entity.Property(e => e.MacAddress)
+                    .HasMaxLength(17);
+
+                entity.Property(e => e.FirmwareVersion)
+                    .HasMaxLength(50);
+
+                entity.Property(e => e.PhysicalLocation)
+                    .HasMaxLength(200);
+
+                entity.Property(e => e.DeviceStatus)
+                    .HasMaxLength(50);
+
+                // Secondary lookup index on SerialNumber
+                entity.HasIndex(sa => sa.SerialNumber)
+                    .HasFilter("[SerialNumber] IS NOT NULL");
+
+                // Secondary lookup index on MacAddress
+                entity.HasIndex(sa => sa.MacAddress)
+                    .HasFilter("[MacAddress] IS NOT NULL");
+            });
+
+            // ManagedRouterServiceAddon-specific config
+            modelBuilder.Entity<ManagedRouterServiceAddon>(entity =>
+            {
+                entity.Property(e => e.AcsUrl)
+                    .HasMaxLength(500);
+
+                entity.Property(e => e.AcsUsername)
+                    .HasMaxLength(100);
+
+                // Stores the hash only; the 500 limit leaves room for encoded hash formats with salt
+                // and parameters.
+                entity.Property(e => e.AcsPasswordHash)
+                    .HasMaxLength(500);
+
+                entity.Property(e => e.ConfigurationJson)
+                    .HasColumnType("nvarchar(max)");
+
+                entity.Property(e => e.LanSubnet)
+                    .HasMaxLength(50);
+
+                // 45 chars, matching the IPv6-capable width used for IpAddress.
+                entity.Property(e => e.WanIpAddress)
+                    .HasMaxLength(45);
+            });
+
+            modelBuilder.Entity<PriceBookEntry>(entity =>
+            {
+                // NoAction means deleting an addon that price book entries still reference fails
+                // in the database, with no cascade and no nulling.
+                entity.HasOne(pbe => pbe.Addon)
+                    .WithMany(a => a.PriceBookEntries)
+                    .HasForeignKey(pbe => pbe.AddonId)
+                    .OnDelete(DeleteBehavior.NoAction);
+
+                // Restriction rows go with their price book entry. The organisation side is
+                // Restrict, so an organisation that still has restriction rows cannot be deleted
+                // until those rows are removed.
+                entity.HasMany(pbe => pbe.RestrictedOrganisations)
+                    .WithOne(r => r.PriceBookEntry)
+                    .HasForeignKey(r => r.PriceBookEntryId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Enforce XOR: exactly one of ServiceProductTypeId, AddonId, EthernetMatchCriteria
+                entity.ToTable(t => t.HasCheckConstraint(
+                    "CK_PriceBookEntries_ServiceProductOrAddon",
+                    "([ServiceProductTypeId] IS NOT NULL AND [AddonId] IS NULL AND [EthernetMatchCriteria] IS NULL) OR " +
+                    "([ServiceProductTypeId] IS NULL AND [AddonId] IS NOT NULL AND [EthernetMatchCriteria] IS NULL) OR " +
+                    "([ServiceProductTypeId] IS NULL AND [AddonId] IS NULL AND [EthernetMatchCriteria] IS NOT NULL)"));
+            });
+
+            modelBuilder.Entity<PriceBookEntryOrganisationRestriction>(entity =>
+            {
+                entity.HasOne(r => r.Organisation)
+                    .WithMany(o => o.PriceBookEntryRestrictions)
+                    .HasForeignKey(r => r.OrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Each organisation can appear at most once in an entry's restriction list. A
+                // duplicate pair fails on insert.
+                entity.HasIndex(r => new { r.PriceBookEntryId, r.OrganisationId })
+                    .IsUnique()
+                    .HasDatabaseName("IX_PriceBookEntryOrgRestrictions_EntryId_OrganisationId");
+            });
+
+            //FK for SupplementaryBroadbandCoverage, without a navigation property on coverage side (to satisfy the organisation delete cascade),
+            //and with a unique index on the cache key (CarrierCode + Uprn).
+            modelBuilder.Entity<SupplementaryBroadbandCoverage>(entity =>
+            {
+                // Unique index on the cache key (CarrierCode + Uprn)
+                entity.HasIndex(e => new { e.CarrierCode, e.Uprn })
+                    .IsUnique();
+
+                // FK with no navigation property on the SupplementaryBroadbandCoverage side
+                // (required because organisation delete cascade would create a hugh chain of dependencies otherwise that would prevent the delete.)
+                entity.HasOne(e => e.Organisation)
+                    .WithMany()
+                    .HasForeignKey(e => e.OrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+            });
 
             // BroadbandLine relations
             modelBuilder.Entity<BroadbandLine>()
@@ -859,8 +1178,76 @@ namespace DataModels.DbContext
                 .OnDelete(DeleteBehavior.Cascade);
 
 
-            modelBuilder.Entity<OrganisationAccessRestriction>();
-            modelBuilder.Entity<OrganisationAccessRestrictionCleanupLog>();
+            modelBuilder.Entity<OrganisationAccessRestriction>(entity =>
+            {
+                // Of the three links, only the owning organisation cascades. The role and the
+                // target organisation are Restrict, so they cannot be deleted while a restriction
+                // points at them.
+                entity.HasOne(r => r.Organisation)
+                    .WithMany()
+                    .HasForeignKey(r => r.OrganisationId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                entity.HasOne(r => r.RestrictedRole)
+                    .WithMany()
+                    .HasForeignKey(r => r.RestrictedRoleId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                entity.HasOne(r => r.TargetOrganisation)
+                    .WithMany()
+                    .HasForeignKey(r => r.TargetOrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Reason longer than 500 characters is rejected by the column.
+                entity.Property(r => r.Reason)
+                    .HasMaxLength(500);
+
+                // The key order supports lookups by organisation alone as well as by organisation
+                // plus restriction type.
+                entity.HasIndex(r => new { r.OrganisationId, r.RestrictionType })
+                    .HasDatabaseName("IX_AccessRestrictions_OrgId_Type");
+
+                entity.HasIndex(r => r.RestrictedRoleId)
+                    .HasDatabaseName("IX_AccessRestrictions_RoleId");
+
+                entity.HasIndex(r => r.TargetOrganisationId)
+                    .HasDatabaseName("IX_AccessRestrictions_TargetOrgId");
+            });
+            modelBuilder.Entity<OrganisationAccessRestrictionCleanupLog>(entity =>
+            {
+                // Cascade from parent restriction: log is an audit trail of the restriction's life; they belong
+                // together and must go together when the restriction is deleted
+                entity.HasOne(log => log.Restriction)
+                    .WithMany()
+                    .HasForeignKey(log => log.RestrictionId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // No cascade on orgs: deleting an org must also delete its restrictions, which it can only do once
+                // the cleanup logs on those restrictions are gone - avoid SQL Server cascade chain/multiple cascade path limitations
+                entity.HasOne(log => log.AffectedOrganisation)
+                    .WithMany()
+                    .HasForeignKey(log => log.AffectedOrganisationId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Profiles and roles referenced by a cleanup log cannot be deleted while the log
+                // exists.
+                entity.HasOne(log => log.AccessProfile)
+                    .WithMany()
+                    .HasForeignKey(log => log.AccessProfileId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                entity.HasOne(log => log.RemovedRole)
+                    .WithMany()
+                    .HasForeignKey(log => log.RemovedRoleId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // ActionDescription longer than 1000 characters is rejected by the column.
+                entity.Property(log => log.ActionDescription)
+                    .HasMaxLength(1000);
+
+                entity.HasIndex(log => log.RestrictionId)
+                    .HasDatabaseName("IX_CleanupLogs_RestrictionId");
+            });
 
             modelBuilder.Entity<CallMonitoringAudit>()
                 .HasOne<ApplicationUser>()
@@ -921,19 +1308,28 @@ namespace DataModels.DbContext
             // Number porting orders
             modelBuilder.Entity<PortOrder>(entity =>
             {
-                entity.HasOne(portOrder => portOrder.RequestedByOrganisation)
+                entity.HasIndex(p => p.CarrierOrderId)
+                    .HasDatabaseName("IX_PortOrders_CarrierOrderId");
+
+                entity.HasIndex(p => p.MainBillingNo)
+                    .HasDatabaseName("IX_PortOrders_MainBillingNo");
+
+                entity.HasIndex(p => new { p.OrganisationId, p.Status })
+                    .HasDatabaseName("IX_PortOrders_OrganisationId_Status");
+
+                // A carrier cannot be deleted while port orders reference it.
+                entity.HasOne(p => p.Carrier)
                     .WithMany()
-                    .HasForeignKey(portOrder => portOrder.RequestedByOrganisationId)
+                    .HasForeignKey(p => p.CarrierId)
                     .OnDelete(DeleteBehavior.Restrict);
 
-                entity.HasOne(portOrder => portOrder.Carrier)
+                // OrganisationId is optional, so a port order can exist before it is linked to an
+                // organisation. Restrict blocks deleting an organisation that still has port
+                // orders.
+                entity.HasOne(p => p.Organisation)
                     .WithMany()
-                    .HasForeignKey(portOrder => portOrder.CarrierId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(portOrder => portOrder.CarrierApiIntegration)
-                    .WithMany()
-                    .HasForeignKey(portOrder => portOrder.CarrierApiIntegrationId)
+                    .HasForeignKey(p => p.OrganisationId)
+                    .IsRequired(false)
                     .OnDelete(DeleteBehavior.Restrict);
             });
 
@@ -963,9 +1359,58 @@ namespace DataModels.DbContext
                 .OnDelete(DeleteBehavior.Restrict);
 
 
-            modelBuilder.Entity<FunctionsAppServerRole>();
-            modelBuilder.Entity<FunctionApp>();
-            modelBuilder.Entity<FunctionAppServer>();
+            modelBuilder.Entity<FunctionsAppServerRole>(entity =>
+            {
+                entity.Property(e => e.OrchestratorApiUrl)
+                    .HasMaxLength(500);
+
+                // On insert EF Core treats false as unset and omits the value, so the column
+                // default of true applies. The same happens to IsActive below.
+                entity.Property(e => e.UseHttps)
+                    .HasDefaultValue(true);
+
+                // Likewise, an ApiPort of 0 on insert is treated as unset and the database stores
+                // 5000.
+                entity.Property(e => e.ApiPort)
+                    .HasDefaultValue(5000);
+            });
+            modelBuilder.Entity<FunctionApp>(entity =>
+            {
+                entity.HasKey(e => e.Id);
+
+                entity.HasIndex(e => e.Name)
+                    .HasDatabaseName("IX_FunctionApps_Name");
+
+                entity.Property(e => e.IsActive)
+                    .HasDefaultValue(true);
+            });
+            modelBuilder.Entity<FunctionAppServer>(entity =>
+            {
+                entity.HasKey(e => e.Id);
+
+                entity.HasIndex(e => e.FunctionAppId)
+                    .HasDatabaseName("IX_FunctionAppServers_FunctionAppId");
+
+                entity.HasIndex(e => e.ServerId)
+                    .HasDatabaseName("IX_FunctionAppServers_ServerId");
+
+                // A function app can be placed on a given server only once. A second row for the
+                // same pair fails on insert.
+                entity.HasIndex(e => new { e.FunctionAppId, e.ServerId })
+                    .IsUnique()
+                    .HasDatabaseName("IX_FunctionAppServers_FunctionAppId_ServerId");
+
+                entity.HasOne(e => e.FunctionApp)
+                    .WithMany(fa => fa.FunctionAppServers)
+                    .HasForeignKey(e => e.FunctionAppId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Deleting either the function app or the server removes its placement rows.
+                entity.HasOne(e => e.Server)
+                    .WithMany()
+                    .HasForeignKey(e => e.ServerId)
+                    .OnDelete(DeleteBehavior.Cascade);
+            });
 
 
 
@@ -1223,10 +1668,89 @@ namespace DataModels.DbContext
             modelBuilder.Entity<NetworkApplianceLicence>()
                 .ToTable("NetworkApplianceLicences");
 
-            modelBuilder.Entity<NetworkApplianceInstance>();
-            modelBuilder.Entity<NetworkApplianceFingerprintChange>();
-            modelBuilder.Entity<NetworkApplianceActivationToken>();
-            modelBuilder.Entity<NetworkApplianceLeaseIssuance>();
+            modelBuilder.Entity<NetworkApplianceInstance>(entity =>
+            {
+                // Licence -> Instances (Restrict: delete an instance explicitly, which also clears its collected IPs/fingerprints)
+                entity.HasOne(i => i.NetworkApplianceLicence)
+                    .WithMany(l => l.Instances)
+                    .HasForeignKey(i => i.NetworkApplianceLicenceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // The key order supports listing a licence's instances, optionally narrowed by
+                // status.
+                entity.HasIndex(i => new { i.NetworkApplianceLicenceId, i.Status })
+                    .HasDatabaseName("IX_NetworkApplianceInstances_Licence_Status");
+
+                // These lookup indexes are not unique, so several instances may share a
+                // fingerprint or thumbprint.
+                entity.HasIndex(i => i.FingerprintCurrent)
+                    .HasDatabaseName("IX_NetworkApplianceInstances_FingerprintCurrent");
+
+                entity.HasIndex(i => i.ClientCertThumbprint)
+                    .HasDatabaseName("IX_NetworkApplianceInstances_ClientCertThumbprint");
+            });
+            modelBuilder.Entity<NetworkApplianceFingerprintChange>(entity =>
+            {
+                // Instance -> FingerprintChanges (Cascade: keep these with their instance)
+                entity.HasOne(f => f.NetworkApplianceInstance)
+                    .WithMany(i => i.FingerprintChanges)
+                    .HasForeignKey(f => f.NetworkApplianceInstanceId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // The index serves per-instance change history in time order.
+                entity.HasIndex(f => new { f.NetworkApplianceInstanceId, f.ChangedAtUtc })
+                    .HasDatabaseName("IX_NetworkApplianceFingerprintChanges_Instance_ChangedAt");
+            });
+            modelBuilder.Entity<NetworkApplianceActivationToken>(entity =>
+            {
+                // Licence -> ActivationTokens (Cascade: keep these with their licence)
+                entity.HasOne(t => t.NetworkApplianceLicence)
+                    .WithMany(l => l.ActivationTokens)
+                    .HasForeignKey(t => t.NetworkApplianceLicenceId)
+                    .OnDelete(DeleteBehavior.Cascade);
+
+                // Instance -> Token consumed by (TrackInstance quirk, avoid influencing cascade behaviour)
+                entity.HasOne(t => t.ConsumedByInstance)
+                    .WithMany()
+                    .HasForeignKey(t => t.ConsumedByInstanceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Each token hash may exist only once. A token is therefore found by its hash, and
+                // a repeated hash fails on insert.
+                entity.HasIndex(t => t.TokenHash)
+                    .IsUnique()
+                    .HasDatabaseName("IX_NetworkApplianceActivationTokens_TokenHash");
+            });
+            modelBuilder.Entity<NetworkApplianceLeaseIssuance>(entity =>
+            {
+                // Licence -> Issuances (TrackInstance quirk, avoid influencing cascade behaviour)
+                entity.HasOne(r => r.NetworkApplianceLicence)
+                    .WithMany()
+                    .HasForeignKey(r => r.NetworkApplianceLicenceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // Instance -> Issuances
+                entity.HasOne(r => r.NetworkApplianceInstance)
+                    .WithMany(i => i.LeaseIssuances)
+                    .HasForeignKey(r => r.NetworkApplianceInstanceId)
+                    .OnDelete(DeleteBehavior.Restrict);
+
+                // The index serves per-instance lease history in time order.
+                entity.HasIndex(r => new { r.NetworkApplianceInstanceId, r.IssuedAtUtc })
+                    .HasDatabaseName("IX_NetworkApplianceLeaseIssuances_Instance_IssuedAt");
+
+                // Distinct counters enforced per LIVE instance; ActivationLease rows share the same filtered index but should never seed counters.
+                entity.HasIndex(r => new { r.NetworkApplianceInstanceId, r.Counter })
+                    .IsUnique()
+                    .HasDatabaseName("IX_NetworkApplianceLeaseIssuances_Instance_Counter")
+                    .HasFilter("[NetworkApplianceInstanceId] IS NOT NULL");
+
+                // The index serves per-licence lease history in time order. Because both the
+                // licence and instance links are Restrict, issuances must be removed before either
+                // parent can be deleted.
+                entity.HasIndex(r => new { r.NetworkApplianceLicenceId, r.IssuedAtUtc })
+                    .HasDatabaseName("IX_NetworkApplianceLeaseIssuances_Licence_IssuedAt");
+            });
             modelBuilder.Entity<NetworkApplianceTelemetrySample>();
 
             // ServiceProductTypes entity configuration
@@ -1344,51 +1868,6 @@ namespace DataModels.DbContext
                 .HasDatabaseName("IX_ServiceProductCarrierMappings_ProductId_CarrierProductId");
 
             // Ticketing & Support Configuration
-            modelBuilder.Entity<Ticket>(entity =>
-            {
-                entity.HasOne(t => t.Organisation)
-                    .WithMany(o => o.Tickets)
-                    .HasForeignKey(t => t.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(t => t.AssignedAgentOrganisation)
-                    .WithMany()
-                    .HasForeignKey(t => t.AssignedAgentOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(t => t.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(t => t.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(t => t.AssignedAgentUser)
-                    .WithMany()
-                    .HasForeignKey(t => t.AssignedAgentUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<TicketMessage>(entity =>
-            {
-                // This and the other relationships after the Restrict loop keep their declared
-                // behaviour. Deleting a Ticket removes its TicketMessages, and deleting a message
-                // removes its attachments.
-                entity.HasOne(tm => tm.Ticket)
-                    .WithMany(t => t.TicketMessages)
-                    .HasForeignKey(tm => tm.TicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(tm => tm.Message)
-                    .WithMany()
-                    .HasForeignKey(tm => tm.MessageId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // Deleting the creating user also removes that user's ticket messages.
-                entity.HasOne(tm => tm.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(tm => tm.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
             modelBuilder.Entity<TicketAttachment>(entity =>
             {
                 entity.HasOne(ta => ta.TicketMessage)
@@ -1397,270 +1876,22 @@ namespace DataModels.DbContext
                     .OnDelete(DeleteBehavior.Cascade);
             });
 
-            modelBuilder.Entity<TicketLinkedEntity>(entity =>
+            modelBuilder.Entity<TicketLinkedEntity>(b =>
             {
-                entity.HasOne(tle => tle.Ticket)
-                    .WithMany(t => t.LinkedEntities)
-                    .HasForeignKey(tle => tle.TicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(tle => tle.LinkedOrganisation)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(tle => tle.LinkedUser)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(tle => tle.LinkedProduct)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedProductId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(tle => tle.LinkedLine)
-                    .WithMany()
-                    .HasForeignKey(tle => tle.LinkedLineId)
-                    .OnDelete(DeleteBehavior.Restrict);
+                b.HasIndex(x => x.TicketId);
+                b.HasIndex(x => new { x.EntityType, x.EntityId });
+                b.HasOne(x => x.Ticket).WithMany(t => t.LinkedEntities).HasForeignKey(x => x.TicketId).OnDelete(DeleteBehavior.Restrict);
             });
 
-            modelBuilder.Entity<UpstreamTicket>(entity =>
-            {
-                entity.HasOne(ot => ot.TargetOrganisation)
-                    .WithMany(o => o.UpstreamTickets)
-                    .HasForeignKey(ot => ot.TargetOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
+            // Canned responses and tagged ticket users.
+            ConfigureSupportDeskEntities(modelBuilder);
 
-                entity.HasOne(ot => ot.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(ot => ot.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(ot => ot.UpdatedByUser)
-                    .WithMany()
-                    .HasForeignKey(ot => ot.UpdatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<UpstreamTicketMessage>(entity =>
-            {
-                // Messages are removed with their upstream ticket, and also when the user who
-                // wrote them is deleted.
-                entity.HasOne(otm => otm.UpstreamTicket)
-                    .WithMany(ot => ot.UpstreamTicketMessages)
-                    .HasForeignKey(otm => otm.UpstreamTicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(otm => otm.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(otm => otm.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<TicketNotificationRecipient>(entity =>
-            {
-                entity.HasOne(tnr => tnr.Ticket)
-                    .WithMany(t => t.NotificationRecipients)
-                    .HasForeignKey(tnr => tnr.TicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(tnr => tnr.UpstreamTicket)
-                    .WithMany(ut => ut.NotificationRecipients)
-                    .HasForeignKey(tnr => tnr.UpstreamTicketId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // NoAction leaves enforcement to the database at statement time, without a cascade
-                // path from Organisation. This keeps it apart from the cascades coming through
-                // Ticket and UpstreamTicket.
-                entity.HasOne(tnr => tnr.Organisation)
-                    .WithMany()
-                    .HasForeignKey(tnr => tnr.OrganisationId)
-                    .OnDelete(DeleteBehavior.NoAction);
-
-                entity.HasOne(tnr => tnr.User)
-                    .WithMany()
-                    .HasForeignKey(tnr => tnr.UserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // This constraint allows rows with no ticket, such as upstream-ticket recipients,
-                // to omit OrganisationId. Any row with a TicketId must carry an OrganisationId.
-                entity.ToTable(tb => tb.HasCheckConstraint(
-                    "CK_TicketNotificationRecipients_TicketRequiresOrganisation",
-                    "[TicketId] IS NULL OR [OrganisationId] IS NOT NULL"));
-            });
-
-            modelBuilder.Entity<TicketingIntegration>(entity =>
-            {
-                entity.HasOne(ti => ti.LocalTargetOrganisation)
-                    .WithMany()
-                    .HasForeignKey(ti => ti.LocalTargetOrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<CannedResponse>(entity =>
-            {
-                entity.HasOne(cr => cr.Organisation)
-                    .WithMany(o => o.CannedResponses)
-                    .HasForeignKey(cr => cr.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                // Deleting the creating user removes that user's canned responses.
-                entity.HasOne(cr => cr.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(cr => cr.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<TicketTaggedUser>(entity =>
-            {
-                // Tag rows are removed when the message, the tagged user or the tagging user is
-                // deleted.
-                entity.HasOne(ttu => ttu.Message)
-                    .WithMany()
-                    .HasForeignKey(ttu => ttu.MessageId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(ttu => ttu.TaggedUser)
-                    .WithMany()
-                    .HasForeignKey(ttu => ttu.TaggedUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(ttu => ttu.TaggedByUser)
-                    .WithMany()
-                    .HasForeignKey(ttu => ttu.TaggedByUserId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<Resource>(entity =>
-            {
-                entity.HasOne(r => r.CreatedByUser)
-                    .WithMany()
-                    .HasForeignKey(r => r.CreatedByUserId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(r => r.Organisation)
-                    .WithMany()
-                    .HasForeignKey(r => r.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<ResourcePropagation>(entity =>
-            {
-                // Propagations are removed with their resource. NoAction on Organisation leaves
-                // the check to the database when an organisation is deleted.
-                entity.HasOne(p => p.Resource)
-                    .WithMany(r => r.Propagations)
-                    .HasForeignKey(p => p.ResourceId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                entity.HasOne(p => p.Organisation)
-                    .WithMany()
-                    .HasForeignKey(p => p.OrganisationId)
-                    .OnDelete(DeleteBehavior.NoAction);
-            });
-
-            modelBuilder.Entity<CarrierRateSheet>(entity =>
-            {
-                entity.HasOne(rs => rs.Carrier)
-                    .WithMany()
-                    .HasForeignKey(rs => rs.CarrierId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            // Deleting a rate sheet removes its entries. It is blocked while a call bundle still
-            // uses the sheet.
-            modelBuilder.Entity<CarrierRateEntry>(entity =>
-            {
-                entity.HasOne(re => re.RateSheet)
-                    .WithMany(rs => rs.Entries)
-                    .HasForeignKey(re => re.RateSheetId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<CallBundle>(entity =>
-            {
-                entity.HasOne(b => b.Organisation)
-                    .WithMany()
-                    .HasForeignKey(b => b.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-
-                entity.HasOne(b => b.RateSheet)
-                    .WithMany()
-                    .HasForeignKey(b => b.RateSheetId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<CallBundleAllowance>(entity =>
-            {
-                // Allowances are removed with their bundle.
-                entity.HasOne(a => a.Bundle)
-                    .WithMany(b => b.Allowances)
-                    .HasForeignKey(a => a.BundleId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
-
-            modelBuilder.Entity<LineUsagePeriod>(entity =>
-            {
-                entity.HasOne(p => p.Organisation)
-                    .WithMany()
-                    .HasForeignKey(p => p.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            // Allowances are removed with their usage period. Each optional reference is cleared
-            // when its target is deleted.
-            modelBuilder.Entity<LineUsageAllowance>(entity =>
-            {
-                entity.HasOne(a => a.UsagePeriod)
-                    .WithMany(p => p.Allowances)
-                    .HasForeignKey(a => a.UsagePeriodId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // SetNull requires these key properties to be nullable. Deleting the referenced
-                // row clears the link but keeps the allowance.
-                entity.HasOne(a => a.ServiceProductType)
-                    .WithMany()
-                    .HasForeignKey(a => a.ServiceProductTypeId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(a => a.CallBundle)
-                    .WithMany()
-                    .HasForeignKey(a => a.CallBundleId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(a => a.VrfService)
-                    .WithMany()
-                    .HasForeignKey(a => a.VrfServiceId)
-                    .OnDelete(DeleteBehavior.SetNull);
-
-                entity.HasOne(a => a.CallDestination)
-                    .WithMany()
-                    .HasForeignKey(a => a.CallDestinationId)
-                    .OnDelete(DeleteBehavior.SetNull);
-            });
-
-            modelBuilder.Entity<DestinationGroup>(entity =>
-            {
-                entity.HasOne(g => g.Organisation)
-                    .WithMany()
-                    .HasForeignKey(g => g.OrganisationId)
-                    .OnDelete(DeleteBehavior.Restrict);
-            });
-
-            modelBuilder.Entity<DestinationGroupMapping>(entity =>
-            {
-                entity.HasOne(m => m.Group)
-                    .WithMany(g => g.Mappings)
-                    .HasForeignKey(m => m.GroupId)
-                    .OnDelete(DeleteBehavior.Cascade);
-
-                // A mapping row is removed when either its group or its prefix is deleted.
-                entity.HasOne(m => m.DestinationPrefix)
-                    .WithMany(p => p.DestinationGroupMappings)
-                    .HasForeignKey(m => m.DestinationPrefixId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
+            ConfigureResourceSystem(modelBuilder);
+            ConfigureCarrierRateSheet(modelBuilder);
+            ConfigureCarrierRateEntry(modelBuilder);
+            ConfigureCallBundleEntities(modelBuilder);
+            ConfigureDestinationGroupEntities(modelBuilder);
+            ConfigureDestinationGroupMappingEntities(modelBuilder);
 
 
             // AreaCodes
@@ -2638,8 +2869,8 @@ namespace DataModels.DbContext
                 // Deleting a CPE router clears CpeRouterId on ACS devices instead of deleting
                 // them.
                 entity.HasOne(e => e.CpeRouter)
-                    .WithMany()
-                    .HasForeignKey(e => e.CpeRouterId)
+                    .WithOne(r => r.AcsDevice)
+                    .HasForeignKey<AcsDevice>(e => e.CpeRouterId)
                     .OnDelete(DeleteBehavior.SetNull);
 
                 // These indexes on SerialNumber and MacAddress are not unique, so duplicate values
@@ -2649,16 +2880,6 @@ namespace DataModels.DbContext
 
                 entity.HasIndex(e => e.MacAddress)
                     .HasDatabaseName("IX_AcsDevice_MacAddress");
-            });
-
-            modelBuilder.Entity<CpeRouter>(entity =>
-            {
-                entity.HasIndex(e => e.WanIpAddress)
-                      .HasDatabaseName("IX_CpeRouter_WanIp");
-                entity.HasIndex(e => e.PublicIpAddress)
-                      .HasDatabaseName("IX_CpeRouter_PublicIp");
-                entity.HasIndex(e => e.PrefixV6)
-                      .HasDatabaseName("IX_CpeRouter_PrefixV6");
             });
 
             // ACS - AcsConfigTemplate
@@ -2691,14 +2912,8 @@ namespace DataModels.DbContext
                     .OnDelete(DeleteBehavior.Cascade);
             });
 
-            // ACS - AcsVoicePort relationships
-            modelBuilder.Entity<AcsVoicePort>(entity =>
-            {
-                entity.HasOne(e => e.AcsDevice)
-                    .WithMany()
-                    .HasForeignKey(e => e.AcsDeviceId)
-                    .OnDelete(DeleteBehavior.Cascade);
-            });
+            // ACS - AcsVoicePort: conventions only.
+            modelBuilder.Entity<AcsVoicePort>();
 
             // ACS - AcsFirmware
             modelBuilder.Entity<AcsFirmware>(entity =>

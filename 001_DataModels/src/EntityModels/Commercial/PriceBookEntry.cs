@@ -1,17 +1,15 @@
-using DataModels.Enums;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// A product priced in a price book.
+/// </summary>
 public class PriceBookEntry
 {
     public Guid Id { get; set; }
     public virtual ServiceProductType? ServiceProductType { get; set; }
-    public Guid ServiceProductTypeId { get; set; }
+    public Guid? ServiceProductTypeId { get; set; }
+    public virtual Addon? Addon { get; set; }
+    public virtual ICollection<PriceBookEntryOrganisationRestriction> RestrictedOrganisations { get; set; } = new List<PriceBookEntryOrganisationRestriction>();
+    public string? EthernetMatchCriteria { get; set; }
+    public Guid? AddonId { get; set; }
 }

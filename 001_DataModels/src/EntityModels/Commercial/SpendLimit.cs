@@ -1,14 +1,8 @@
-using DataModels.Enums;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Commercial;
 
+/// <summary>
+/// A spending cap with the share of it at which an alert is raised.
+/// </summary>
 public class SpendLimit
 {
     public Guid Id { get; set; }

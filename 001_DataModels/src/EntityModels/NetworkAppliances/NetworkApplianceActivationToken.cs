@@ -1,15 +1,14 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.NetworkAppliances;
 
+/// <summary>
+/// Token that activates a network appliance.
+/// </summary>
 public class NetworkApplianceActivationToken
 {
     public Guid Id { get; set; }
+    public virtual NetworkApplianceLicence? NetworkApplianceLicence { get; set; }
+    public virtual NetworkApplianceInstance? ConsumedByInstance { get; set; }
+    public string TokenHash { get; set; } = string.Empty;
+    public Guid NetworkApplianceLicenceId { get; set; }
+    public Guid? ConsumedByInstanceId { get; set; }
 }

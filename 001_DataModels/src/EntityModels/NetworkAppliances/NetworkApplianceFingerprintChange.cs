@@ -1,15 +1,12 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.NetworkAppliances;
 
+/// <summary>
+/// A change of an appliance's hardware fingerprint.
+/// </summary>
 public class NetworkApplianceFingerprintChange
 {
     public Guid Id { get; set; }
+    public virtual NetworkApplianceInstance? NetworkApplianceInstance { get; set; }
+    public Guid NetworkApplianceInstanceId { get; set; }
+    public DateTime ChangedAtUtc { get; set; }
 }

@@ -1,15 +1,15 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.NetworkAppliances;
 
+/// <summary>
+/// A licence lease issued to an appliance.
+/// </summary>
 public class NetworkApplianceLeaseIssuance
 {
     public Guid Id { get; set; }
+    public virtual NetworkApplianceLicence? NetworkApplianceLicence { get; set; }
+    public virtual NetworkApplianceInstance? NetworkApplianceInstance { get; set; }
+    public Guid? NetworkApplianceInstanceId { get; set; }
+    public DateTime IssuedAtUtc { get; set; }
+    public long Counter { get; set; }
+    public Guid NetworkApplianceLicenceId { get; set; }
 }

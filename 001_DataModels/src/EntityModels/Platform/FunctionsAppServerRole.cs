@@ -1,14 +1,13 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Function app host role.
+/// </summary>
 public class FunctionsAppServerRole : ServerRole
 {
+    public string OrchestratorApiUrl { get; set; } = string.Empty;
+    public bool UseHttps { get; set; }
+    public int ApiPort { get; set; }
 }

@@ -1,16 +1,12 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// RADIUS server role.
+/// </summary>
 public class RadiusServerRole : ServerRole
 {
-    public string ResponseProfile { get; set; } = string.Empty;
-    public Guid ResponseProfileId { get; set; }
+    public virtual RadiusResponseProfile? ResponseProfile { get; set; }
+    public Guid? ResponseProfileId { get; set; }
 }

@@ -1,18 +1,12 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// One access to a recording.
+/// </summary>
 public class RecordingAccessLog
 {
     public Guid Id { get; set; }
     public virtual Recording? Recording { get; set; }
-    public Guid AccessedByUserId { get; set; }
+    public string? AccessedByUserId { get; set; }
     public Guid RecordingId { get; set; }
 }

@@ -1,17 +1,14 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A server in a datacentre and the roles it runs.
+/// </summary>
 public class Server
 {
     public Guid Id { get; set; }
     public virtual Datacentre? Datacentre { get; set; }
     public Guid DatacentreId { get; set; }
+    public virtual ICollection<ServerRole> Roles { get; set; } = new List<ServerRole>();
 }

@@ -1,15 +1,13 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A role a server runs (stored TPH by Discriminator).
+/// </summary>
 public abstract class ServerRole
 {
     public Guid Id { get; set; }
+    public virtual Server? Server { get; set; }
+    public Guid ServerId { get; set; }
 }

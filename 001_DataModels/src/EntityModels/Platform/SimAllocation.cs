@@ -1,26 +1,24 @@
 using DataModels.Enums;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Allocation of a SIM to an organisation; at most one primary, non-deleted allocation per SIM.
+/// </summary>
 public class SimAllocation
 {
     public Guid Id { get; set; }
     public virtual Sim? Sim { get; set; }
-    public string AllocatedTo { get; set; } = string.Empty;
-    public string AllocatedBy { get; set; } = string.Empty;
-    public string HardwareProductType { get; set; } = string.Empty;
-    public string DataProductType { get; set; } = string.Empty;
-    public Guid SimId { get; set; }
+    public virtual Organisation? AllocatedTo { get; set; }
+    public virtual Organisation? AllocatedBy { get; set; }
+    public virtual ServiceProductType? HardwareProductType { get; set; }
+    public virtual ServiceProductType? DataProductType { get; set; }
+    public Guid? SimId { get; set; }
     public Guid AllocatedToId { get; set; }
     public Guid DataProductTypeId { get; set; }
-    public string PrimaryAllocation { get; set; } = string.Empty;
+    public bool PrimaryAllocation { get; set; }
+    public bool IsDeleted { get; set; }
     public Guid AllocatedById { get; set; }
     public Guid HardwareProductTypeId { get; set; }
 }

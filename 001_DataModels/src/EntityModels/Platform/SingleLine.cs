@@ -1,22 +1,23 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
 using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
-public class SingleLine : Service
+/// <summary>
+/// A single phone line with its own DDI, voicemail and closed-hours announcement.
+/// </summary>
+public class SingleLine : CallingPoint
 {
     public virtual TrunkGroup? TrunkGroup { get; set; }
     public virtual Voicemail? Voicemail { get; set; }
     public virtual Domain? Domain { get; set; }
-    public string ClosedHoursAnnouncement { get; set; } = string.Empty;
-    public string AudioLibrary { get; set; } = string.Empty;
+    public virtual AudioPlayoutItem? ClosedHoursAnnouncement { get; set; }
+    public virtual ICollection<AudioPlayoutItem> AudioLibrary { get; set; } = new List<AudioPlayoutItem>();
     public Guid DomainId { get; set; }
-    public Guid ClosedHoursAnnouncementId { get; set; }
+    public Guid? ClosedHoursAnnouncementId { get; set; }
     public Guid TrunkGroupId { get; set; }
+    public Guid? VoicemailId { get; set; }
+    public virtual PstnNumberAllocation? DDI { get; set; }
+    public virtual PstnNumberAllocation? OutboundPresentationNumber { get; set; }
+    public Guid? DDIId { get; set; }
+    public Guid? OutboundPresentationNumberId { get; set; }
 }

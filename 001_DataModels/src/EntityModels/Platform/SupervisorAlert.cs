@@ -1,21 +1,15 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// An alert raised by a supervisor device.
+/// </summary>
 public class SupervisorAlert
 {
     public Guid Id { get; set; }
     public virtual SupervisorDevice? SupervisorDevice { get; set; }
-    public string AcknowledgedByUser { get; set; } = string.Empty;
+    public virtual ApplicationUser? AcknowledgedByUser { get; set; }
     public Guid SupervisorDeviceId { get; set; }
     public DateTime CreatedAtUtc { get; set; }
     public bool IsActive { get; set; }
-    public Guid AcknowledgedByUserId { get; set; }
+    public string? AcknowledgedByUserId { get; set; }
 }

@@ -1,37 +1,35 @@
 using DataModels.Enums;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A supervisor (alarm/monitoring) device at a site: SIMs, certificate, paths and alerts.
+/// </summary>
 public class SupervisorDevice
 {
     public Guid Id { get; set; }
     public virtual Site? Site { get; set; }
-    public string InstallerOrg { get; set; } = string.Empty;
-    public string ArcOrg { get; set; } = string.Empty;
-    public string CommissionedByUser { get; set; } = string.Empty;
-    public Guid InstallerOrgId { get; set; }
-    public Guid ArcOrgId { get; set; }
-    public string Certificate { get; set; } = string.Empty;
-    public string PrimarySim { get; set; } = string.Empty;
-    public string SecondarySim { get; set; } = string.Empty;
-    public int SerialNumber { get; set; }
-    public Guid SiteId { get; set; }
-    public string Status { get; set; } = string.Empty;
-    public string ProvisioningState { get; set; } = string.Empty;
-    public string UserAssignments { get; set; } = string.Empty;
+    public virtual Organisation? InstallerOrg { get; set; }
+    public virtual Organisation? ArcOrg { get; set; }
+    public virtual ApplicationUser? CommissionedByUser { get; set; }
+    public Guid? InstallerOrgId { get; set; }
+    public Guid? ArcOrgId { get; set; }
+    public virtual SupervisorCertificate? Certificate { get; set; }
+    public virtual Sim? PrimarySim { get; set; }
+    public virtual Sim? SecondarySim { get; set; }
+    public string SerialNumber { get; set; } = string.Empty;
+    public Guid? SiteId { get; set; }
+    public SupervisorDeviceStatus Status { get; set; }
+    public SupervisorProvisioningState ProvisioningState { get; set; }
+    public virtual ICollection<DeviceUserAssignment> UserAssignments { get; set; } = new List<DeviceUserAssignment>();
     public virtual SignallingProfile? SignallingProfile { get; set; }
-    public string PathStates { get; set; } = string.Empty;
-    public Guid CommissionedByUserId { get; set; }
-    public Guid PrimarySimId { get; set; }
-    public Guid SecondarySimId { get; set; }
-    public string Alerts { get; set; } = string.Empty;
-    public Guid SignallingProfileId { get; set; }
-    public string Paths { get; set; } = string.Empty;
+    public virtual ICollection<SupervisorPathState> PathStates { get; set; } = new List<SupervisorPathState>();
+    public string? CommissionedByUserId { get; set; }
+    public Guid? PrimarySimId { get; set; }
+    public Guid? SecondarySimId { get; set; }
+    public virtual ICollection<SupervisorAlert> Alerts { get; set; } = new List<SupervisorAlert>();
+    public Guid? SignallingProfileId { get; set; }
+    public virtual ICollection<SupervisorDevicePath> Paths { get; set; } = new List<SupervisorDevicePath>();
+    public Guid? CertificateId { get; set; }
 }

@@ -1,15 +1,15 @@
-using DataModels.Enums;
 using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Broadband coverage added by hand to the carrier data.
+/// </summary>
 public class SupplementaryBroadbandCoverage
 {
     public Guid Id { get; set; }
+    public string CarrierCode { get; set; } = string.Empty;
+    public string Uprn { get; set; } = string.Empty;
+    public virtual Organisation? Organisation { get; set; }
+    public Guid? OrganisationId { get; set; }
 }

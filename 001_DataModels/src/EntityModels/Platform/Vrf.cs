@@ -1,16 +1,12 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// A routing domain (VRF) and the service types it is open to.
+/// </summary>
 public class Vrf
 {
     public Guid Id { get; set; }
-    public string GloballyAvailableForServiceTypes { get; set; } = string.Empty;
+    public List<VrfServiceTypeEnum> GloballyAvailableForServiceTypes { get; set; } = new();
 }

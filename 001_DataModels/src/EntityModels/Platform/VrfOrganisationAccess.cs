@@ -1,16 +1,12 @@
 using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform;
 
+/// <summary>
+/// Gives an organisation use of a VRF for some service types.
+/// </summary>
 public class VrfOrganisationAccess
 {
     public Guid Id { get; set; }
-    public virtual ICollection<ServiceType> ServiceTypes { get; set; } = new List<ServiceType>();
+    public List<VrfServiceTypeEnum> ServiceTypes { get; set; } = new();
 }

@@ -1,17 +1,12 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// A configuration template for a device profile.
+/// </summary>
 public class AcsConfigTemplate
 {
     public Guid Id { get; set; }
-    public string Profile { get; set; } = string.Empty;
+    public virtual AcsDeviceProfile? Profile { get; set; }
     public Guid ProfileId { get; set; }
+    public virtual ICollection<AcsConfigTemplateEntry> Entries { get; set; } = new List<AcsConfigTemplateEntry>();
 }

@@ -1,14 +1,8 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// A parameter value set for one device.
+/// </summary>
 public class AcsDeviceConfigOverride
 {
     public Guid Id { get; set; }

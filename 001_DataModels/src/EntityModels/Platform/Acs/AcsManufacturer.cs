@@ -1,14 +1,8 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform.Acs;
 
+/// <summary>
+/// A CPE maker known to the ACS, by OUI.
+/// </summary>
 public class AcsManufacturer
 {
     public Guid Id { get; set; }

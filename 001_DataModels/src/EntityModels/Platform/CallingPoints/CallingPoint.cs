@@ -1,15 +1,11 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
 using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform.CallingPoints;
 
-public abstract class CallingPoint
+/// <summary>
+/// Anything a call can be delivered to (stored TPH): extensions, external numbers, voicemail boxes, single lines.
+/// </summary>
+public class CallingPoint
 {
     public Guid Id { get; set; }
     public string? AssociatedUserId { get; set; }

@@ -1,18 +1,16 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
 using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform.CallingPoints;
 
+/// <summary>
+/// A phone system user's extension, with its DDI, outbound number and voicemail box.
+/// </summary>
 public class Extension : CallingPoint
 {
-    public string DDI { get; set; } = string.Empty;
-    public Guid DDIId { get; set; }
+    public virtual PstnNumberAllocation? DDI { get; set; }
+    public Guid? DDIId { get; set; }
     public virtual Voicemail? Voicemail { get; set; }
     public Guid? ExtensionVoicemailId { get; set; }
+    public virtual PstnNumberAllocation? OutboundPresentationNumber { get; set; }
+    public Guid? OutboundPresentationNumberId { get; set; }
 }

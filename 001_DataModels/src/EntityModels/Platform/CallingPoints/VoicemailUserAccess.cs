@@ -1,14 +1,8 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.Directories;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform.CallingPoints;
 
+/// <summary>
+/// Grants a user access to a voicemail box.
+/// </summary>
 public class VoicemailUserAccess
 {
     public Guid Id { get; set; }

@@ -1,14 +1,10 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
 using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// Lets an extension use a directory.
+/// </summary>
 public class DirectoryAccessPermission
 {
     public Guid Id { get; set; }

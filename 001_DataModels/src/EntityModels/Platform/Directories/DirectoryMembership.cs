@@ -1,14 +1,10 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
 using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.SystemModules;
 
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// A calling point listed in a directory.
+/// </summary>
 public class DirectoryMembership
 {
     public Guid Id { get; set; }

@@ -1,17 +1,11 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.SystemModules;
-
 namespace DataModels.EntityModels.Platform.Directories;
 
+/// <summary>
+/// A contact stored in a directory.
+/// </summary>
 public class StaticContact
 {
     public Guid Id { get; set; }
-    public virtual Directory? Directory { get; set; }
+    public virtual InternalDirectory? Directory { get; set; }
     public Guid DirectoryId { get; set; }
 }

@@ -1,14 +1,8 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-
 namespace DataModels.EntityModels.Platform.SystemModules;
 
+/// <summary>
+/// Module that asks the caller for a PIN.
+/// </summary>
 public class PinCheckModule : SystemModule
 {
 }

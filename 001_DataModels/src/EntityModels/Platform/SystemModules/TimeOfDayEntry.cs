@@ -1,14 +1,8 @@
-using DataModels.Enums;
-using DataModels.EntityModels.Commercial;
-using DataModels.EntityModels.NetworkAppliances;
-using DataModels.EntityModels.PhoneSystemRouting;
-using DataModels.EntityModels.Platform;
-using DataModels.EntityModels.Platform.Acs;
-using DataModels.EntityModels.Platform.CallingPoints;
-using DataModels.EntityModels.Platform.Directories;
-
 namespace DataModels.EntityModels.Platform.SystemModules;
 
+/// <summary>
+/// A window on given days; both ends inclusive, and TimeTo before TimeFrom wraps over midnight.
+/// </summary>
 public class TimeOfDayEntry
 {
     public Guid Id { get; set; }
