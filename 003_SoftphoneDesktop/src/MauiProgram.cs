@@ -172,7 +172,7 @@ public static class MauiProgram
     builder.Services.AddSingleton<ITokenManager, TokenManager>();
 
     // Register browser service for opening URLs
-    builder.Services.AddSingleton<IBrowserService, Softphone.Desktop.Services.BrowserService>();
+    builder.Services.AddSingleton<IBrowserService, Softphone.Mobile.Core.Services.BrowserService>();
     builder.Services.AddSingleton<ICrmService, CrmService>();
     builder.Services.AddSingleton<ThemeService>();
 
@@ -359,7 +359,7 @@ public static class MauiProgram
     builder.Services.AddSingleton<Softphone.Desktop.ViewModels.UserAccountViewModel>();
     builder.Services.AddSingleton<Softphone.Shared.ViewModels.CallHistoryViewModel>();
     builder.Services.AddTransient<Softphone.Shared.ViewModels.CallHistoryDetailViewModel>();
-    builder.Services.AddTransient<Softphone.Desktop.ViewModels.VoicemailViewModel>();
+    builder.Services.AddTransient<Softphone.Mobile.Core.ViewModels.Voicemail.VoicemailViewModel>();
     builder.Services.AddSingleton<Softphone.Desktop.ViewModels.MainViewModel>();
 
     // Add logging
