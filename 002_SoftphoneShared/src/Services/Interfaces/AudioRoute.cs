@@ -11,5 +11,6 @@ public enum AudioRoute
     Earpiece = 0,
     Speaker = 1,
     Bluetooth = 2,
-    Wired = 3
+    Wired = 3,
+    BuiltIn = 4
 }
