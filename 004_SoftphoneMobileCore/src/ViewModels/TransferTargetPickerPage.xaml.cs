@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;
-using Softphone.Mobile.Core.Services.Interfaces;
 using Softphone.Shared.Models.Api;
 using Softphone.Shared.Services.Interfaces;
 

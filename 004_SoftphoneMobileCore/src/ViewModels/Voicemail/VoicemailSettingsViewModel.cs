@@ -10,7 +10,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Softphone.Mobile.Core.Helpers;
-using Softphone.Mobile.Core.Services.Interfaces;
 using Softphone.Mobile.Core.Views;
 using Softphone.Shared.Models.Api;
 using Softphone.Shared.Services;
