@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Softphone.Mobile.Core.Models;
+using Contact = Softphone.Mobile.Core.Models.Contact;
 using Softphone.Shared.Data;
 using Softphone.Shared.Data.Entities;
 using Softphone.Shared.Services.Interfaces;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DataModels.Enums;
 using Softphone.Mobile.Core.Models.SIP;
+using Softphone.Shared.Models;
 using NetworkType = DataModels.Enums.NetworkType;
 
 namespace Softphone.Mobile.Core.Services

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Softphone.Mobile.Core.Models.SIP;
+using Softphone.Shared.Models;
 using DataModels.ApiModels.SoftPhone;
 using DataModels.Enums;
 using System.Text.Json;

@@ -3,7 +3,6 @@ using Softphone.Mobile.Core.Services;
 using Softphone.Shared.Models;
 using Softphone.Shared.Models.Accounts;
 using Softphone.Shared.Services.Interfaces;
-using Softphone.Shared.Services.Models;
 
 namespace Softphone.Mobile.Core.Services.Account;
 

@@ -1,4 +1,5 @@
 using Softphone.Mobile.Core.Models.Call;
+using Softphone.Shared.Models;
 using Softphone.Shared.Services;
 using DataModels.ApiModels.SoftPhone;
 
