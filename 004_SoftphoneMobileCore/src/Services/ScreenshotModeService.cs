@@ -2,6 +2,7 @@ using Softphone.Shared.Models;
 using Softphone.Shared.Services.Interfaces;
 using DataModels.ApiModels.SoftPhone;
 using DataModels.Enums;
+using CallDirection = DataModels.ApiModels.SoftPhone.CallDirection;
 using Microsoft.Extensions.Logging;
 
 namespace Softphone.Mobile.Core.Services;
@@ -241,7 +242,7 @@ public class ScreenshotModeService
                 StartTime = now.AddMinutes(-15),
                 AnsweredTime = now.AddMinutes(-15).AddSeconds(3),
                 EndTime = now.AddMinutes(-10),
-                EndReason = CallEndReason.NormalClearing,
+                EndReason = CallEndReason.RemoteHangup,
                 IsMissed = false
             },
             // Recent completed outbound call
@@ -257,7 +258,7 @@ public class ScreenshotModeService
                 StartTime = now.AddHours(-1),
                 AnsweredTime = now.AddHours(-1).AddSeconds(5),
                 EndTime = now.AddHours(-1).AddMinutes(3),
-                EndReason = CallEndReason.NormalClearing,
+                EndReason = CallEndReason.RemoteHangup,
                 IsMissed = false
             },
             // Missed inbound call
@@ -289,7 +290,7 @@ public class ScreenshotModeService
                 StartTime = now.AddDays(-1).AddHours(-9),
                 AnsweredTime = now.AddDays(-1).AddHours(-9).AddSeconds(2),
                 EndTime = now.AddDays(-1).AddHours(-9).AddMinutes(7),
-                EndReason = CallEndReason.LocalHangup,
+                EndReason = CallEndReason.UserHangup,
                 IsMissed = false
             },
             // Recent completed outbound call
@@ -305,7 +306,7 @@ public class ScreenshotModeService
                 StartTime = now.AddDays(-1).AddHours(-14),
                 AnsweredTime = now.AddDays(-1).AddHours(-14).AddSeconds(12),
                 EndTime = now.AddDays(-1).AddHours(-14).AddMinutes(15),
-                EndReason = CallEndReason.NormalClearing,
+                EndReason = CallEndReason.RemoteHangup,
                 IsMissed = false
             },
             // Recent completed inbound call
@@ -321,7 +322,7 @@ public class ScreenshotModeService
                 StartTime = now.AddDays(-3).AddHours(-10),
                 AnsweredTime = now.AddDays(-3).AddHours(-10).AddSeconds(4),
                 EndTime = now.AddDays(-3).AddHours(-10).AddMinutes(4),
-                EndReason = CallEndReason.NormalClearing,
+                EndReason = CallEndReason.RemoteHangup,
                 IsMissed = false
             },
             // Missed inbound call
@@ -353,7 +354,7 @@ public class ScreenshotModeService
                 StartTime = now.AddDays(-5).AddHours(-11),
                 AnsweredTime = now.AddDays(-5).AddHours(-11).AddSeconds(6),
                 EndTime = now.AddDays(-5).AddHours(-11).AddMinutes(2),
-                EndReason = CallEndReason.NormalClearing,
+                EndReason = CallEndReason.RemoteHangup,
                 IsMissed = false
             },
             // Recent completed inbound call
@@ -369,7 +370,7 @@ public class ScreenshotModeService
                 StartTime = now.AddDays(-20).AddHours(-8),
                 AnsweredTime = now.AddDays(-20).AddHours(-8).AddSeconds(3),
                 EndTime = now.AddDays(-20).AddHours(-8).AddMinutes(6),
-                EndReason = CallEndReason.LocalHangup,
+                EndReason = CallEndReason.UserHangup,
                 IsMissed = false
             },
             // Recent completed outbound call (long conversation)
@@ -385,7 +386,7 @@ public class ScreenshotModeService
                 StartTime = now.AddDays(-25).AddHours(-13),
                 AnsweredTime = now.AddDays(-25).AddHours(-13).AddSeconds(8),
                 EndTime = now.AddDays(-25).AddHours(-13).AddMinutes(12),
-                EndReason = CallEndReason.NormalClearing,
+                EndReason = CallEndReason.RemoteHangup,
                 IsMissed = false
             }
         };

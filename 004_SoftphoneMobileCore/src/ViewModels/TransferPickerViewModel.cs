@@ -148,7 +148,7 @@ public class TransferPickerViewModel : BaseViewModel
                 }
                 else
                 {
-                    addressBook = await _sharedAddressBookService.GetContactsAsync(accountIds: null);
+                    addressBook = await _sharedAddressBookService.GetContactsAsync(directoryIds: null);
                 }
 
                 foreach (var c in addressBook)

@@ -9,5 +9,11 @@ public enum BrowserLaunchMode
     /// SystemPreferred is 0 and is the default launch mode.
     /// </summary>
     SystemPreferred = 0,
-    External = 1
+    External = 1,
+
+    /// <summary>
+    /// The platform's own in-app browser (the mobile BrowserService opens it as MAUI's
+    /// SystemPreferred).
+    /// </summary>
+    System = 2
 }

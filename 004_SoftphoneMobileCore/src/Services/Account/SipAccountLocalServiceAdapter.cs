@@ -173,8 +173,8 @@ public class SipAccountLocalServiceAdapter : ISipAccountLocalService
     {
         var accounts = await _sharedService.GetAccountsAsync();
         // ConvertToAccountBase creates an OAuthAccount for every type other than SipCredentials,
-        // so the cast holds for OAuthOneX.
-        return accounts.Where(a => a.AccountType == DataModels.Enums.SipAccountType.OAuthOneX)
+        // so the cast holds for OAuth.
+        return accounts.Where(a => a.AccountType == DataModels.Enums.SipAccountType.OAuth)
                      .Select(a => (OAuthAccount)ConvertToAccountBase((SipAccount)a))
                      .ToList();
     }
@@ -300,7 +300,7 @@ public class SipAccountLocalServiceAdapter : ISipAccountLocalService
             LastRegistered = accountBase.LastRegistered,
             AccountType = accountBase is SipCredentialsAccount
                 ? DataModels.Enums.SipAccountType.SipCredentials
-                : DataModels.Enums.SipAccountType.OAuthOneX
+                : DataModels.Enums.SipAccountType.OAuth
         };
 
         if (accountBase is SipCredentialsAccount credentials)
@@ -318,11 +318,11 @@ public class SipAccountLocalServiceAdapter : ISipAccountLocalService
         // until a case is added here and in ConvertTransportReverse.
         return transport switch
         {
-            DataModels.Enums.SipTransportProtocol.UDP => Softphone.Shared.Models.Accounts.SipTransport.UDP,
-            DataModels.Enums.SipTransportProtocol.TCP => Softphone.Shared.Models.Accounts.SipTransport.TCP,
-            DataModels.Enums.SipTransportProtocol.TLS => Softphone.Shared.Models.Accounts.SipTransport.TLS,
-            DataModels.Enums.SipTransportProtocol.WS => Softphone.Shared.Models.Accounts.SipTransport.WS,
-            DataModels.Enums.SipTransportProtocol.WSS => Softphone.Shared.Models.Accounts.SipTransport.WSS,
+            DataModels.Enums.SipTransportProtocol.Udp => Softphone.Shared.Models.Accounts.SipTransport.UDP,
+            DataModels.Enums.SipTransportProtocol.Tcp => Softphone.Shared.Models.Accounts.SipTransport.TCP,
+            DataModels.Enums.SipTransportProtocol.Tls => Softphone.Shared.Models.Accounts.SipTransport.TLS,
+            DataModels.Enums.SipTransportProtocol.Ws => Softphone.Shared.Models.Accounts.SipTransport.WS,
+            DataModels.Enums.SipTransportProtocol.Wss => Softphone.Shared.Models.Accounts.SipTransport.WSS,
             _ => Softphone.Shared.Models.Accounts.SipTransport.UDP
         };
     }
@@ -331,12 +331,12 @@ public class SipAccountLocalServiceAdapter : ISipAccountLocalService
     {
         return transport switch
         {
-            Softphone.Shared.Models.Accounts.SipTransport.UDP => DataModels.Enums.SipTransportProtocol.UDP,
-            Softphone.Shared.Models.Accounts.SipTransport.TCP => DataModels.Enums.SipTransportProtocol.TCP,
-            Softphone.Shared.Models.Accounts.SipTransport.TLS => DataModels.Enums.SipTransportProtocol.TLS,
-            Softphone.Shared.Models.Accounts.SipTransport.WS => DataModels.Enums.SipTransportProtocol.WS,
-            Softphone.Shared.Models.Accounts.SipTransport.WSS => DataModels.Enums.SipTransportProtocol.WSS,
-            _ => DataModels.Enums.SipTransportProtocol.UDP
+            Softphone.Shared.Models.Accounts.SipTransport.UDP => DataModels.Enums.SipTransportProtocol.Udp,
+            Softphone.Shared.Models.Accounts.SipTransport.TCP => DataModels.Enums.SipTransportProtocol.Tcp,
+            Softphone.Shared.Models.Accounts.SipTransport.TLS => DataModels.Enums.SipTransportProtocol.Tls,
+            Softphone.Shared.Models.Accounts.SipTransport.WS => DataModels.Enums.SipTransportProtocol.Ws,
+            Softphone.Shared.Models.Accounts.SipTransport.WSS => DataModels.Enums.SipTransportProtocol.Wss,
+            _ => DataModels.Enums.SipTransportProtocol.Udp
         };
     }
 
