@@ -3,7 +3,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using System.Text;
 using System.Text.Json;
-using Softphone.Mobile.Core.Services.Storage;
+using Softphone.Shared.Services.Interfaces;
 
 namespace Softphone.Mobile.Core.Services;
 
@@ -17,7 +17,7 @@ public class PushTokenManager : IPushTokenManager
     /// Every key below lives in the same secure store, so a key that matches another service's key
     /// would share a value with it.
     /// </summary>
-    private readonly ISecureStorageService _storage;
+    private readonly IStorageService _storage;
     private readonly ILogger<PushTokenManager> _logger;
 
     // Storage keys
@@ -36,7 +36,7 @@ public class PushTokenManager : IPushTokenManager
     private const string KEY_VOIP_TOKEN_SYNCED = "push_token_voip_synced";  // Track synced VoIP token
     private const string KEY_APNS_TOKEN_SYNCED = "push_token_apns_synced";  // Track synced APNs token
 
-    public PushTokenManager(ISecureStorageService storage, ILogger<PushTokenManager> logger)
+    public PushTokenManager(IStorageService storage, ILogger<PushTokenManager> logger)
     {
         _storage = storage;
         _logger = logger;

@@ -3,14 +3,14 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Maui.Devices;
 using Softphone.Mobile.Core.Services;
-using Softphone.Mobile.Core.Services.Storage;
+using Softphone.Tests.Shared;
 
 namespace Softphone.Tests.MobileCore;
 
 [Collection(DeviceCollection.Name)]
 public class PushTokenManagerTests
 {
-    private readonly MemorySecureStorage _storage = new();
+    private readonly InMemoryStorage _storage = new();
     private IPushTokenManager NewManager() => new PushTokenManager(_storage, NullLogger<PushTokenManager>.Instance);
 
     [Fact]
@@ -75,19 +75,5 @@ public class PushTokenManagerTests
             await manager.UpdateFcmTokenAsync("fcm-1");
 
         Assert.Null(await manager.GetPushInfoHeaderValueAsync());
-    }
-
-    private sealed class MemorySecureStorage : ISecureStorageService
-    {
-        private readonly Dictionary<string, string> _values = new();
-
-        public Task<string?> GetSecureAsync(string key) => Task.FromResult(_values.GetValueOrDefault(key));
-        public Task SetSecureAsync(string key, string value) { _values[key] = value; return Task.CompletedTask; }
-        public Task RemoveSecureAsync(string key) { _values.Remove(key); return Task.CompletedTask; }
-        public Task<T?> GetAsync<T>(string key) where T : class => throw new NotSupportedException();
-        public Task SetAsync<T>(string key, T value) where T : class => throw new NotSupportedException();
-        public Task RemoveAsync(string key) => throw new NotSupportedException();
-        public Task<bool> ContainsKeyAsync(string key) => throw new NotSupportedException();
-        public Task ClearAsync() => throw new NotSupportedException();
     }
 }

@@ -1,7 +1,5 @@
-using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
 using Softphone.Mobile.Core.Services.Account;
-using ISecureStorageService = Softphone.Mobile.Core.Services.Storage.ISecureStorageService;
 using Softphone.Shared.Models.Accounts;
 using Softphone.Shared.Services.Interfaces;
 using Softphone.Tests.Shared;
@@ -19,7 +17,7 @@ public class SipAccountLocalServiceTests
     [Fact]
     public async Task AccountsAreKeptWithTheirPasswordsApartAndTheFirstIsDefault()
     {
-        var storage = new JsonSecureStorage();
+        var storage = new InMemoryStorage();
         var service = new SipAccountLocalService(NullLogger<SipAccountLocalService>.Instance, storage);
         var first = await service.CreateAccountAsync(Account("Office"));
         var second = await service.CreateAccountAsync(Account("Home", isDefault: true));
@@ -40,7 +38,7 @@ public class SipAccountLocalServiceTests
     [Fact]
     public async Task InvalidAccountIsRefused()
     {
-        var service = new SipAccountLocalService(NullLogger<SipAccountLocalService>.Instance, new JsonSecureStorage());
+        var service = new SipAccountLocalService(NullLogger<SipAccountLocalService>.Instance, new InMemoryStorage());
         var account = Account("Office");
         account.Username = " ";
 
@@ -60,21 +58,5 @@ public class SipAccountLocalServiceTests
             (shared.Id, shared.AccountName, shared.Username, shared.Domain, shared.Port, shared.UseSecureTransport));
         Assert.Equal(created.Id, Assert.Single(await adapter.GetSipAccountsAsync()).Id);
         Assert.Equal("secret", await adapter.GetAccountPasswordAsync(created.Id));
-    }
-
-    /// <summary>Secure storage kept in memory; objects go through JSON as the device store keeps them.</summary>
-    private sealed class JsonSecureStorage : ISecureStorageService
-    {
-        private readonly Dictionary<string, string> _values = new();
-
-        public Task<T?> GetAsync<T>(string key) where T : class =>
-            Task.FromResult(_values.TryGetValue(key, out var json) ? JsonSerializer.Deserialize<T>(json) : null);
-        public Task SetAsync<T>(string key, T value) where T : class { _values[key] = JsonSerializer.Serialize(value); return Task.CompletedTask; }
-        public Task RemoveAsync(string key) { _values.Remove(key); return Task.CompletedTask; }
-        public Task<bool> ContainsKeyAsync(string key) => Task.FromResult(_values.ContainsKey(key));
-        public Task ClearAsync() { _values.Clear(); return Task.CompletedTask; }
-        public Task<string?> GetSecureAsync(string key) => Task.FromResult(_values.GetValueOrDefault("secure:" + key));
-        public Task SetSecureAsync(string key, string value) { _values["secure:" + key] = value; return Task.CompletedTask; }
-        public Task RemoveSecureAsync(string key) { _values.Remove("secure:" + key); return Task.CompletedTask; }
     }
 }

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using Softphone.Mobile.Core.Services.Storage;
+using Softphone.Shared.Services.Interfaces;
 using Softphone.Shared.Models.Accounts;
 using System.Text.Json;
 
@@ -12,7 +12,7 @@ namespace Softphone.Mobile.Core.Services.Account;
 public class SipAccountLocalService : ISipAccountLocalService
 {
     private readonly ILogger<SipAccountLocalService> _logger;
-    private readonly ISecureStorageService _storageService;
+    private readonly IStorageService _storageService;
     private const string AccountsKey = "sip_accounts";
     private const string PasswordKeyPrefix = "sip_pwd_";
     private const string TokenKeyPrefix = "oauth_token_";
@@ -34,7 +34,7 @@ public class SipAccountLocalService : ISipAccountLocalService
     /// </summary>
     private readonly SemaphoreSlim _lock = new SemaphoreSlim(1, 1);
 
-    public SipAccountLocalService(ILogger<SipAccountLocalService> logger, ISecureStorageService storageService)
+    public SipAccountLocalService(ILogger<SipAccountLocalService> logger, IStorageService storageService)
     {
         _logger = logger;
         _storageService = storageService;
