@@ -54,7 +54,7 @@ public sealed class PagesTests : IDisposable
     public static TheoryData<string> Pages => new()
     {
         nameof(AddContactPage), nameof(AudioPickerPage), nameof(CallTranscriptPage), nameof(CrmIntegrationPage),
-        nameof(TransferPickerPage), nameof(VoicemailSettingsPage)
+        nameof(PermissionsRequiredPage), nameof(TransferPickerPage), nameof(VoicemailSettingsPage)
     };
 
     [Theory]
@@ -71,6 +71,8 @@ public sealed class PagesTests : IDisposable
                 new CallHistoryApiService(new HttpClient(_host.Portal) { BaseAddress = new Uri(SharedHost.BaseUrl) }))),
             nameof(CrmIntegrationPage) => new CrmIntegrationPage(new CrmIntegrationViewModel(
                 new CrmService(_host.Get<IApiClient>(), new BrowserService()))),
+            nameof(PermissionsRequiredPage) => new PermissionsRequiredPage(new PermissionsRequiredViewModel(
+                new PermissionPrompts(), new LocalizationService(), NullLogger<PermissionsRequiredViewModel>.Instance)),
             nameof(TransferPickerPage) => new TransferPickerPage(new TransferPickerViewModel(NullLogger<TransferPickerViewModel>.Instance,
                 _host.Get<ISharedAddressBookService>(), new ContactsPreloadService(_handset, _host.Get<IDbContextFactory<LocalDbContext>>(),
                     _host.Get<IDbInitializationService>(), NullLogger<ContactsPreloadService>.Instance), _host.Get<ITokenManager>())),
@@ -91,6 +93,17 @@ public sealed class PagesTests : IDisposable
         public bool Dispatch(Action action) { action(); return true; }
         public bool DispatchDelayed(TimeSpan delay, Action action) { action(); return true; }
         public IDispatcherTimer CreateTimer() => throw new NotSupportedException();
+    }
+
+    /// <summary>Stands in for the platform's permission prompts, which a mobile head hands in.</summary>
+    private sealed class PermissionPrompts : IStartupPermissionService
+    {
+        public Task<AppPermissionState> GetStatusAsync() =>
+            Task.FromResult(new AppPermissionState(AppPermissionStatus.Granted, AppPermissionStatus.Unknown));
+        public Task<AppPermissionStatus> RequestMicrophoneAsync() => Task.FromResult(AppPermissionStatus.Granted);
+        public Task<AppPermissionStatus> RequestNotificationsAsync() => Task.FromResult(AppPermissionStatus.Granted);
+        public void OpenAppSettings() { }
+        public void OpenNotificationSettings() { }
     }
 
     /// <summary>Stands in for the platform audio player; these pages only need one to exist.</summary>
