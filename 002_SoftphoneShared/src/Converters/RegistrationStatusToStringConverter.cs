@@ -21,7 +21,7 @@ public class RegistrationStatusToStringConverter : IValueConverter
                 SipRegistrationStatus.Registered => GetLocalizedString("Accounts_Status_Registered"),
                 SipRegistrationStatus.Registering => GetLocalizedString("Accounts_Status_Registering"),
                 SipRegistrationStatus.Failed => GetLocalizedString("Accounts_Status_Failed"),
-                SipRegistrationStatus.None => GetLocalizedString("Accounts_Status_Unregistered"),
+                SipRegistrationStatus.Unregistered => GetLocalizedString("Accounts_Status_Unregistered"),
                 _ => GetLocalizedString("Accounts_Status_Unknown")
             };
         }

@@ -19,10 +19,10 @@ public class RegistrationVisualStateToColorConverter : IValueConverter
         {
             return visualState switch
             {
-                SipRegistrationVisualState.Success => Color.FromArgb("#10B981"),      // Green
-                SipRegistrationVisualState.Ready => Color.FromArgb("#10B981"),        // Green
+                SipRegistrationVisualState.Ok => Color.FromArgb("#10B981"),      // Green
+                SipRegistrationVisualState.Idle => Color.FromArgb("#10B981"),        // Green
                 SipRegistrationVisualState.Connecting => Color.FromArgb("#F59E0B"),  // Amber
-                SipRegistrationVisualState.Failed => Color.FromArgb("#EF4444"),      // Red
+                SipRegistrationVisualState.Problem => Color.FromArgb("#EF4444"),      // Red
                 _ => Color.FromArgb("#10B981") // Default green
             };
         }

@@ -18,10 +18,10 @@ public class RegistrationVisualStateToStringConverter : IValueConverter
         {
             return visualState switch
             {
-                SipRegistrationVisualState.Ready => GetLocalizedString("Accounts_VisualStatus_Ready"),
+                SipRegistrationVisualState.Idle => GetLocalizedString("Accounts_VisualStatus_Ready"),
                 SipRegistrationVisualState.Connecting => GetLocalizedString("Accounts_VisualStatus_Connecting"),
-                SipRegistrationVisualState.Success => GetLocalizedString("Accounts_VisualStatus_Registered"), // Use "Registered" for success
-                SipRegistrationVisualState.Failed => GetLocalizedString("Accounts_VisualStatus_Failed"),
+                SipRegistrationVisualState.Ok => GetLocalizedString("Accounts_VisualStatus_Registered"), // Use "Registered" for success
+                SipRegistrationVisualState.Problem => GetLocalizedString("Accounts_VisualStatus_Failed"),
                 _ => GetLocalizedString("Accounts_VisualStatus_Ready")
             };
         }
