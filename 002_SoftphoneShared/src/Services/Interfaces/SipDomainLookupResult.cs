@@ -10,4 +10,6 @@ public class SipDomainLookupResult
     public List<SipServerEndpointInfo>? Endpoints { get; set; }
     public List<SipPushGatewayInfo>? PushGateways { get; set; }
     public SipMediaServicesInfo? MediaServices { get; set; }
+    /// <summary>The portal that serves this domain's phone system (read by PortalHostProvider).</summary>
+    public string? PortalBaseUrl { get; set; }
 }
