@@ -1,0 +1,110 @@
+using Microsoft.Extensions.Logging;
+using DataModels.ApiModels.OperatorConsole;
+
+namespace Softphone.Shared.Services.OperatorConsole;
+
+/// <summary>
+/// Keeps the lamp board of one phone system current: fetches the state when started and again
+/// each time the live feed says it changed. Fetches never overlap; changes that arrive during a
+/// fetch are folded into one more fetch. A state older than the one held is ignored.
+/// </summary>
+public sealed class ConsoleStateCoordinator
+{
+    private readonly IConsoleApiClient _api;
+    private readonly IConsoleRealtimeService _realtime;
+    private readonly ILogger<ConsoleStateCoordinator>? _logger;
+    private readonly SemaphoreSlim _fetchGate = new(1, 1);
+    private int _dirty;
+    private Guid? _phoneSystemId;
+
+    public ConsoleStateCoordinator(
+        IConsoleApiClient api,
+        IConsoleRealtimeService realtime,
+        ILogger<ConsoleStateCoordinator>? logger = null)
+    {
+        _api = api;
+        _realtime = realtime;
+        _logger = logger;
+        _realtime.StateChanged += OnRealtimeStateChanged;
+        _realtime.ConnectedChanged += (_, connected) => ConnectedChanged?.Invoke(this, connected);
+    }
+
+    /// <summary>Raised with each newer state.</summary>
+    public event EventHandler<ConsoleStateResponse>? StateUpdated;
+
+    /// <summary>The live feed connected or dropped.</summary>
+    public event EventHandler<bool>? ConnectedChanged;
+
+    /// <summary>A fetch after a live event failed; the board may be stale.</summary>
+    public event EventHandler<Exception>? RefreshFailed;
+
+    public ConsoleStateResponse? Current { get; private set; }
+
+    public bool IsConnected => _realtime.IsConnected;
+
+    /// <summary>
+    /// Loads the board of the phone system, then follows its live feed.
+    /// </summary>
+    public async Task StartAsync(Guid phoneSystemId, CancellationToken cancellationToken = default)
+    {
+        await StopAsync();
+        _phoneSystemId = phoneSystemId;
+        Current = null;
+        await RefreshAsync(cancellationToken);
+        await _realtime.StartAsync(phoneSystemId, cancellationToken);
+    }
+
+    public async Task StopAsync()
+    {
+        _phoneSystemId = null;
+        await _realtime.StopAsync();
+    }
+
+    /// <summary>
+    /// Fetches the board now (or once more after the fetch in flight).
+    /// </summary>
+    public async Task RefreshAsync(CancellationToken cancellationToken = default)
+    {
+        Interlocked.Exchange(ref _dirty, 1);
+        if (!await _fetchGate.WaitAsync(0, cancellationToken))
+        {
+            return;
+        }
+        try
+        {
+            while (Interlocked.Exchange(ref _dirty, 0) == 1 && _phoneSystemId is { } id)
+            {
+                var state = await _api.GetStateAsync(id, cancellationToken);
+                // A switch of phone system while fetching makes this answer stale.
+                if (_phoneSystemId != id || (Current is not null && state.Version < Current.Version))
+                {
+                    continue;
+                }
+                Current = state;
+                StateUpdated?.Invoke(this, state);
+            }
+        }
+        finally
+        {
+            _fetchGate.Release();
+        }
+        // A change flagged between the last check and the release is not lost.
+        if (Volatile.Read(ref _dirty) == 1 && _phoneSystemId is not null)
+        {
+            await RefreshAsync(cancellationToken);
+        }
+    }
+
+    private async void OnRealtimeStateChanged(object? sender, EventArgs e)
+    {
+        try
+        {
+            await RefreshAsync();
+        }
+        catch (Exception ex)
+        {
+            _logger?.LogWarning(ex, "Console state could not be refreshed after a live event");
+            RefreshFailed?.Invoke(this, ex);
+        }
+    }
+}
