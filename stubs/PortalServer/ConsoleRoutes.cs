@@ -102,7 +102,7 @@ public static class ConsoleRoutes
             {
                 phoneSystemId = ps.Id, phoneSystemName = ps.Name, organisationName = ps.OrganisationName,
                 @operator = new { userId = user.Id, name = user.Name, email = user.Email, extensionId = ext?.Id, extensionNumber = ext?.Number },
-                allowedActions = ActionsFor(user), monitorDelivery = "Handset",
+                allowedActions = ActionsFor(user), monitorDelivery = 0 /* Handset: the client reads the enum as a number */,
                 queues = store.Queues.Where(q => q.PhoneSystemId == ps.Id).Select(q => new { id = q.Id, name = q.Name })
             });
         }));

@@ -356,10 +356,11 @@ app.MapGet("/api/v1/voice/callhistory/{callId:guid}/transcript", (HttpContext c,
     var withUtterances = !string.Equals(c.Request.Query["includeUtterances"], "false", StringComparison.OrdinalIgnoreCase);
     return Results.Ok(new
     {
-        systemCallId = r.CallId, callId = r.CallId, status = "Completed", language = "en-GB",
-        summary = r.TranscriptSummary, sentiment = r.Sentiment,
-        fullText = string.Join("\n", r.Utterances.Select(u => $"{u.Speaker}: {u.Text}")),
-        utterances = withUtterances ? r.Utterances.Select(u => new { speaker = u.Speaker, text = u.Text, startSeconds = u.StartSeconds, endSeconds = u.EndSeconds }) : null
+        // Field names as the softphone's CallTranscriptDto reads them.
+        systemCallId = r.CallId, callId = r.CallId, status = "Completed", languageCode = "en-GB",
+        summary = r.TranscriptSummary, sentiment = r.Sentiment, confidenceScore = (double?)null,
+        fullTranscript = string.Join("\n", r.Utterances.Select(u => $"{u.Speaker}: {u.Text}")),
+        segments = withUtterances ? r.Utterances.Select(u => new { speaker = u.Speaker, text = u.Text, startTime = u.StartSeconds, endTime = u.EndSeconds, confidence = (double?)null }) : null
     });
 }));
 

@@ -61,17 +61,16 @@ public sealed class ConsoleStateCoordinator
     }
 
     /// <summary>
-    /// Fetches the board now (or once more after the fetch in flight).
+    /// Fetches the board now, or waits for the fetch in flight and fetches once more if needed;
+    /// on return the state held was fetched after the call.
     /// </summary>
     public async Task RefreshAsync(CancellationToken cancellationToken = default)
     {
         Interlocked.Exchange(ref _dirty, 1);
-        if (!await _fetchGate.WaitAsync(0, cancellationToken))
-        {
-            return;
-        }
+        await _fetchGate.WaitAsync(cancellationToken);
         try
         {
+            // Callers queued behind one fetch are all served by the next one.
             while (Interlocked.Exchange(ref _dirty, 0) == 1 && _phoneSystemId is { } id)
             {
                 var state = await _api.GetStateAsync(id, cancellationToken);
@@ -87,11 +86,6 @@ public sealed class ConsoleStateCoordinator
         finally
         {
             _fetchGate.Release();
-        }
-        // A change flagged between the last check and the release is not lost.
-        if (Volatile.Read(ref _dirty) == 1 && _phoneSystemId is not null)
-        {
-            await RefreshAsync(cancellationToken);
         }
     }
 
