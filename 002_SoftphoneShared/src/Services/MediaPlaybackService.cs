@@ -5,16 +5,65 @@ using Softphone.Shared.Services.Interfaces;
 namespace Softphone.Shared.Services;
 
 /// <summary>
-/// Plays voicemails, greetings and audio-library items through the platform's
-/// <see cref="IAudioPlayerService"/>: loads a voicemail (its audio URL comes from the voicemail
-/// service) or any URL/file, plays, pauses, stops and skips, and reports state, progress and the
-/// end of playback. One instance is shared by the app, so loading new audio replaces the old.
+/// Title and subtitle shown for what is playing.
+/// </summary>
+public sealed class MediaMetadata
+{
+    public MediaMetadata(string title, string? subtitle = null)
+    {
+        Title = title;
+        Subtitle = subtitle;
+    }
+
+    public string Title { get; }
+
+    public string? Subtitle { get; }
+}
+
+/// <summary>
+/// Raised when playback starts, pauses, stops or completes.
+/// </summary>
+public sealed class PlaybackStateChangedEventArgs : EventArgs
+{
+    public PlaybackStateChangedEventArgs(PlaybackState state)
+    {
+        State = state;
+    }
+
+    public PlaybackState State { get; }
+}
+
+/// <summary>
+/// Raised as the play position moves; Progress runs from 0 to 1.
+/// </summary>
+public sealed class PlaybackProgressEventArgs : EventArgs
+{
+    public PlaybackProgressEventArgs(TimeSpan position, TimeSpan duration)
+    {
+        Position = position;
+        Duration = duration;
+        Progress = duration.TotalSeconds > 0 ? Math.Clamp(position.TotalSeconds / duration.TotalSeconds, 0, 1) : 0;
+    }
+
+    public TimeSpan Position { get; }
+
+    public TimeSpan Duration { get; }
+
+    public double Progress { get; }
+}
+
+/// <summary>
+/// The one player the voicemail list, the greeting preview and the audio picker drive. It fetches
+/// what is to be played (a voicemail's audio needs the extension's token, so it is downloaded to a
+/// temporary file first) and hands it to the platform <see cref="IAudioPlayerService"/>.
 /// </summary>
 public class MediaPlaybackService
 {
     private readonly IAudioPlayerService _player;
     private readonly IVoicemailService _voicemailService;
     private readonly ILogger<MediaPlaybackService>? _logger;
+    private string? _tempFile;
+    private PlaybackState _state = PlaybackState.Stopped;
 
     public MediaPlaybackService(
         IAudioPlayerService player,
@@ -24,47 +73,70 @@ public class MediaPlaybackService
         _player = player;
         _voicemailService = voicemailService;
         _logger = logger;
-
-        _player.PositionChanged += (_, position) =>
-            PlaybackProgressChanged?.Invoke(this, new PlaybackProgressEventArgs(
-                TimeSpan.FromSeconds(position), TimeSpan.FromSeconds(_player.Duration)));
-        _player.PlaybackCompleted += (_, _) =>
-        {
-            SetState(PlaybackState.Completed);
-            PlaybackCompleted?.Invoke(this, EventArgs.Empty);
-        };
+        _player.PositionChanged += OnPositionChanged;
+        _player.PlaybackCompleted += OnPlayerCompleted;
     }
 
-    /// <summary>The voicemail loaded in the player; null when other audio is loaded or after a stop.</summary>
+    public event EventHandler<PlaybackStateChangedEventArgs>? PlaybackStateChanged;
+
+    public event EventHandler<PlaybackProgressEventArgs>? PlaybackProgressChanged;
+
+    public event EventHandler? PlaybackCompleted;
+
+    /// <summary>The voicemail loaded by <see cref="LoadAsync"/>; null after a stop or another load.</summary>
     public VoicemailItemDto? CurrentVoicemail { get; private set; }
+
+    /// <summary>What is loaded now.</summary>
+    public MediaMetadata? CurrentMetadata { get; private set; }
 
     public bool IsPlaying => _player.IsPlaying;
 
-    /// <summary>
-    /// The speed chosen for playback (1.0 = normal). The platform player has no rate control, so
-    /// the value is kept for the UI and does not change how fast the audio plays.
-    /// </summary>
+    /// <summary>The speed chosen by the user (1.0 = normal).</summary>
     public double PlaybackSpeed { get; private set; } = 1.0;
 
-    public event EventHandler<PlaybackStateChangedEventArgs>? PlaybackStateChanged;
-    public event EventHandler<PlaybackProgressEventArgs>? PlaybackProgressChanged;
-    public event EventHandler? PlaybackCompleted;
-
-    /// <summary>Loads a voicemail of the extension, ready to play.</summary>
-    public async Task LoadAsync(Guid extensionId, VoicemailItemDto voicemail)
+    /// <summary>
+    /// Downloads a voicemail's audio with the extension's token, loads it and marks it read.
+    /// </summary>
+    public async Task LoadAsync(Guid extensionId, VoicemailItemDto item)
     {
-        var url = await _voicemailService.GetVoicemailAudioUrlAsync(extensionId, voicemail.Id);
-        await _player.LoadAudioAsync(url);
-        CurrentVoicemail = voicemail;
-        _logger?.LogDebug("Loaded voicemail {VoicemailId}", voicemail.Id);
+        await StopAsync();
+        await using var audio = await _voicemailService.DownloadVoicemailAudioAsync(extensionId, item.Id)
+            ?? throw new InvalidOperationException("The voicemail audio could not be downloaded.");
+
+        var path = Path.Combine(Path.GetTempPath(), $"voicemail-{item.Id:N}-{Guid.NewGuid():N}.wav");
+        await using (var file = File.Create(path))
+        {
+            await audio.CopyToAsync(file);
+        }
+
+        await LoadUrlAsync(path, new MediaMetadata(item.CallerId, item.RecordedAt.ToLocalTime().ToString("g")));
+        _tempFile = path;
+        CurrentVoicemail = item;
+
+        // Playing a voicemail counts as listening to it.
+        if (!item.IsRead)
+        {
+            await _voicemailService.MarkAsListenedAsync(extensionId, item.Id);
+            item.IsRead = true;
+        }
     }
 
-    /// <summary>Loads audio from a URL or a local file, ready to play.</summary>
+    /// <summary>
+    /// Loads audio from a local file path or an http(s) URL the player can fetch itself.
+    /// </summary>
     public async Task LoadUrlAsync(string url, MediaMetadata metadata)
     {
+        if (string.IsNullOrWhiteSpace(url))
+        {
+            throw new ArgumentException("There is no audio to play.", nameof(url));
+        }
+
+        await StopAsync();
+        DeleteTempFile();
         CurrentVoicemail = null;
+        _logger?.LogDebug("Loading {Title} from {Url}", metadata.Title, url);
         await _player.LoadAudioAsync(url);
-        _logger?.LogDebug("Loaded {Title}", metadata.Title);
+        CurrentMetadata = metadata;
     }
 
     public Task PlayAsync()
@@ -81,55 +153,74 @@ public class MediaPlaybackService
         return Task.CompletedTask;
     }
 
-    /// <summary>Stops and forgets the loaded voicemail, so playing it again reloads it.</summary>
     public Task StopAsync()
     {
-        _player.Stop();
+        if (_state is PlaybackState.Playing or PlaybackState.Paused)
+        {
+            _player.Stop();
+            SetState(PlaybackState.Stopped);
+        }
         CurrentVoicemail = null;
-        SetState(PlaybackState.Stopped);
         return Task.CompletedTask;
     }
 
-    /// <summary>Moves forward, at most to the end.</summary>
-    public Task SkipForwardAsync(TimeSpan by)
-    {
-        _player.Seek(Math.Min(_player.CurrentPosition + by.TotalSeconds, _player.Duration));
-        return Task.CompletedTask;
-    }
+    public Task SkipForwardAsync(TimeSpan amount) => SeekToAsync(_player.CurrentPosition + amount.TotalSeconds);
 
-    /// <summary>Moves back, at most to the start.</summary>
-    public Task SkipBackwardAsync(TimeSpan by)
-    {
-        _player.Seek(Math.Max(_player.CurrentPosition - by.TotalSeconds, 0));
-        return Task.CompletedTask;
-    }
+    public Task SkipBackwardAsync(TimeSpan amount) => SeekToAsync(_player.CurrentPosition - amount.TotalSeconds);
 
+    /// <summary>
+    /// Records the chosen speed. The platform players play at normal speed; the value is kept so
+    /// the next choice cycles from it.
+    /// </summary>
     public Task SetPlaybackSpeedAsync(double speed)
     {
         PlaybackSpeed = speed;
         return Task.CompletedTask;
     }
 
-    /// <summary>Speakerphone (true) or earpiece (false).</summary>
     public void SetSpeakerOutput(bool useSpeaker) => _player.SetSpeakerOutput(useSpeaker);
 
-    private void SetState(PlaybackState state) =>
+    private Task SeekToAsync(double seconds)
+    {
+        var duration = _player.Duration;
+        var target = Math.Clamp(seconds, 0, duration > 0 ? duration : 0);
+        _player.Seek(target);
+        RaiseProgress(target);
+        return Task.CompletedTask;
+    }
+
+    private void OnPositionChanged(object? sender, double seconds) => RaiseProgress(seconds);
+
+    private void RaiseProgress(double seconds) =>
+        PlaybackProgressChanged?.Invoke(this, new PlaybackProgressEventArgs(
+            TimeSpan.FromSeconds(seconds), TimeSpan.FromSeconds(_player.Duration)));
+
+    private void OnPlayerCompleted(object? sender, EventArgs e)
+    {
+        SetState(PlaybackState.Completed);
+        PlaybackCompleted?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void SetState(PlaybackState state)
+    {
+        _state = state;
         PlaybackStateChanged?.Invoke(this, new PlaybackStateChangedEventArgs(state));
-}
+    }
 
-/// <summary>What is being played: a title and an optional second line.</summary>
-public sealed record MediaMetadata(string Title, string? Subtitle = null);
-
-public sealed class PlaybackStateChangedEventArgs(PlaybackState state) : EventArgs
-{
-    public PlaybackState State { get; } = state;
-}
-
-public sealed class PlaybackProgressEventArgs(TimeSpan position, TimeSpan duration) : EventArgs
-{
-    public TimeSpan Position { get; } = position;
-    public TimeSpan Duration { get; } = duration;
-
-    /// <summary>Position as a fraction of the duration, 0 to 1; 0 while the duration is unknown.</summary>
-    public double Progress => Duration > TimeSpan.Zero ? Position / Duration : 0;
+    private void DeleteTempFile()
+    {
+        if (_tempFile is null)
+        {
+            return;
+        }
+        try
+        {
+            File.Delete(_tempFile);
+        }
+        catch (IOException ex)
+        {
+            _logger?.LogDebug(ex, "Could not delete {File}", _tempFile);
+        }
+        _tempFile = null;
+    }
 }
