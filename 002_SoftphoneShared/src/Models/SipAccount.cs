@@ -44,7 +44,7 @@ public class SipAccount
     public SipMediaServicesInfo? MediaServices { get; set; }
 
     // Per-line media settings
-    public CodecPreferences? CodecPreferences { get; set; }
+    public CodecPreferences? CodecPreferences { get; set; } = CodecPreferences.Default();
     public DtmfMode DtmfMode { get; set; } = DtmfMode.Auto;
 
     // Message waiting (MWI)

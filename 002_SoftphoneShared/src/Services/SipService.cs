@@ -85,8 +85,9 @@ public class SipServiceMwiEventArgs : EventArgs
 /// The app's SIP layer: one <see cref="WssSipEngine"/> per registered account, the calls they
 /// carry (keyed by call id) and the events the call lifecycle and the view models follow.
 /// Registration state and voicemail counts are written back to <see cref="ISipAccountService"/>.
+/// It is also the microphone mute of the calls: each engine's audio adapter holds its own.
 /// </summary>
-public class SipService : IDisposable
+public class SipService : IAudioMuteController, IDisposable
 {
     /// <summary>How long an idle account stays registered after its last call or screen.</summary>
     private static readonly TimeSpan UnregisterGracePeriod = TimeSpan.FromSeconds(60);
@@ -350,6 +351,17 @@ public class SipService : IDisposable
         try { await _accountService.UpdateRegistrationStatusAsync(account.Id, status, error).ConfigureAwait(false); }
         catch (Exception ex) { _logger?.LogWarning(ex, "[SIP] Storing registration status failed"); }
         RegistrationStateChangedEvent?.Invoke(this, new SipRegistrationStateChangedEventArgs(account.Id, account.AccountName, status));
+    }
+
+    public bool IsMuted { get; private set; }
+
+    public async Task SetMutedAsync(bool muted)
+    {
+        IsMuted = muted;
+        foreach (var line in _lines.Values)
+        {
+            if (line.Engine.AudioMuteController is { } mute) await mute.SetMutedAsync(muted).ConfigureAwait(false);
+        }
     }
 
     // ---- Calls --------------------------------------------------------------

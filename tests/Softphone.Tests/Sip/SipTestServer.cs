@@ -38,6 +38,11 @@ public static class SipTestServer
         .ToDictionary(l => l[..l.IndexOf('=')], l => l[(l.IndexOf('=') + 1)..]);
 
     public static string Domain => Settings["SIP_DOMAIN"];
+    public static string Host => Settings["SIP_HOST"];
+    public static int WssPort => int.Parse(Settings["WSS_PORT"]);
+
+    /// <summary>The repository root, once the server is running.</summary>
+    public static string RootDirectory => Root.Value;
 
     public static SIPEndPoint WsEndPoint =>
         new(SIPProtocolsEnum.ws, IPAddress.Parse(Settings["SIP_HOST"]), int.Parse(Settings["WS_PORT"]));

@@ -154,6 +154,8 @@ public sealed class WssSipEngine : ISipEngine, IDisposable
     }
 
     public bool IsRegistered => _isRegistered;
+    /// <summary>Microphone mute of this engine's calls (null without an audio service).</summary>
+    internal IAudioMuteController? AudioMuteController => _audioAdapter;
     /// <summary>True when the push-info provider has returned a non-empty
     /// payload.</summary>
     public bool HasCachedPushInfo => !string.IsNullOrEmpty(_cachedPushInfo);
