@@ -144,7 +144,7 @@ public sealed class WssSipEngine : ISipEngine, IDisposable
         }
         foreach (var call in active)
         {
-            // Only Ringing and Connected calls are ended. Calls in any other state are left alone.
+            // Only Ringing and Answered calls are ended. Calls in any other state are left alone.
             if (call.State is SipEngineCallState.Ringing or SipEngineCallState.Answered)
             {
                 _logger?.LogError("[WSS-ENGINE] Ending call {CallId} — audio failed to start", call.CallId);
