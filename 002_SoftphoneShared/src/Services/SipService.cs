@@ -114,6 +114,7 @@ public class SipService : IAudioMuteController, IDisposable
         public required ICall Call { get; init; }
         public required Guid AccountId { get; init; }
         public required CallDirection Direction { get; init; }
+        public required string RemoteParty { get; init; }
         public string? DisplayName { get; init; }
         public bool WasAnswered { get; set; }
     }
@@ -383,7 +384,7 @@ public class SipService : IAudioMuteController, IDisposable
         CancelPendingUnregister(account.Id);
 
         var call = await line.Engine.MakeCallAsync(destination).ConfigureAwait(false);
-        _calls[call.CallId] = new CallEntry { Call = call, AccountId = account.Id, Direction = CallDirection.Outbound };
+        _calls[call.CallId] = new CallEntry { Call = call, AccountId = account.Id, Direction = CallDirection.Outbound, RemoteParty = destination };
         CallStarted?.Invoke(this, new SipServiceCallEventArgs(call.CallId, destination, CallDirection.Outbound,
             accountId: account.Id, accountName: account.AccountName));
         // The answer may have come before the call was tracked.
@@ -402,6 +403,7 @@ public class SipService : IAudioMuteController, IDisposable
             Call = e.Call,
             AccountId = line.Account.Id,
             Direction = CallDirection.Inbound,
+            RemoteParty = e.RemoteNumber,
             DisplayName = e.CallerName
         };
         IncomingCall?.Invoke(this, new SipServiceCallEventArgs(e.Call.CallId, e.RemoteNumber, CallDirection.Inbound,
@@ -412,7 +414,7 @@ public class SipService : IAudioMuteController, IDisposable
     private void OnEngineCallState(AccountLine line, SipEngineCallStateEventArgs e)
     {
         if (!_calls.TryGetValue(e.CallId, out var entry)) return;
-        SipServiceCallEventArgs Args(string? reason = null) => new(e.CallId, entry.Call.RemoteParty, entry.Direction,
+        SipServiceCallEventArgs Args(string? reason = null) => new(e.CallId, entry.RemoteParty, entry.Direction,
             reason, entry.DisplayName, line.Account.Id, line.Account.AccountName);
 
         switch (e.NewState)

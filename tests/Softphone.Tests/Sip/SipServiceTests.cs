@@ -29,6 +29,21 @@ public class SipServiceTests
         Assert.Equal(rightPassword, phone.Sip.RegisteredAccounts.Any(a => a.Id == phone.Account.Id));
     }
 
+    [Fact]
+    public async Task ForcedReRegisterRebuildsTheConnectionAndStillTakesCalls()
+    {
+        using var a = await SipPhone.RegisteredAsync("alice");
+        using var b = await SipPhone.RegisteredAsync("bob");
+        var ringing = new TaskCompletionSource<CallViewModel>(TaskCreationOptions.RunContinuationsAsynchronously);
+        a.Calls.ShowIncomingCallUI += (_, vm) => ringing.TrySetResult(vm);
+
+        Assert.True(await a.Sip.ForceReRegisterAccountAsync(a.Account.Id));
+        await SipTestServer.WaitUntil(() => a.Sip.IsRegistered, "A registered again");
+
+        await b.Calls.MakeCallAsync("alice");
+        Assert.Equal("bob", (await ringing.Task.WaitAsync(TimeSpan.FromSeconds(10))).Number);
+    }
+
     /// <summary>A calls B; B rings (its incoming-call screen) and answers.</summary>
     private sealed class Call : IDisposable
     {
