@@ -106,7 +106,7 @@ public class SipService : IAudioMuteController, IDisposable
         public required SipAccount Account { get; set; }
         public required WssSipEngine Engine { get; init; }
         public int ConsecutiveFailures { get; set; }
-        public CancellationTokenSource? PendingUnregisterField;
+        public CancellationTokenSource? PendingUnregister;
     }
 
     private sealed class CallEntry
@@ -247,7 +247,7 @@ public class SipService : IAudioMuteController, IDisposable
             line.ConsecutiveFailures++;
             if (acc.RegistrationStatus != SipRegistrationStatus.Failed)
             {
-                await SetStatusAsync(acc, SipRegistrationStatus.Failed, acc.RegistrationError ?? "Registration timed out").ConfigureAwait(false);
+                await SetStatusAsync(acc, SipRegistrationStatus.Failed, acc.LastError ?? "Registration timed out").ConfigureAwait(false);
             }
         }
         _logger?.LogInformation("[SIP] Register {Account}: {Result}", acc.AccountName, registered);
@@ -297,7 +297,7 @@ public class SipService : IAudioMuteController, IDisposable
     {
         if (!_lines.TryGetValue(accountId, out var line)) return;
         var cts = new CancellationTokenSource();
-        Interlocked.Exchange(ref line.PendingUnregisterField, cts)?.Cancel();
+        Interlocked.Exchange(ref line.PendingUnregister, cts)?.Cancel();
         _ = Task.Run(async () =>
         {
             try
@@ -316,7 +316,7 @@ public class SipService : IAudioMuteController, IDisposable
     {
         if (_lines.TryGetValue(accountId, out var line))
         {
-            Interlocked.Exchange(ref line.PendingUnregisterField, null)?.Cancel();
+            Interlocked.Exchange(ref line.PendingUnregister, null)?.Cancel();
         }
     }
 
@@ -507,7 +507,7 @@ public class SipService : IAudioMuteController, IDisposable
         {
             if (_lines.TryRemove(id, out var line))
             {
-                Interlocked.Exchange(ref line.PendingUnregisterField, null)?.Cancel();
+                Interlocked.Exchange(ref line.PendingUnregister, null)?.Cancel();
                 line.Engine.Dispose();
             }
         }

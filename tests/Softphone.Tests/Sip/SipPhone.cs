@@ -108,7 +108,7 @@ public sealed class FakeAudioDevice : IAudioService
     public int FramesPlayed;
     public int LoudFramesPlayed;
 
-    public event EventHandler? AudioDevicesChanged;
+    public event EventHandler? AudioDevicesChanged { add { } remove { } }
 
     public Task StartCaptureAsync(int sampleRate, Action<byte[]> onAudioData)
     {
