@@ -65,8 +65,9 @@ public sealed class WssSipConnection : IDisposable
     /// <summary>Opens the first socket. Throws when the server cannot be reached.</summary>
     internal async Task ConnectAsync(CancellationToken cancellationToken)
     {
+        cancellationToken.ThrowIfCancellationRequested();
         SetState(WssConnectionState.Connecting);
-        if (!await BuildTransportAsync(cancellationToken).ConfigureAwait(false))
+        if (!await BuildTransportAsync().ConfigureAwait(false))
         {
             Close();
             throw new IOException($"Could not connect to {Endpoint}");
@@ -91,7 +92,7 @@ public sealed class WssSipConnection : IDisposable
             for (var attempt = 0; !_closed; attempt++)
             {
                 await Task.Delay(ReconnectDelays[Math.Min(attempt, ReconnectDelays.Length - 1)]).ConfigureAwait(false);
-                if (await BuildTransportAsync(CancellationToken.None).ConfigureAwait(false))
+                if (await BuildTransportAsync().ConfigureAwait(false))
                 {
                     SetState(WssConnectionState.Connected);
                     return;
@@ -104,14 +105,14 @@ public sealed class WssSipConnection : IDisposable
         }
     }
 
-    private async Task<bool> BuildTransportAsync(CancellationToken cancellationToken)
+    private async Task<bool> BuildTransportAsync()
     {
         var channel = new HostnameAwareWebSocketChannel(Endpoint, _loggerFactory?.CreateLogger<HostnameAwareWebSocketChannel>());
         var transport = new SIPTransport();
         transport.AddSIPChannel(channel);
         var deliver = channel.SIPMessageReceived;
         channel.SIPMessageReceived = (ch, local, remote, buffer) =>
-            _protection.TryProcessMessageAsync(() => deliver(ch, local, remote, buffer), cancellationToken);
+            _protection.TryProcessMessageAsync(() => deliver(ch, local, remote, buffer));
         transport.SIPRequestOutTraceEvent += (_, _, request) => RequestSending?.Invoke(request);
 
         var result = await channel.SendAsync(OutboundProxy, KeepAlive, true).ConfigureAwait(false);
