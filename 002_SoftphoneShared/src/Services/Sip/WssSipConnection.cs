@@ -94,7 +94,9 @@ public sealed class WssSipConnection : IDisposable
                 await Task.Delay(ReconnectDelays[Math.Min(attempt, ReconnectDelays.Length - 1)]).ConfigureAwait(false);
                 if (await BuildTransportAsync().ConfigureAwait(false))
                 {
-                    SetState(WssConnectionState.Connected);
+                    // Closed while the new socket was opening: it is not kept.
+                    if (_closed) TearDownTransport();
+                    else SetState(WssConnectionState.Connected);
                     return;
                 }
             }
