@@ -144,8 +144,8 @@ public sealed class WssSipEngine : ISipEngine, IDisposable
         }
         foreach (var call in active)
         {
-            // Only Ringing and Connected calls are ended. Calls in any other state are left alone.
-            if (call.State is SipEngineCallState.Ringing or SipEngineCallState.Connected)
+            // Only Ringing and Answered calls are ended. Calls in any other state are left alone.
+            if (call.State is SipEngineCallState.Ringing or SipEngineCallState.Answered)
             {
                 _logger?.LogError("[WSS-ENGINE] Ending call {CallId} — audio failed to start", call.CallId);
                 call.EndForMediaFailure("audio-failure");
@@ -154,6 +154,8 @@ public sealed class WssSipEngine : ISipEngine, IDisposable
     }
 
     public bool IsRegistered => _isRegistered;
+    /// <summary>Microphone mute of this engine's calls (null without an audio service).</summary>
+    internal IAudioMuteController? AudioMuteController => _audioAdapter;
     /// <summary>True when the push-info provider has returned a non-empty
     /// payload.</summary>
     public bool HasCachedPushInfo => !string.IsNullOrEmpty(_cachedPushInfo);
