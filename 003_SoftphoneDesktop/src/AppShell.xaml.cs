@@ -27,8 +27,8 @@ namespace Softphone.Desktop
             this.Unloaded += OnShellUnloaded;
             
             // Register call page routes for navigation
-            Routing.RegisterRoute("IncomingCallPage", typeof(IncomingCallPage));
-            Routing.RegisterRoute("ActiveCallPage", typeof(ActiveCallPage));
+            Routing.RegisterRoute("IncomingCallPage", typeof(Views.IncomingCallPage));
+            Routing.RegisterRoute("ActiveCallPage", typeof(Views.ActiveCallPage));
             
             // Register mobile page routes for navigation from DesktopShellPage tabs
             Routing.RegisterRoute("CallHistoryDetail", typeof(CallHistoryDetailPage));

@@ -119,13 +119,13 @@ public static class ConsoleRoutes
                 && (name.Contains(q, StringComparison.OrdinalIgnoreCase) || (digits.Length > 0 && PortalStore.Digits(number).Contains(digits)));
             var entries = store.Extensions.Where(e => e.PhoneSystemId == ps.Id && Match(e.Name, e.Number)).Select(e => (object)new
                 {
-                    type = "Extension", id = e.Id, extensionId = (Guid?)e.Id, displayName = e.Name, number = e.Number,
-                    detail = $"Ext {e.Number}", callStatus = store.CallStatusFor(e), registrationStatus = e.RegistrationStatus
+                    type = "Extension", id = e.Id, extensionId = (Guid?)e.Id, name = e.Name, destination = e.Number,
+                    displayDetail = $"Ext {e.Number}", callStatus = store.CallStatusFor(e), registrationStatus = e.RegistrationStatus
                 })
                 .Concat(store.Directories.Where(d => d.PhoneSystemId == ps.Id).SelectMany(d => d.Contacts.Where(sc => Match(sc.Name, sc.Number)).Select(sc => (object)new
                 {
-                    type = "Contact", id = sc.Id, extensionId = (Guid?)null, displayName = sc.Name, number = sc.Number,
-                    detail = d.Name, callStatus = (string?)null, registrationStatus = (string?)null
+                    type = "Contact", id = sc.Id, extensionId = (Guid?)null, name = sc.Name, destination = sc.Number,
+                    displayDetail = d.Name, callStatus = (string?)null, registrationStatus = (string?)null
                 })))
                 .Take(50).ToList();
             return Results.Ok(new { query = q, entries, totalCount = entries.Count });

@@ -35,12 +35,14 @@ public class SipRegistrationStateChangedEventArgs : EventArgs
     public Guid AccountId { get; }
     public string AccountName { get; }
     public SipRegistrationStatus Status { get; }
+    public string? ErrorMessage { get; }
 
-    public SipRegistrationStateChangedEventArgs(Guid accountId, string accountName, SipRegistrationStatus status)
+    public SipRegistrationStateChangedEventArgs(Guid accountId, string accountName, SipRegistrationStatus status, string? errorMessage = null)
     {
         AccountId = accountId;
         AccountName = accountName;
         Status = status;
+        ErrorMessage = errorMessage;
     }
 }
 

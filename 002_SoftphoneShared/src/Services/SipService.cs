@@ -351,7 +351,7 @@ public class SipService : IAudioMuteController, IDisposable
         account.RegistrationError = error;
         try { await _accountService.UpdateRegistrationStatusAsync(account.Id, status, error).ConfigureAwait(false); }
         catch (Exception ex) { _logger?.LogWarning(ex, "[SIP] Storing registration status failed"); }
-        RegistrationStateChangedEvent?.Invoke(this, new SipRegistrationStateChangedEventArgs(account.Id, account.AccountName, status));
+        RegistrationStateChangedEvent?.Invoke(this, new SipRegistrationStateChangedEventArgs(account.Id, account.AccountName, status, error));
     }
 
     public bool IsMuted { get; private set; }

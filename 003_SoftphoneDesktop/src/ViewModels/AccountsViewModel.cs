@@ -335,13 +335,13 @@ public partial class AccountsViewModel : ObservableObject
             SipRegistrationStatus.Registered => "Registered",
             SipRegistrationStatus.Registering => "Registering...",
             SipRegistrationStatus.Failed => "Registration Failed",
-            SipRegistrationStatus.NotRegistered => "Not Registered",
+            SipRegistrationStatus.Unregistered => "Not Registered",
             _ => "Unknown"
         };
     }
 
     /// <summary>
-    /// NotRegistered and unknown values share the same grey.
+    /// Unregistered and unknown values share the same grey.
     /// </summary>
     public Color GetStatusColor(SipRegistrationStatus status)
     {
@@ -350,7 +350,7 @@ public partial class AccountsViewModel : ObservableObject
             SipRegistrationStatus.Registered => Color.FromArgb("#10B981"),
             SipRegistrationStatus.Registering => Color.FromArgb("#F59E0B"),
             SipRegistrationStatus.Failed => Color.FromArgb("#EF4444"),
-            SipRegistrationStatus.NotRegistered => Color.FromArgb("#6B7280"),
+            SipRegistrationStatus.Unregistered => Color.FromArgb("#6B7280"),
             _ => Color.FromArgb("#6B7280")
         };
     }

@@ -41,7 +41,7 @@ public class ConsolePortalTests
         // A directory search result is dialled from reception.
         await console.SearchDirectoryAsync("alice");
         var alice = Assert.Single(console.DirectoryResults);
-        await console.DialAsync(alice.Number);
+        await console.DialAsync(alice.Destination);
         Assert.Equal("Calling Alice Smith.", console.StatusMessage);
         Assert.Equal(ConsoleLamp.Ringing, Tile("101").Lamp);
 

@@ -107,9 +107,9 @@ public class ConsoleDirectoryEntry
     public string Type { get; set; } = string.Empty;
     public Guid Id { get; set; }
     public Guid? ExtensionId { get; set; }
-    public string DisplayName { get; set; } = string.Empty;
-    public string Number { get; set; } = string.Empty;
-    public string? Detail { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Destination { get; set; } = string.Empty;
+    public string? DisplayDetail { get; set; }
     public string? CallStatus { get; set; }
     public string? RegistrationStatus { get; set; }
 }
