@@ -1,0 +1,130 @@
+using System.Diagnostics;
+using System.Net.Http;
+using System.Reflection;
+using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
+
+namespace Softphone.Tests.Desktop;
+
+[CollectionDefinition(Name, DisableParallelization = true)]
+public class DesktopProgramCollection : ICollectionFixture<DesktopProgram>
+{
+    public const string Name = "Desktop program";
+}
+
+/// <summary>
+/// The desktop program, started once in this process the way its users start it: Program.Main on
+/// its own main thread (on the Mac host stand-in), with a fresh home folder, the control server's
+/// two environment variables, and the local portal and SIP servers its settings point at.
+/// </summary>
+public sealed class DesktopProgram
+{
+    public const string ControlKey = "test-control-key";
+    public static readonly int ControlPort = FreePort();
+    private static readonly string Root = FindRoot();
+    private static Process? _portal;
+
+    public DesktopProgram()
+    {
+        Home = Directory.CreateTempSubdirectory("softphone-desktop-").FullName;
+        Directory.CreateDirectory(Path.Combine(Home, ".local/share"));
+        Environment.SetEnvironmentVariable("HOME", Home);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+        Environment.SetEnvironmentVariable("BEACON_CONTROL_API", "1");
+        Environment.SetEnvironmentVariable("BEACON_CONTROL_KEY", ControlKey);
+        Environment.SetEnvironmentVariable("BEACON_CONTROL_PORT", ControlPort.ToString());
+        Environment.SetEnvironmentVariable("MACHOST_MICROPHONE", null);
+        StartServers();
+
+        var main = typeof(Softphone.Desktop.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
+        Exception? failed = null;
+        new Thread(() =>
+        {
+            try { main.Invoke(null, new object[] { Array.Empty<string>() }); }
+            catch (TargetInvocationException ex) { failed = ex.InnerException; }
+        }) { IsBackground = true, Name = "Program.Main" }.Start();
+        WaitUntil(() => failed is not null || (Application is not null && File.Exists(DatabasePath)), TimeSpan.FromSeconds(60));
+        if (failed is not null) throw new InvalidOperationException("The program did not start.", failed);
+    }
+
+    public string Home { get; }
+
+    public string DatabasePath => Path.Combine(Home, ".local/share/BeaconSoftphone/hostedvoice.db");
+
+    public Softphone.Desktop.App? Application => Microsoft.Maui.Controls.Application.Current as Softphone.Desktop.App;
+
+    public IServiceProvider Services => IPlatformApplication.Current!.Services;
+
+    public T Get<T>() where T : notnull => (T)Services.GetService(typeof(T))!;
+
+    /// <summary>Runs work on the program's main thread, as its pages and events do.</summary>
+    public Task<T> OnMain<T>(Func<Task<T>> work) => MainThread.InvokeOnMainThreadAsync(work);
+
+    public Task OnMain(Func<Task> work) => MainThread.InvokeOnMainThreadAsync(work);
+
+    public Task OnMain(Action work) => MainThread.InvokeOnMainThreadAsync(work);
+
+    public static void WaitUntil(Func<bool> condition, TimeSpan timeout)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed > timeout) throw new TimeoutException("The program did not get there in time.");
+            Thread.Sleep(100);
+        }
+    }
+
+    public static async Task WaitUntilAsync(Func<bool> condition, int seconds = 20)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed > TimeSpan.FromSeconds(seconds)) throw new TimeoutException("The program did not get there in time.");
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>The local SIP server (stubs/sip-server) and the portal stand-in on the port the settings name.</summary>
+    private static void StartServers()
+    {
+        using (var sip = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "stubs/sip-server/start.sh")) { RedirectStandardOutput = true })!)
+        {
+            sip.StandardOutput.ReadToEnd();
+            sip.WaitForExit();
+        }
+        using var http = new HttpClient();
+        if (Answers(http)) return;
+        var env = File.ReadAllLines(Path.Combine(Root, "stubs/sip-server/server.env"))
+            .Where(l => l.Contains('=') && !l.StartsWith('#')).ToDictionary(l => l[..l.IndexOf('=')], l => l[(l.IndexOf('=') + 1)..]);
+        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (var arg in new[] { Path.Combine(Root, "stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll"), "--urls", "http://127.0.0.1:5080",
+                     $"--Seed:SipDomain={env["SIP_DOMAIN"]}", $"--Sip:WssHost={env["SIP_HOST"]}", $"--Sip:WssPort={env["WSS_PORT"]}", "--Sip:WssPath=/" })
+            info.ArgumentList.Add(arg);
+        _portal = Process.Start(info)!;
+        _ = _portal.StandardOutput.ReadToEndAsync();
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { _portal.Kill(); } catch (InvalidOperationException) { } };
+        WaitUntil(() => Answers(http), TimeSpan.FromSeconds(30));
+    }
+
+    private static bool Answers(HttpClient http)
+    {
+        try { return http.GetStringAsync("http://127.0.0.1:5080/health").Result == "ok"; }
+        catch (AggregateException) { return false; }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "Softphone.slnx"))) dir = dir.Parent!;
+        return dir.FullName;
+    }
+}
