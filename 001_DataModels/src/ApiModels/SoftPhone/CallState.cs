@@ -24,5 +24,7 @@ public enum CallState
     /// <summary>Call has ended</summary>
     Ended = 8,
     /// <summary>Call failed</summary>
-    Failed = 9
+    Failed = 9,
+    /// <summary>Call is held by the far end</summary>
+    HoldingRemotely = 10
 }
