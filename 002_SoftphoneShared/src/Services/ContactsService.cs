@@ -446,7 +446,7 @@ public class ContactsService : IContactsService
     /// <summary>
     /// Normalizes phone number by removing formatting and country codes for comparison
     /// </summary>
-    private string NormalizePhoneNumber(string phoneNumber)
+    public static string NormalizePhoneNumber(string phoneNumber)
     {
         // Returns "" rather than null for null or empty input, so callers can compare the result
         // with == and test it against "" without a null check.
