@@ -92,9 +92,9 @@ public class CallJobsTests(DesktopProgram program)
         await TapAsync("MuteTap");
         await DesktopProgram.WaitUntilAsync(() => Text("CallBarMuteLabel") == "Mute" && !Snapshot(callId)!.IsMuted);
         await TapAsync("HoldTap");
-        await DesktopProgram.WaitUntilAsync(() => Text("CallBarHoldLabel") == "Resume" && State(callId) == CallState.OnHold);
+        await DesktopProgram.WaitUntilAsync(() => Text("CallBarHoldLabel") == "Resume" && Snapshot(callId)!.IsOnHold);
         await TapAsync("HoldTap");
-        await DesktopProgram.WaitUntilAsync(() => Text("CallBarHoldLabel") == "Hold" && State(callId) == CallState.Connected);
+        await DesktopProgram.WaitUntilAsync(() => Text("CallBarHoldLabel") == "Hold" && !Snapshot(callId)!.IsOnHold);
 
         foreach (var (digit, count) in new[] { ("1", 1), ("#", 2) })
         {
@@ -127,7 +127,7 @@ public class CallJobsTests(DesktopProgram program)
         await TapAsync(button);
         if (button == "AttendedTransferTap")
         {
-            await DesktopProgram.WaitUntilAsync(() => Visible("AttendedTransferBanner") && State(callId) == CallState.OnHold);
+            await DesktopProgram.WaitUntilAsync(() => Visible("AttendedTransferBanner") && Snapshot(callId)!.IsOnHold);
             await TapAsync("CompleteTransferTap");
         }
 
