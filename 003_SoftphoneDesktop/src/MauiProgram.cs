@@ -283,6 +283,8 @@ public static class MauiProgram
 
     // Register SipService
     builder.Services.AddSingleton<SipService>();
+    // SipService mutes the microphone of its calls; CallLifecycleService takes it as the mute controller.
+    builder.Services.AddSingleton<IAudioMuteController>(sp => sp.GetRequiredService<SipService>());
 
     // Register RemoteLogService
     builder.Services.AddSingleton<global::Softphone.Shared.Services.RemoteLogService>();

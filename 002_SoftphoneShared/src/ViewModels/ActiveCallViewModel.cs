@@ -243,16 +243,20 @@ public partial class ActiveCallViewModel : BaseViewModel, IDisposable
     private async Task ToggleMute()
     {
         if (string.IsNullOrEmpty(CallId)) return;
-        if (await _callLifecycleService.ToggleMuteAsync(CallId, IsMuted))
-            IsMuted = !IsMuted;
+        // Set, not flipped: the lifecycle service has already put the new state on the call,
+        // which this view model follows.
+        var muted = !IsMuted;
+        if (await _callLifecycleService.ToggleMuteAsync(CallId, !muted))
+            IsMuted = muted;
     }
 
     [RelayCommand]
     private async Task ToggleHold()
     {
         if (string.IsNullOrEmpty(CallId)) return;
-        if (await _callLifecycleService.ToggleHoldAsync(CallId, IsOnHold))
-            IsOnHold = !IsOnHold;
+        var onHold = !IsOnHold;
+        if (await _callLifecycleService.ToggleHoldAsync(CallId, !onHold))
+            IsOnHold = onHold;
     }
 
     [RelayCommand]
