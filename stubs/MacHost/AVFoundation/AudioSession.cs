@@ -49,7 +49,6 @@ public class AVAudioSessionPortDescription : NSObject
 
 public class AVAudioSession : NSObject
 {
-    private static readonly AVAudioSession _shared = new();
     private readonly AVAudioSessionPortDescription _builtInMic = new(PortBuiltInMic, "Built-in Microphone", "BuiltInMicrophoneDevice");
 
     public static NSString RouteChangeNotification { get; } = new("AVAudioSessionRouteChangeNotification");
@@ -59,6 +58,10 @@ public class AVAudioSession : NSObject
     public static NSString PortBuiltInMic { get; } = new("MicrophoneBuiltIn");
 
     public static NSString PortBluetoothHfp { get; } = new("BluetoothHFP");
+
+    // After the port names: static fields are set in the order written, and the shared session's
+    // built-in microphone takes PortBuiltInMic.
+    private static readonly AVAudioSession _shared = new();
 
     public static AVAudioSession SharedInstance() => _shared;
 

@@ -136,11 +136,33 @@ public class CallJobsTests(DesktopProgram program)
         await DesktopProgram.WaitUntilAsync(() => Calls.GetActiveCallSnapshots().Count == 0 && !Visible("ActiveCallBar") && !Visible("TransferOverlay"));
     }
 
+    /// <summary>
+    /// On the Mac the settings page offers no device pickers (the system's devices are used); the
+    /// audio service lists the built-in microphone and speaker and applies a choice to the session.
+    /// </summary>
+    [Fact]
+    public async Task AudioDevicesAreListedAndTheChoiceIsApplied()
+    {
+        var audio = program.Get<IAudioService>();
+        var settings = (SettingsViewModel)program.Get<SettingsPage>().BindingContext;
+        Assert.False(settings.ShowDevicePickers);
+        Assert.Empty(settings.AvailableInputDevices);
+
+        var devices = audio.GetAvailableDevices();
+        var mic = devices.Single(d => d.Direction == AudioDeviceDirection.Input);
+        var speaker = devices.Single(d => d.Direction == AudioDeviceDirection.Output);
+        Assert.Equal(("Built-in Microphone", "Built-in Speaker"), (mic.Name, speaker.Name));
+
+        await audio.SetOutputDeviceAsync(speaker.Id);
+        await audio.SetInputDeviceAsync(mic.Name);
+        Assert.Equal(AVFoundation.AVAudioSessionPortOverride.Speaker, AVFoundation.AVAudioSession.SharedInstance().OutputOverride);
+        Assert.Equal(mic.Name, AVFoundation.AVAudioSession.SharedInstance().PreferredInput?.PortName);
+    }
+
     /// <summary>alice, added once through the program's Add Account form, registered.</summary>
     private async Task<SipAccount> AliceAsync()
     {
         await AliceGate.WaitAsync();
-        if (!TmpLog.Added) { TmpLog.Added = true; program.Get<Microsoft.Extensions.Logging.ILoggerFactory>().AddProvider(new TmpLog()); }
         try
         {
             if (_alice is null)
