@@ -39,18 +39,21 @@ public class CallJobsTests(DesktopProgram program)
         Assert.Contains("\"registered\":true", await ControlAsync("status"));
     }
 
-    /// <summary>The pad takes digits only (it strips letters), so bob is reached at his extension's number.</summary>
+    /// <summary>
+    /// The pad takes digits only (it strips letters, so "bob" cannot be dialled from it): the far
+    /// end is the server's numbered account 103, which other desktop tests also use only as a far end.
+    /// </summary>
     [Fact]
-    public async Task DialPadCallsBobWhoAnswers()
+    public async Task DialPadCallsANumberThatAnswers()
     {
-        using var bob = await SipPhone.RegisteredAsync("102");
-        bob.Calls.ShowIncomingCallUI += (_, vm) => _ = bob.Calls.AnswerCallAsync(vm.CallId);
+        using var far = await SipPhone.RegisteredAsync("103");
+        far.Calls.ShowIncomingCallUI += (_, vm) => _ = far.Calls.AnswerCallAsync(vm.CallId);
 
-        var callId = await DialAsync("102");
+        var callId = await DialAsync("103");
 
         await DesktopProgram.WaitUntilAsync(() => State(callId) == CallState.Connected && Visible("ActiveCallBar"));
-        Assert.Equal(CallState.Connected, bob.Calls.GetActiveCallSnapshots().Single().CallState);
-        Assert.Contains("102", Text("ActiveCallerNameLabel"));
+        Assert.Equal(CallState.Connected, far.Calls.GetActiveCallSnapshots().Single().CallState);
+        Assert.Contains("103", Text("ActiveCallerNameLabel"));
         Assert.Contains(callId, await ControlAsync("calls"));
         await EndAsync();
     }
