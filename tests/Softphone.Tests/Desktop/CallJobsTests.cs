@@ -106,6 +106,7 @@ public class CallJobsTests(DesktopProgram program)
         }
         Assert.Equal(new byte[] { 1, 11 }, far.Tones);
         Assert.Empty(Dial.PhoneNumber);
+        await DesktopProgram.WaitUntilAsync(() => Text("ActiveCallDurationLabel") is not ("" or "00:00"));
 
         await EndAsync();
         Assert.Contains("\"activeCallCount\":0", await ControlAsync("status"));
