@@ -94,6 +94,7 @@ public class SipService : IAudioMuteController, IDisposable
     private const int MaxRegistrationBackoffSeconds = 300;
 
     private readonly ISipAccountService _accountService;
+    private readonly ITokenManager? _tokenManager;
     private readonly WssSipConnectionPool _connectionPool;
     private readonly IceServerProvider _iceServerProvider;
     private readonly ICodecRegistry _codecRegistry;
@@ -129,8 +130,10 @@ public class SipService : IAudioMuteController, IDisposable
         IceServerProvider iceServerProvider,
         ICodecRegistry codecRegistry,
         IAudioService? audioService = null,
-        ILoggerFactory? loggerFactory = null)
+        ILoggerFactory? loggerFactory = null,
+        ITokenManager? tokenManager = null)
     {
+        _tokenManager = tokenManager;
         _accountService = accountService;
         _connectionPool = connectionPool;
         _iceServerProvider = iceServerProvider;
@@ -237,6 +240,10 @@ public class SipService : IAudioMuteController, IDisposable
         if (registered)
         {
             line.ConsecutiveFailures = 0;
+            // The portal's extension token (voicemail, history, CRM) comes with the registration, as in
+            // SipAccountService.RegisterAccountAsync; an off-net account has no portal account.
+            if (_tokenManager != null && acc.IsOnNet != false && await _tokenManager.GetExtensionTokenAsync(acc.Id).ConfigureAwait(false) == null)
+                await _tokenManager.ReauthenticateExtensionAsync(acc.Id).ConfigureAwait(false);
             if (acc.MwiSubscribeEnabled)
             {
                 await line.Engine.SubscribeToMessageSummaryAsync(acc.MwiSubscribeUriOverride).ConfigureAwait(false);
