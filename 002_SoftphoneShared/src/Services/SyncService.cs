@@ -282,6 +282,10 @@ namespace Softphone.Shared.Services
                             var newCall = new CachedCallHistory
                             {
                                 CallId = apiCall.CallId,
+                                // The portal's call id, which its detail, transcript and recording
+                                // paths take, and the extension whose history this is.
+                                SystemCallId = apiCall.CallId,
+                                AccountId = extensionId.Value,
                                 Direction = apiCall.Direction,
                                 FromNumber = apiCall.FromNumber,
                                 ToNumber = apiCall.ToNumber,

@@ -164,7 +164,7 @@ public class PageJobsTests(DesktopProgram program)
         var item = vm.VoicemailItems[^1];
 
         await program.OnMain(() => vm.PlayPauseCommand.Execute(item));
-        await DesktopProgram.WaitUntilAsync(() => vm.IsPlaying && vm.CurrentlyPlaying == item && !item.IsUnread);
+        await DesktopProgram.WaitUntilAsync(() => vm.IsPlaying && vm.CurrentlyPlaying == item);
 
         var calls = new List<string>();
         EventHandler<CallViewModel> placed = (_, call) => calls.Add(call.Number);

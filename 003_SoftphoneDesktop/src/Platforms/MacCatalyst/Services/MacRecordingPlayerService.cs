@@ -41,11 +41,11 @@ public class MacRecordingPlayerService : IAudioPlayerService
             _player?.Dispose();
             _player = null;
 
-            // Download audio data from the URL to native NSData
+            // Read the local file, or download the URL, to native NSData
             using var httpClient = new HttpClient();
             // The whole file is held in memory, because AVAudioPlayer is built from data here, not
             // streamed from the URL.
-            var audioData = await httpClient.GetByteArrayAsync(url);
+            var audioData = File.Exists(url) ? await File.ReadAllBytesAsync(url) : await httpClient.GetByteArrayAsync(url);
             NSError? error = null;
             var nsData = NSData.FromArray(audioData);
 
