@@ -24,6 +24,8 @@ public partial class CallHistoryPage : ContentView
         try
         {
             await _viewModel.LoadAccountsAsync();
+            // The calls the portal has recorded since the last sync join the local history first.
+            await _serviceProvider.GetRequiredService<Softphone.Shared.Services.Interfaces.ISyncService>().SyncCallHistoryAsync();
             await _viewModel.LoadCallHistoryAsync();
         }
         catch (Exception)

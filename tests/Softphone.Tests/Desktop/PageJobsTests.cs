@@ -120,9 +120,9 @@ public class PageJobsTests(DesktopProgram program)
     [Fact]
     public async Task CallHistory_ListsACallSyncedFromThePortal()
     {
-        var number = await NewPortalCallAsync();
+        var number = await NewPortalCallAsync(sync: false);
         var history = program.Get<CallHistoryViewModel>();
-        await program.OnMain(() => history.LoadCallHistoryAsync());
+        await program.OnMain(() => program.Get<Softphone.Desktop.Views.CallHistoryPage>().OnActivated());
         await DesktopProgram.WaitUntilAsync(() => Items(history).Any(i => i.CallRecord.FromNumber == number));
         Assert.True(history.HasCallHistory);
     }
@@ -391,9 +391,9 @@ public class PageJobsTests(DesktopProgram program)
 
     /// <summary>
     /// A call from a new number that rang extension 100 and ended, as the phone system reports it
-    /// to the portal, then the history synced from the portal.
+    /// to the portal; then (unless the history page does it) the history synced from the portal.
     /// </summary>
-    private async Task<string> NewPortalCallAsync()
+    private async Task<string> NewPortalCallAsync(bool sync = true)
     {
         await ReceptionAsync();
         var number = "0770" + Random.Shared.Next(1000000, 9999999);
@@ -409,7 +409,7 @@ public class PageJobsTests(DesktopProgram program)
             });
             sent.EnsureSuccessStatusCode();
         }
-        Assert.True((await program.Get<ISyncService>().SyncCallHistoryAsync()).Success);
+        if (sync) Assert.True((await program.Get<ISyncService>().SyncCallHistoryAsync()).Success);
         return number;
     }
 
