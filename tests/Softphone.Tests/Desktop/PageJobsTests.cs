@@ -196,6 +196,9 @@ public class PageJobsTests(DesktopProgram program)
             await vm.LoadAsync();
             vm.AnswerTimeoutSeconds = timeout;
             vm.NotificationEmail = "pagejobs@example.test";
+            var greeting = await program.Get<IApiClient>().SaveAudioAsync(reception.Id, $"PageJobs greeting {timeout}",
+                "Please leave a message", Guid.Parse("66666666-0000-0000-0000-000000000001"));
+            await vm.HandleAudioSelectedAsync(greeting!);
             vm.SaveCommand.Execute(null);
         });
         await DesktopProgram.WaitUntilAsync(() => !vm.IsSaving);
@@ -206,7 +209,7 @@ public class PageJobsTests(DesktopProgram program)
             (fresh.ExtensionId, fresh.VoicemailId) = (reception.Id.ToString(), box.ToString());
             await fresh.LoadAsync();
         });
-        Assert.Equal((timeout, "pagejobs@example.test"), (fresh.AnswerTimeoutSeconds, fresh.NotificationEmail));
+        Assert.Equal((timeout, "pagejobs@example.test", $"PageJobs greeting {timeout}"), (fresh.AnswerTimeoutSeconds, fresh.NotificationEmail, fresh.GreetingTitle));
     }
 
     [Fact]
