@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using DataModels.Enums;
 using Foundation;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Softphone.Desktop.ViewModels;
 using Softphone.Mobile.Core.ViewModels.Account;
 using Softphone.Mobile.Core.ViewModels.Voicemail;
@@ -14,7 +15,6 @@ using Softphone.Shared.Services.OperatorConsole;
 using Softphone.Shared.ViewModels;
 using Softphone.Shared.ViewModels.OperatorConsole;
 using UIKit;
-using Microsoft.Extensions.Logging;
 using AppTheme = Softphone.Shared.Models.AppTheme;
 using BrowserLaunchMode = Softphone.Shared.Services.Interfaces.BrowserLaunchMode;
 
