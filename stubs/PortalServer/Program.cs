@@ -148,6 +148,14 @@ object ExtensionSession(Session s, Extension ext)
 
 app.MapGet("/health", () => Results.Text("ok"));
 
+// The app's update feed (the desktop's Updates:FeedUrl): Velopack's static layout, releases.{channel}.json
+// and the packages it lists, served as files from the folder Updates:Directory (default: updates/ beside the server).
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(config["Updates:Directory"] ?? Path.Combine(AppContext.BaseDirectory, "updates")),
+    RequestPath = "/updates", ServeUnknownFileTypes = true,
+});
+
 // ----------------------------------------------------------------------
 // Extension sign-in (SIP credentials) and refresh: the token manager's calls
 // ----------------------------------------------------------------------

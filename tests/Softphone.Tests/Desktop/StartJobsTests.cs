@@ -8,7 +8,6 @@ using Microsoft.Maui.Controls;
 using SIPSorcery.SIP;
 using SIPSorcery.SIP.App;
 using Softphone.Desktop.Views;
-using Softphone.Shared.Models;
 using Softphone.Shared.Services;
 using Softphone.Shared.Services.Interfaces;
 using Softphone.Shared.ViewModels;
@@ -112,20 +111,16 @@ public class StartJobsTests(DesktopProgram program)
     }
 
     [Fact]
-    public async Task SleepSuspendsAndWakeReRegisters()
+    public async Task SleepSuspendsRegistrationRetriesAndWakeResumesThem()
     {
         await ProvisionAsync();
         var sip = program.Get<SipService>();
-        var registrations = 0;
-        EventHandler<SipRegistrationStateChangedEventArgs> counter = (_, _) => Interlocked.Increment(ref registrations);
-        sip.RegistrationStateChangedEvent += counter;
-        try
-        {
-            await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceWillSleepNotification", null));
-            await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceDidWakeNotification", null));
-            await DesktopProgram.WaitUntilAsync(() => registrations > 0 && sip.IsRegistered, 30);
-        }
-        finally { sip.RegistrationStateChangedEvent -= counter; }
+        await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceWillSleepNotification", null));
+        await sip.UnregisterAccountAsync(sip.CurrentAccount!.Id);
+        await Task.Delay(TimeSpan.FromSeconds(7)); // past the 5 s retry of a running program
+        Assert.False(sip.IsRegistered);
+        await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceDidWakeNotification", null));
+        await DesktopProgram.WaitUntilAsync(() => sip.IsRegistered, 30);
     }
 
     [Fact]
