@@ -84,7 +84,7 @@ public class StartJobsTests(DesktopProgram program)
         while (parent is not null and not DesktopShellPage) parent = parent.Parent;
         Assert.Same(shellPage, parent);
         Assert.True(File.Exists(program.DatabasePath));
-        Assert.True(AppKitHost.AutomaticTerminationDisabled);
+        await DesktopProgram.WaitUntilAsync(() => AppKitHost.AutomaticTerminationDisabled); // the close interceptor, 1 s after launch
 
         using var http = ControlClient();
         Assert.Contains("ok", await http.GetStringAsync(Control("/health")));
