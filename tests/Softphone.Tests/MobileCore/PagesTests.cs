@@ -85,6 +85,11 @@ public sealed class PagesTests : IDisposable
         Assert.NotNull(page.BindingContext);
     }
 
+    [Fact]
+    public void BrandedShellBuildsWithItsViewModel() =>
+        Assert.NotNull(new Softphone.Mobile.Core.Views.Shells.BrandedShell { BindingContext = new MainViewModel(NullLogger<MainViewModel>.Instance,
+            new SipService(_host.Get<ISipAccountService>(), new(), new(null!), new Softphone.Shared.Services.Codecs.CodecRegistry()), _host.Get<ISipAccountService>()) }.FlyoutHeader);
+
     /// <summary>Runs dispatched work at once on the calling thread (there is no UI thread here).</summary>
     private sealed class InlineDispatcher : IDispatcherProvider, IDispatcher
     {
