@@ -1108,6 +1108,8 @@ public class SipAccountService : ISipAccountService
             // Set new default
             account.IsDefault = true;
             await SaveAccountsToStorageAsync();
+            // The default account's extension is the one the portal data (history, contacts) is synced for.
+            await _tokenManager.SetDefaultExtensionAsync(accountId);
             // This event fires while _accountsLock is held; a handler that awaits a locked method
             // of this service would deadlock.
             AccountUpdated?.Invoke(this, new SipAccountEventArgs(account));

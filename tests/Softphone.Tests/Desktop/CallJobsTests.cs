@@ -208,10 +208,10 @@ public class CallJobsTests(DesktopProgram program)
         return dial.ActiveCallId!;
     }
 
-    /// <summary>Calls bob through the program's control server; returns the call's id.</summary>
+    /// <summary>Calls bob through the program's control server from alice, made the default account; returns the call's id.</summary>
     private async Task<string> CallBobAsync()
     {
-        await AliceAsync();
+        await program.Get<ISipAccountService>().SetDefaultAccountAsync((await AliceAsync()).Id);
         using var http = new HttpClient();
         http.DefaultRequestHeaders.Add("X-Softphone-Api-Key", DesktopProgram.ControlKey);
         var answer = await http.PostAsync($"http://127.0.0.1:{DesktopProgram.ControlPort}/calls",

@@ -359,7 +359,7 @@ public class PageJobsTests(DesktopProgram program)
     private static IEnumerable<CallHistoryItemViewModel> Items(CallHistoryViewModel history) =>
         history.CallRecordGroups.ToList().SelectMany(g => g.ToList());
 
-    /// <summary>Extension 100, added first (so it is the signed-in extension the history syncs for).</summary>
+    /// <summary>Extension 100, added first (the account whose voicemail and history the tests read).</summary>
     private async Task<SipAccount> ReceptionAsync()
     {
         await Once.WaitAsync();
@@ -393,12 +393,12 @@ public class PageJobsTests(DesktopProgram program)
     }
 
     /// <summary>
-    /// A call from a new number that rang extension 100 and ended, as the phone system reports it
-    /// to the portal; then (unless the history page does it) the history synced from the portal.
+    /// A call from a new number that rang extension 100 (made the default account) and ended, as the
+    /// phone system reports it to the portal; then (unless the history page does it) the history synced.
     /// </summary>
     private async Task<string> NewPortalCallAsync(bool sync = true)
     {
-        await ReceptionAsync();
+        await Accounts.SetDefaultAccountAsync((await ReceptionAsync()).Id); // the history shown is the default account's
         var number = "0770" + Random.Shared.Next(1000000, 9999999);
         var callId = Guid.NewGuid();
         using var http = new HttpClient();

@@ -55,15 +55,23 @@ public class StartJobsTests(DesktopProgram program)
         return controller as UIAlertController;
     }
 
-    /// <summary>Extension 102 added from its provisioning link (once per run, whichever test needs it first).</summary>
-    private Task ProvisionAsync() => _provisioned ??= Task.Run(async () =>
+    /// <summary>
+    /// Extension 102 added from its provisioning link (once per run, whichever test needs it first),
+    /// then made the default account again (other tests add and pick their own accounts).
+    /// </summary>
+    private async Task ProvisionAsync()
     {
-        Assert.True(await OpenUrlAsync($"beacon://provision?token={ProvisioningToken}"));
-        await ChooseAsync("Add Account", 1);
-        await ChooseAsync("Success", 0);
+        await (_provisioned ??= Task.Run(async () =>
+        {
+            Assert.True(await OpenUrlAsync($"beacon://provision?token={ProvisioningToken}"));
+            await ChooseAsync("Add Account", 1);
+            await ChooseAsync("Success", 0);
+        }));
+        var accounts = program.Get<ISipAccountService>();
+        await accounts.SetDefaultAccountAsync((await accounts.GetAccountsAsync()).Single(a => a.Username == "102").Id);
         var sip = program.Get<SipService>();
         await DesktopProgram.WaitUntilAsync(() => sip.IsRegistered && sip.CurrentAccount?.Username == "102", 30);
-    });
+    }
 
     private static object HostWindow()
     {
@@ -118,9 +126,10 @@ public class StartJobsTests(DesktopProgram program)
         await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceWillSleepNotification", null));
         await sip.UnregisterAccountAsync(sip.CurrentAccount!.Id);
         await Task.Delay(TimeSpan.FromSeconds(7)); // past the 5 s retry of a running program
-        Assert.False(sip.IsRegistered);
+        bool Registered() => sip.RegisteredAccounts.Any(a => a.Username == "102"); // other tests' accounts stay registered
+        Assert.False(Registered());
         await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceDidWakeNotification", null));
-        await DesktopProgram.WaitUntilAsync(() => sip.IsRegistered, 30);
+        await DesktopProgram.WaitUntilAsync(Registered, 30);
     }
 
     [Fact]
@@ -142,6 +151,8 @@ public class StartJobsTests(DesktopProgram program)
         var dial = (DialViewModel)program.Get<DialPage>().BindingContext;
         await program.OnMain(async () =>
         {
+            await dial.LoadAccountsAsync();
+            dial.SelectedAccount = dial.Accounts.Single(a => a.Username == "102");
             dial.PhoneNumber = "103";
             await dial.MakeCallCommand.ExecuteAsync(null);
         });
