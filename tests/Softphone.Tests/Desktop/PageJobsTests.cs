@@ -149,9 +149,16 @@ public class PageJobsTests(DesktopProgram program)
         await DesktopProgram.WaitUntilAsync(() => Items(history).Any(i => i.CallRecord.FromNumber == number));
         var record = Items(history).First(i => i.CallRecord.FromNumber == number).CallRecord;
 
-        await program.OnMain(() => history.CallBackCommand.ExecuteAsync(record));
+        // The redial also dials (autodial) from the pad's account, which clears the pad once the call starts.
         var dial = (DialViewModel)program.Get<Softphone.Desktop.Views.DialPage>().BindingContext;
-        await DesktopProgram.WaitUntilAsync(() => dial.PhoneNumber == number);
+        var held = false;
+        dial.PropertyChanged += (_, e) => held |= e.PropertyName == nameof(dial.PhoneNumber) && dial.PhoneNumber == number;
+        await program.OnMain(() => history.CallBackCommand.ExecuteAsync(record));
+        await DesktopProgram.WaitUntilAsync(() => held);
+        await program.OnMain(() => { }); // past the main thread's turn that set the number and began the call
+        await DesktopProgram.WaitUntilAsync(() => !dial.IsBusy);
+        var sip = program.Get<SipService>();
+        foreach (var id in sip.ActiveCalls.Keys.ToList()) await sip.HangupCallAsync(id);
     }
 
     [Fact]

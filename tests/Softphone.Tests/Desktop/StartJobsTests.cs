@@ -172,7 +172,9 @@ public class StartJobsTests(DesktopProgram program)
         Assert.Contains("\"registered\":true", await Post(http, "/register", ""));
         using var placed = JsonDocument.Parse(await Post(http, "/calls", "{\"destination\":\"103\"}"));
         var callId = placed.RootElement.GetProperty("callId").GetString()!;
-        await DesktopProgram.WaitUntilAsync(() => far.Agent?.IsCallActive == true);
+        var sip = program.Get<SipService>();
+        // answered at both ends: the program sends DTMF only on a call it has seen answered
+        await DesktopProgram.WaitUntilAsync(() => far.Agent?.IsCallActive == true && sip.GetCall(callId)?.State == SipEngineCallState.Answered);
         Assert.Contains(callId, await http.GetStringAsync(Control("/calls")));
         Assert.Contains("\"ok\":true", await Post(http, $"/calls/{callId}/dtmf", "{\"digits\":\"5#\"}"));
         await DesktopProgram.WaitUntilAsync(() => { lock (far.Tones) return far.Tones.Count >= 2; });
@@ -186,7 +188,6 @@ public class StartJobsTests(DesktopProgram program)
         var descriptor = new SIPCallDescriptor("103", SipTestServer.Password("103"), $"sip:102@{SipTestServer.Domain}",
             $"sip:103@{SipTestServer.Domain}", null, null, null, null, SIPCallDirection.Out, "application/sdp", null, null);
         var answered = caller.Call(descriptor, SipTestServer.NewPeerConnection());
-        var sip = program.Get<SipService>();
         await DesktopProgram.WaitUntilAsync(() => sip.ActiveCalls.Count == 1);
         var incoming = sip.ActiveCalls.Keys.Single();
         Assert.Contains("\"ok\":true", await Post(http, $"/calls/{incoming}/answer", ""));
