@@ -344,6 +344,8 @@ public static class MauiProgram
     builder.Services.AddTransient<Softphone.Mobile.Core.Views.CallHistoryDetailPage>();
     builder.Services.AddTransient<Softphone.Mobile.Core.Views.VoicemailSettingsPage>();
     builder.Services.AddTransient<Softphone.Mobile.Core.ViewModels.Voicemail.VoicemailSettingsViewModel>();
+    builder.Services.AddTransient<Softphone.Mobile.Core.Views.AudioPickerPage>();
+    builder.Services.AddTransient<Softphone.Mobile.Core.ViewModels.AudioPickerViewModel>();
     builder.Services.AddTransient<Softphone.Mobile.Core.Views.AdvancedAccountSettingsPage>();
     builder.Services.AddTransient<Softphone.Mobile.Core.ViewModels.Account.AdvancedAccountSettingsViewModel>();
     builder.Services.AddTransient<Softphone.Desktop.Views.AccountsPage>();

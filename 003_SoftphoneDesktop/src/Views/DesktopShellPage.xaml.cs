@@ -17,7 +17,7 @@ using Softphone.Shared.Services.OperatorConsole;
 
 namespace Softphone.Desktop.Views;
 
-public partial class DesktopShellPage : ContentPage
+public partial class DesktopShellPage : ContentPage, IQueryAttributable
 {
     private readonly MainViewModel _mainViewModel;
     private readonly IServiceProvider _serviceProvider;
@@ -285,6 +285,17 @@ public partial class DesktopShellPage : ContentPage
             ContentArea.Content = _activeView;
             SubPageHeader.IsVisible = false;
         }
+    }
+
+    /// <summary>
+    /// The audio picker pushed from the voicemail settings sub-page navigates back ("..") to this
+    /// page with its choice, which is handed to the settings on top of the stack.
+    /// </summary>
+    public void ApplyQueryAttributes(IDictionary<string, object> query)
+    {
+        if (query.TryGetValue("SelectedAudio", out var audio) && audio is Softphone.Shared.Models.Api.AudioLibraryItemDto selected
+            && _contentStack.Count > 0 && _contentStack.Peek().view.BindingContext is VoicemailSettingsViewModel settings)
+            _ = settings.HandleAudioSelectedAsync(selected);
     }
 
     private void OnBackTapped(object? sender, EventArgs e)

@@ -5,8 +5,10 @@ using Foundation;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Softphone.Desktop.ViewModels;
+using AudioPickerViewModel = Softphone.Mobile.Core.ViewModels.AudioPickerViewModel;
 using Softphone.Mobile.Core.ViewModels.Account;
 using Softphone.Mobile.Core.ViewModels.Voicemail;
+using Softphone.Mobile.Core.Views;
 using Softphone.Shared.Models;
 using Softphone.Shared.Services;
 using Softphone.Shared.Services.Auth;
@@ -188,24 +190,35 @@ public class PageJobsTests(DesktopProgram program)
     }
 
     [Fact]
-    public async Task VoicemailSettings_AreSavedAndReadBack()
+    public async Task VoicemailSettings_GreetingPickedFromTheLibrary_AreSavedAndReadBack()
     {
         var reception = await ReceptionAsync();
         var timeout = Random.Shared.Next(2, 12) * 5;
-        var accounts = program.Get<AccountsViewModel>();
-        var box = Guid.Empty;
-        accounts.OnNavigateToVoicemailSettings = (_, id) => box = id;
-        await program.OnMain(() => accounts.VoicemailSettingsCommand.ExecuteAsync(reception));
-        var vm = program.Get<VoicemailSettingsViewModel>();
-        await program.OnMain(async () =>
+        var greeting = await program.Get<IApiClient>().SaveAudioAsync(reception.Id, $"PageJobs greeting {timeout}",
+            "Please leave a message", Guid.Parse("66666666-0000-0000-0000-000000000001"));
+
+        // Accounts -> the extension's voicemail settings, shown as a sub-page of the desktop shell.
+        var shell = program.Get<Softphone.Desktop.Views.DesktopShellPage>();
+        var area = shell.FindByName<ContentView>("ContentArea");
+        await program.OnMain(() => shell.ShowAccountsPage());
+        await program.OnMain(() => ((AccountsViewModel)area.Content.BindingContext).VoicemailSettingsCommand.ExecuteAsync(reception));
+        var vm = Assert.IsType<VoicemailSettingsViewModel>(area.Content.BindingContext);
+        await DesktopProgram.WaitUntilAsync(() => !vm.IsBusy && vm.TimeoutOptions.Count > 0 && !vm.IsNotEnabled);
+
+        // Change greeting opens the audio picker over the shell; picking an item comes back to the settings.
+        await program.OnMain(() => vm.ChangeGreetingCommand.Execute(null));
+        AudioPickerPage? page = null;
+        await DesktopProgram.WaitUntilAsync(() => (page = Microsoft.Maui.Controls.Shell.Current.Navigation.NavigationStack.LastOrDefault() as AudioPickerPage) != null);
+        var picker = (AudioPickerViewModel)page!.BindingContext;
+        await DesktopProgram.WaitUntilAsync(() => picker.AudioLibrary.Any(a => a.Id == greeting!.Id));
+        await program.OnMain(() => picker.SelectAudioCommand.Execute(picker.AudioLibrary.First(a => a.Id == greeting!.Id)));
+        await DesktopProgram.WaitUntilAsync(() => vm.GreetingTitle == greeting!.Name && !vm.IsSaving);
+        Assert.DoesNotContain(Microsoft.Maui.Controls.Shell.Current.Navigation.NavigationStack, p => p is AudioPickerPage);
+
+        await program.OnMain(() =>
         {
-            (vm.ExtensionId, vm.VoicemailId) = (reception.Id.ToString(), box.ToString());
-            await vm.LoadAsync();
             vm.AnswerTimeoutSeconds = timeout;
             vm.NotificationEmail = "pagejobs@example.test";
-            var greeting = await program.Get<IApiClient>().SaveAudioAsync(reception.Id, $"PageJobs greeting {timeout}",
-                "Please leave a message", Guid.Parse("66666666-0000-0000-0000-000000000001"));
-            await vm.HandleAudioSelectedAsync(greeting!);
             vm.SaveCommand.Execute(null);
         });
         await DesktopProgram.WaitUntilAsync(() => !vm.IsSaving);
@@ -213,7 +226,7 @@ public class PageJobsTests(DesktopProgram program)
         var fresh = program.Get<VoicemailSettingsViewModel>();
         await program.OnMain(async () =>
         {
-            (fresh.ExtensionId, fresh.VoicemailId) = (reception.Id.ToString(), box.ToString());
+            (fresh.ExtensionId, fresh.VoicemailId) = (vm.ExtensionId, vm.VoicemailId);
             await fresh.LoadAsync();
         });
         Assert.Equal((timeout, "pagejobs@example.test", $"PageJobs greeting {timeout}"), (fresh.AnswerTimeoutSeconds, fresh.NotificationEmail, fresh.GreetingTitle));
