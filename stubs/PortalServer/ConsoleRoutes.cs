@@ -15,10 +15,8 @@ public static class ConsoleRoutes
     private static readonly string[] SupervisorActions = { "MonitorListen", "MonitorWhisper", "MonitorBarge" };
     private static readonly string[] MonitorModes = { "Listen", "Whisper", "Barge" };
 
-    public static void Map(WebApplication app, PortalStore store, Func<HttpContext, Session?> caller, Func<HttpContext, IResult> unauthorized, string agentKey)
+    public static void Map(WebApplication app, PortalStore store, Func<HttpContext, Session?> caller, Func<HttpContext, Func<PortalUser, IResult>, IResult> withUser, string agentKey)
     {
-        PortalUser? UserOf(Session s) => store.Users.FirstOrDefault(u => u.Id == s.UserId);
-
         List<string> ActionsFor(PortalUser u) =>
             (u.Roles.Contains("operator") ? OperatorActions : Array.Empty<string>())
             .Concat(u.Roles.Contains("supervisor") ? SupervisorActions : Array.Empty<string>()).ToList();
@@ -29,18 +27,8 @@ public static class ConsoleRoutes
                 ? new List<PhoneSystem>()
                 : store.PhoneSystems.Where(p => p.Id == ext.PhoneSystemId).ToList();
 
-        IResult WithConsole(HttpContext c, Guid phoneSystemId, Func<PortalUser, PhoneSystem, IResult> f)
-        {
-            var s = caller(c);
-            if (s is null) return unauthorized(c);
-            lock (store.Gate)
-            {
-                var user = UserOf(s);
-                if (user is null) return Results.Json(new { error = "user_required", message = "Sign in to the portal." }, statusCode: 403);
-                var ps = SystemsFor(user).FirstOrDefault(p => p.Id == phoneSystemId);
-                return ps is null ? Results.Json(new { error = "not_found", message = "That phone system is not available." }, statusCode: 404) : f(user, ps);
-            }
-        }
+        IResult WithConsole(HttpContext c, Guid phoneSystemId, Func<PortalUser, PhoneSystem, IResult> f) => withUser(c, user =>
+            SystemsFor(user).FirstOrDefault(p => p.Id == phoneSystemId) is { } ps ? f(user, ps) : NotFound("That phone system is not available."));
 
         object CallView(LiveCall call, Extension e)
         {
@@ -83,17 +71,8 @@ public static class ConsoleRoutes
             };
         }
 
-        app.MapGet("/api/v1/console/phone-systems", (HttpContext c) =>
-        {
-            var s = caller(c);
-            if (s is null) return unauthorized(c);
-            lock (store.Gate)
-            {
-                var user = UserOf(s);
-                if (user is null) return Results.Json(new { error = "user_required", message = "Sign in to the portal." }, statusCode: 403);
-                return Results.Ok(SystemsFor(user).Select(p => new { id = p.Id, name = p.Name, domain = p.Domain, organisationName = p.OrganisationName }));
-            }
-        });
+        app.MapGet("/api/v1/console/phone-systems", (HttpContext c) => withUser(c, user =>
+            Results.Ok(SystemsFor(user).Select(p => new { id = p.Id, name = p.Name, domain = p.Domain, organisationName = p.OrganisationName }))));
 
         app.MapGet("/api/v1/console/{phoneSystemId:guid}/context", (HttpContext c, Guid phoneSystemId) => WithConsole(c, phoneSystemId, (user, ps) =>
         {
@@ -220,8 +199,8 @@ public static class ConsoleRoutes
             object reply;
             lock (store.Gate)
             {
-                allowed |= s != null && UserOf(s)?.Roles.Contains("admin") == true;
-                if (!allowed) return unauthorized(c);
+                allowed |= s != null && store.UserById(s.UserId)?.Roles.Contains("admin") == true;
+                if (!allowed) return Unauthorized(c);
                 var (error, ps, call) = Apply(store, body);
                 if (error != null) return error;
                 phoneSystemId = ps!.Id;
@@ -334,19 +313,16 @@ public static class ConsoleRoutes
         ["EnteredIvr"] = 20, ["IvrInput"] = 21, ["BridgeAttempt"] = 30, ["BridgeSuccess"] = 31, ["BridgeFailed"] = 32
     };
 
-    private static IResult Bad(string field, string message) =>
-        Results.Json(new Dictionary<string, string[]> { [field] = new[] { message } }, statusCode: 400);
-
     /// <summary>Applies one call event to the live calls; returns an error result, or the phone system and the call after the event.</summary>
     private static (IResult?, PhoneSystem?, LiveCall?) Apply(PortalStore store, JsonObject body)
     {
         var now = DateTime.UtcNow;
         var ps = store.PhoneSystems.FirstOrDefault(p => p.Id == GuidOf(body, "phoneSystemId"));
-        if (ps is null) return (Bad("phoneSystemId", "No such phone system."), null, null);
-        if (GuidOf(body, "systemCallId") is not { } id) return (Bad("systemCallId", "The system call id is required."), null, null);
+        if (ps is null) return (Invalid("phoneSystemId", "No such phone system."), null, null);
+        if (GuidOf(body, "systemCallId") is not { } id) return (Invalid("systemCallId", "The system call id is required."), null, null);
         var typeText = Str(body, "eventType") ?? "";
         var type = int.TryParse(typeText, out var t) ? t : EventTypes.GetValueOrDefault(typeText);
-        if (!EventTypes.ContainsValue(type)) return (Bad("eventType", "Unknown event type."), null, null);
+        if (!EventTypes.ContainsValue(type)) return (Invalid("eventType", "Unknown event type."), null, null);
 
         var directionText = Str(body, "direction") ?? "";
         var outbound = directionText == "2" || directionText.Equals("Outbound", StringComparison.OrdinalIgnoreCase);

@@ -1,5 +1,6 @@
 // Stands in for the portal back end (the product's own server, not in this repository):
-// reading the loosely-typed JSON bodies the clients send (camelCase, fields may be left out).
+// reading the loosely-typed JSON bodies the clients send (camelCase, fields may be left out),
+// and the JSON error replies its routes share.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -32,4 +33,15 @@ public static class JsonBody
     public static int? IntOf(JsonObject o, string name) => Field(o, name) is JsonValue v && (v.TryGetValue<int>(out var i) || int.TryParse(v.ToString(), out i)) ? i : null;
 
     public static bool? BoolOf(JsonObject o, string name) => Field(o, name) is JsonValue v && v.TryGetValue<bool>(out var b) ? b : null;
+
+    public static IResult Unauthorized(HttpContext c)
+    {
+        c.Response.Headers.WWWAuthenticate = "Bearer error=\"invalid_token\"";
+        return Results.Json(new { error = "invalid_token", message = "A valid bearer token is required." }, statusCode: 401);
+    }
+
+    public static IResult Invalid(string field, string message) =>
+        Results.Json(new Dictionary<string, string[]> { [field] = new[] { message } }, statusCode: 400);
+
+    public static IResult NotFound(string message) => Results.Json(new { error = "not_found", message }, statusCode: 404);
 }

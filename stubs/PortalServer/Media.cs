@@ -67,8 +67,6 @@ public static class Media
         var byteRate = BitConverter.ToInt32(bytes, 28);
         return byteRate <= 0 ? 0 : (int)Math.Round((bytes.Length - 44) / (double)byteRate);
     }
-
-    public static string Duration(int seconds) => TimeSpan.FromSeconds(seconds).ToString(@"m\:ss");
 }
 
 /// <summary>Short-lived media links that a player can open without a bearer token.</summary>

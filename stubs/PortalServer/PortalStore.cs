@@ -347,6 +347,8 @@ public sealed class PortalStore
 
     public Extension? ExtensionById(Guid? id) => id is null ? null : Extensions.FirstOrDefault(e => e.Id == id);
 
+    public PortalUser? UserById(Guid? id) => id is null ? null : Users.FirstOrDefault(u => u.Id == id);
+
     public Extension? ExtensionByNumber(Guid phoneSystemId, string? number) =>
         string.IsNullOrWhiteSpace(number) ? null : Extensions.FirstOrDefault(e => e.PhoneSystemId == phoneSystemId && e.Number == number.Trim());
 

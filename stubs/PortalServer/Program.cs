@@ -37,19 +37,6 @@ Session? Caller(HttpContext c)
     return header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? auth.FromAccessToken(header[7..].Trim()) : null;
 }
 
-IResult Unauthorized(HttpContext c)
-{
-    c.Response.Headers.WWWAuthenticate = "Bearer error=\"invalid_token\"";
-    return Results.Json(new { error = "invalid_token", message = "A valid bearer token is required." }, statusCode: 401);
-}
-
-IResult Invalid(string field, string message) =>
-    Results.Json(new Dictionary<string, string[]> { [field] = new[] { message } }, statusCode: 400);
-
-IResult NotFound(string message) => Results.Json(new { error = "not_found", message }, statusCode: 404);
-
-PortalUser? UserOf(Session s) => s.UserId is { } id ? store.Users.FirstOrDefault(u => u.Id == id) : null;
-
 // Runs f for the extension the bearer token speaks for (an extension token, or a signed-in user's own extension).
 IResult WithExt(HttpContext c, Func<Extension, IResult> f)
 {
@@ -57,7 +44,7 @@ IResult WithExt(HttpContext c, Func<Extension, IResult> f)
     if (s is null) return Unauthorized(c);
     lock (store.Gate)
     {
-        var ext = store.ExtensionById(s.ExtensionId ?? UserOf(s)?.ExtensionId);
+        var ext = store.ExtensionById(s.ExtensionId ?? store.UserById(s.UserId)?.ExtensionId);
         return ext is null
             ? Results.Json(new { error = "no_extension", message = "This sign-in has no extension." }, statusCode: 403)
             : f(ext);
@@ -71,7 +58,7 @@ IResult WithUser(HttpContext c, Func<PortalUser, IResult> f)
     if (s is null) return Unauthorized(c);
     lock (store.Gate)
     {
-        var user = UserOf(s);
+        var user = store.UserById(s.UserId);
         return user is null ? Results.Json(new { error = "user_required", message = "Sign in to the portal." }, statusCode: 403) : f(user);
     }
 }
@@ -201,7 +188,6 @@ app.MapGet("/.well-known/openid-configuration", (HttpContext c) => Results.Ok(ne
     token_endpoint = $"{Base(c)}/connect/token",
     userinfo_endpoint = $"{Base(c)}/connect/userinfo",
     revocation_endpoint = $"{Base(c)}/connect/revocation",
-    end_session_endpoint = $"{Base(c)}/connect/endsession",
     response_types_supported = new[] { "code" },
     grant_types_supported = new[] { "authorization_code", "refresh_token" },
     code_challenge_methods_supported = new[] { "S256", "plain" },
@@ -243,7 +229,7 @@ app.MapPost("/connect/token", async (HttpContext c) =>
     var clientId = form["client_id"].ToString();
     if (clientId != PortalAuth.DesktopClientId) return Results.Json(new { error = "invalid_client" }, statusCode: 401);
 
-    PortalUser? User(Guid? id) { lock (store.Gate) return store.Users.FirstOrDefault(u => u.Id == id); }
+    PortalUser? User(Guid? id) { lock (store.Gate) return store.UserById(id); }
     object Tokens(Session s, PortalUser user, string? nonce) => new
     {
         access_token = s.AccessToken, token_type = "Bearer", expires_in = auth.AccessLifetimeSeconds,
@@ -282,18 +268,11 @@ object Profile(PortalUser u)
 }
 
 app.MapGet("/connect/userinfo", (HttpContext c) => WithUser(c, u => Results.Ok(Profile(u))));
-app.MapGet("/api/v1/users/me", (HttpContext c) => WithUser(c, u => Results.Ok(Profile(u))));
 
 app.MapPost("/connect/revocation", async (HttpContext c) =>
 {
     if (c.Request.HasFormContentType) auth.Revoke((await c.Request.ReadFormAsync())["token"]);
     return Results.Ok();
-});
-
-app.MapGet("/connect/endsession", (HttpContext c) =>
-{
-    var target = c.Request.Query["post_logout_redirect_uri"].ToString();
-    return target == "beacon://oauth/logout" ? Results.Redirect(target) : Results.Text("Signed out.");
 });
 
 // ----------------------------------------------------------------------
@@ -892,32 +871,9 @@ app.MapPost("/api/crm/activities", async (HttpContext c) =>
     });
 });
 
-app.MapGet("/api/crm/activities", (HttpContext c) => WithCrm(c, (ext, _) =>
-    Results.Ok(store.CrmActivities.Where(a => Str(a, "extensionId") == ext.Id.ToString()).Select(a => a.DeepClone()).ToList())));
-
 // ----------------------------------------------------------------------
-// Provisioning tokens (mint, inspect, redeem)
+// Provisioning tokens (inspect, redeem)
 // ----------------------------------------------------------------------
-
-app.MapPost("/api/voice/provisioning/tokens", async (HttpContext c) =>
-{
-    var body = await Body(c);
-    return WithUser(c, user =>
-    {
-        if (!user.Roles.Contains("admin")) return Results.Json(new { error = "forbidden", message = "Only an administrator can create provisioning links." }, statusCode: 403);
-        var ext = store.ExtensionById(GuidOf(body, "extensionId")) ?? store.Extensions.FirstOrDefault(e => e.Number == Str(body, "extensionNumber"));
-        if (ext is null) return Invalid("extensionId", "No such extension.");
-        var minutes = IntOf(body, "expiresInMinutes") ?? 1440;
-        if (minutes < 1 || minutes > 60 * 24 * 90) return Invalid("expiresInMinutes", "The lifetime must be between 1 minute and 90 days.");
-        var token = new ProvisioningToken { Token = Media.NewSecret(16), ExtensionId = ext.Id, CreatedAt = DateTime.UtcNow, ExpiresAt = DateTime.UtcNow.AddMinutes(minutes) };
-        store.ProvisioningTokens.Add(token);
-        return Results.Json(new
-        {
-            token = token.Token, expiresAt = token.ExpiresAt, extensionId = ext.Id,
-            deepLink = $"beacon://provision?token={Uri.EscapeDataString(token.Token)}", url = $"{Base(c)}/provision/sip/{Uri.EscapeDataString(token.Token)}"
-        }, statusCode: 201);
-    });
-});
 
 app.MapGet("/api/voice/provisioning/tokens/{token}", (string token) =>
 {
@@ -963,9 +919,6 @@ app.MapPost("/api/voice/provisioning/tokens/{token}/redeem", async (HttpContext 
     }
 });
 
-// The web form of a provisioning link hands over to the app's own link.
-app.MapGet("/provision/sip/{token}", (string token) => Results.Redirect($"beacon://provision?token={Uri.EscapeDataString(token)}"));
-
 // ----------------------------------------------------------------------
 // SIP domain lookup and TURN credentials
 // ----------------------------------------------------------------------
@@ -1001,21 +954,17 @@ app.MapGet("/api/v1/voice/sip-domain-lookup", (HttpContext c) =>
 
 // Time-limited TURN credentials in the shared-secret form TURN servers check (username
 // "expiry:domain", password = base64 HMAC-SHA1 of the username with Turn:Secret).
-IResult TurnCredentials(HttpContext c)
+app.MapGet("/api/v1/voice/turn/credentials", (HttpContext c) =>
 {
     var domain = c.Request.Query["domain"].ToString();
-    var keyOk = domain.Length > 0 && c.Request.Query["key"] == TurnKey(domain);
-    if (!keyOk && Caller(c) is null) return Unauthorized(c);
+    if (domain.Length == 0 || c.Request.Query["key"] != TurnKey(domain)) return Unauthorized(c);
     var ttl = int.TryParse(config["Turn:TtlSeconds"], out var t) ? t : 3600;
     var expires = DateTimeOffset.UtcNow.AddSeconds(ttl);
-    var username = $"{expires.ToUnixTimeSeconds()}:{(domain.Length > 0 ? domain : "portal")}";
+    var username = $"{expires.ToUnixTimeSeconds()}:{domain}";
     var password = Convert.ToBase64String(System.Security.Cryptography.HMACSHA1.HashData(System.Text.Encoding.UTF8.GetBytes(turnSecret), System.Text.Encoding.UTF8.GetBytes(username)));
     var urls = (config["Turn:Urls"] ?? "turn:127.0.0.1:3478?transport=udp,turn:127.0.0.1:3478?transport=tcp").Split(',', StringSplitOptions.RemoveEmptyEntries);
     return Results.Ok(new { urls, username, password, ttlSeconds = ttl, expiresAt = expires.UtcDateTime });
-}
-
-app.MapGet("/api/v1/voice/turn/credentials", TurnCredentials);
-app.MapPost("/api/v1/voice/turn/credentials", TurnCredentials);
+});
 
 // ----------------------------------------------------------------------
 // Remote log intake
@@ -1073,6 +1022,6 @@ app.MapGet("/api/v1/logs/{referenceCode}", (string referenceCode) =>
     }
 });
 
-ConsoleRoutes.Map(app, store, Caller, Unauthorized, agentKey);
+ConsoleRoutes.Map(app, store, Caller, WithUser, agentKey);
 
 app.Run();

@@ -233,18 +233,16 @@ public sealed class PortalHost : IAsyncDisposable
     /// <summary>The platform player: takes a file path, checks it holds WAV audio.</summary>
     public sealed class FakePlayer : IAudioPlayerService
     {
-        public string? LoadedPath { get; private set; }
         public byte[] Loaded { get; private set; } = Array.Empty<byte>();
         public double CurrentPosition { get; private set; }
         public double Duration { get; private set; }
         public bool IsPlaying { get; private set; }
         public bool IsSpeakerOutput => true;
         public event EventHandler<double>? PositionChanged;
-        public event EventHandler? PlaybackCompleted;
+        public event EventHandler? PlaybackCompleted { add { } remove { } }
 
         public async Task LoadAudioAsync(string url)
         {
-            LoadedPath = url;
             Loaded = await File.ReadAllBytesAsync(url);
             // 16-bit mono 8 kHz WAV from the stand-in: 16000 bytes a second after the 44-byte header.
             Duration = (Loaded.Length - 44) / 16000.0;
@@ -255,7 +253,6 @@ public sealed class PortalHost : IAsyncDisposable
         public void Stop() { IsPlaying = false; CurrentPosition = 0; }
         public void Seek(double positionSeconds) { CurrentPosition = positionSeconds; PositionChanged?.Invoke(this, positionSeconds); }
         public void SetSpeakerOutput(bool useSpeaker) { }
-        public void Finish() { IsPlaying = false; PlaybackCompleted?.Invoke(this, EventArgs.Empty); }
         public void Dispose() { }
     }
 }
