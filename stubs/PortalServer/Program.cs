@@ -319,9 +319,11 @@ app.MapGet("/api/v1/voice/callhistory/history", (HttpContext c) => WithExt(c, ex
     });
 }));
 
+CallRecord? CallOf(Extension ext, Guid callId) => store.Calls.FirstOrDefault(x => x.CallId == callId && x.ExtensionId == ext.Id);
+
 app.MapGet("/api/v1/voice/callhistory/{callId:guid}", (HttpContext c, Guid callId) => WithExt(c, ext =>
 {
-    var r = store.Calls.FirstOrDefault(x => x.CallId == callId && x.ExtensionId == ext.Id);
+    var r = CallOf(ext, callId);
     if (r is null) return NotFound("No such call in this extension's history.");
     var recording = r.RecordingId is { } rid ? store.MediaFiles[rid] : null;
     return Results.Ok(new
@@ -337,7 +339,7 @@ app.MapGet("/api/v1/voice/callhistory/{callId:guid}", (HttpContext c, Guid callI
 
 app.MapGet("/api/v1/voice/callhistory/{callId:guid}/transcript", (HttpContext c, Guid callId) => WithExt(c, ext =>
 {
-    var r = store.Calls.FirstOrDefault(x => x.CallId == callId && x.ExtensionId == ext.Id);
+    var r = CallOf(ext, callId);
     if (r is null) return NotFound("No such call in this extension's history.");
     if (!r.HasTranscript) return NotFound("This call has no transcript.");
     var withUtterances = !string.Equals(c.Request.Query["includeUtterances"], "false", StringComparison.OrdinalIgnoreCase);
@@ -353,7 +355,7 @@ app.MapGet("/api/v1/voice/callhistory/{callId:guid}/transcript", (HttpContext c,
 
 app.MapGet("/api/v1/voice/callhistory/{callId:guid}/recording/info", (HttpContext c, Guid callId) => WithExt(c, ext =>
 {
-    var r = store.Calls.FirstOrDefault(x => x.CallId == callId && x.ExtensionId == ext.Id);
+    var r = CallOf(ext, callId);
     if (r?.RecordingId is not { } rid) return NotFound("This call has no recording.");
     var media = store.MediaFiles[rid];
     return Results.Ok(new
@@ -366,7 +368,7 @@ app.MapGet("/api/v1/voice/callhistory/{callId:guid}/recording/info", (HttpContex
 // Answers with a redirect to a short-lived signed link, as the client expects.
 app.MapGet("/api/v1/voice/callhistory/{callId:guid}/recording", (HttpContext c, Guid callId) => WithExt(c, ext =>
 {
-    var r = store.Calls.FirstOrDefault(x => x.CallId == callId && x.ExtensionId == ext.Id);
+    var r = CallOf(ext, callId);
     return r?.RecordingId is { } rid ? Results.Redirect(signer.Url(Base(c), rid, TimeSpan.FromMinutes(15))) : NotFound("This call has no recording.");
 }));
 
