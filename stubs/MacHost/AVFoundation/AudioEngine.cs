@@ -47,7 +47,6 @@ public class AVAudioInputNode : AVAudioIONode
     private AVAudioNodeTapBlock? _tap;
     private uint _tapFrames;
     private CancellationTokenSource? _clock;
-    private long _sampleTime;
 
     /// <summary>
     /// A bus holds one tap; installing a second throws, as it does on the Mac.
@@ -106,9 +105,7 @@ public class AVAudioInputNode : AVAudioIONode
         var buffer = new AVAudioPcmBuffer(HardwareFormat, frames) { FrameLength = frames };
         for (int i = 0; i < samples.Length; i++)
             buffer.Write(i, 0, samples[i]);
-        var when = new AVAudioTime(_sampleTime, AudioDevices.HardwareSampleRate);
-        _sampleTime += frames;
-        tap(buffer, when);
+        tap(buffer, new AVAudioTime());
     }
 }
 
@@ -181,7 +178,7 @@ public class AVAudioPlayerNode : AVAudioNode
 
     /// <summary>
     /// Plays the next 10 ms from the scheduled buffers; a gap with nothing scheduled is silence
-    /// and is not counted.
+    /// and is not written.
     /// </summary>
     private void Render()
     {

@@ -75,19 +75,7 @@ public class AVAudioPcmBuffer : AVAudioBuffer
 
     public IntPtr Int16ChannelData => Format.CommonFormat == AVAudioCommonFormat.PCMInt16 ? _channelPointers : IntPtr.Zero;
 
-    public AudioBuffers MutableAudioBufferList
-    {
-        get
-        {
-            var channelsPerBlock = Format.Interleaved ? (int)Format.ChannelCount : 1;
-            return new AudioBuffers(_blocks.Select(b => new AudioBuffer
-            {
-                NumberChannels = channelsPerBlock,
-                DataByteSize = (int)FrameCapacity * channelsPerBlock * Format.BytesPerSample,
-                Data = b,
-            }).ToArray());
-        }
-    }
+    public AudioBuffers MutableAudioBufferList => new(_blocks.Select(b => new AudioBuffer { Data = b }).ToArray());
 
     /// <summary>
     /// The sample of one frame and channel as a float in -1..1, whatever the buffer's format.
@@ -129,13 +117,4 @@ public class AVAudioPcmBuffer : AVAudioBuffer
 
 public class AVAudioTime : NSObject
 {
-    public AVAudioTime(long sampleTime, double sampleRate)
-    {
-        SampleTime = sampleTime;
-        SampleRate = sampleRate;
-    }
-
-    public long SampleTime { get; }
-
-    public double SampleRate { get; }
 }

@@ -21,8 +21,6 @@ public static unsafe class AppKitHost
 
     internal static NSApplicationStandIn Application => _application;
 
-    internal static NSStatusBarStandIn StatusBar => _statusBar;
-
     [DllImport("libmachost-objc", EntryPoint = "machost_set_dispatch")]
     private static extern void SetDispatch(delegate* unmanaged<nint, nint, nint, nint, double, double, nint> dispatch);
 
@@ -281,7 +279,7 @@ internal sealed class NSStatusBarStandIn : AppKitObject
         switch (selector)
         {
             case "statusItemWithLength:":
-                var item = new NSStatusItemStandIn(d1);
+                var item = new NSStatusItemStandIn();
                 _items.Add(item);
                 Console.WriteLine("[MacHost] status item added to the menu bar");
                 return item.Handle;
@@ -297,10 +295,6 @@ internal sealed class NSStatusBarStandIn : AppKitObject
 
 internal sealed class NSStatusItemStandIn : AppKitObject
 {
-    public NSStatusItemStandIn(double length) => Length = length;
-
-    public double Length { get; }
-
     public NSButtonStandIn Button { get; } = new();
 
     public override nint Receive(string selector, nint arg1, nint arg2, double d1, double d2)

@@ -4,10 +4,6 @@ namespace AudioToolbox;
 
 public struct AudioBuffer
 {
-    public int NumberChannels;
-
-    public int DataByteSize;
-
     public IntPtr Data;
 }
 

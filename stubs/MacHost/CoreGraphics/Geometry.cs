@@ -1,20 +1,5 @@
-// Stands in for the CoreGraphics geometry values the Mac files pass around (CGRect, CGPoint).
+// Stands in for the CoreGraphics geometry value the Mac files pass around (CGRect).
 namespace CoreGraphics;
-
-public struct CGPoint
-{
-    public CGPoint(double x, double y)
-    {
-        X = x;
-        Y = y;
-    }
-
-    public double X { get; set; }
-
-    public double Y { get; set; }
-
-    public static readonly CGPoint Empty = default;
-}
 
 public struct CGRect
 {

@@ -1,7 +1,7 @@
 // Stands in for the Mac's microphone and speaker. The microphone gives silence, or, when the
 // environment variable MACHOST_MIC_WAV names a WAV file, that file's samples once through and then
-// silence. The speaker counts what reaches it and, when MACHOST_SPEAKER_WAV names a file, writes
-// it there as a 16-bit mono WAV file at the hardware rate. Both run in real time at 48 kHz mono.
+// silence. The speaker, when MACHOST_SPEAKER_WAV names a file, writes what reaches it there as a
+// 16-bit mono WAV file at the hardware rate. Both run in real time at 48 kHz mono.
 using System.Diagnostics;
 using System.Text;
 
@@ -15,15 +15,6 @@ public static class AudioDevices
     private static float[]? _micSamples;
     private static int _micPosition;
     private static FileStream? _speakerFile;
-    private static long _speakerFrames;
-
-    /// <summary>
-    /// Frames the speaker has played since the program started.
-    /// </summary>
-    public static long SpeakerFramesPlayed
-    {
-        get { lock (_lock) return _speakerFrames; }
-    }
 
     /// <summary>
     /// The next frames from the microphone, as floats at the hardware rate.
@@ -49,7 +40,6 @@ public static class AudioDevices
     {
         lock (_lock)
         {
-            _speakerFrames += samples.Length;
             var path = Environment.GetEnvironmentVariable("MACHOST_SPEAKER_WAV");
             if (string.IsNullOrEmpty(path))
                 return;

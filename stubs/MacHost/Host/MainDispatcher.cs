@@ -15,8 +15,6 @@ internal sealed class MainDispatcherProvider : IDispatcherProvider
     /// the Mac.
     /// </summary>
     public IDispatcher? GetForCurrentThread() => _dispatcher.IsDispatchRequired ? null : _dispatcher;
-
-    internal MainDispatcher Main => _dispatcher;
 }
 
 internal sealed class MainDispatcher : IDispatcher
