@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Reflection;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
+using Softphone.Tests.Sip;
 
 namespace Softphone.Tests.Desktop;
 
@@ -21,7 +22,6 @@ public sealed class DesktopProgram
 {
     public const string ControlKey = "test-control-key";
     public static readonly int ControlPort = FreePort();
-    private static readonly string Root = FindRoot();
     private static Process? _portal;
 
     public DesktopProgram()
@@ -87,18 +87,12 @@ public sealed class DesktopProgram
     /// <summary>The local SIP server (stubs/sip-server) and the portal stand-in on the port the settings name.</summary>
     private static void StartServers()
     {
-        using (var sip = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "stubs/sip-server/start.sh")) { RedirectStandardOutput = true })!)
-        {
-            sip.StandardOutput.ReadToEnd();
-            sip.WaitForExit();
-        }
+        var root = SipTestServer.RootDirectory;
         using var http = new HttpClient();
         if (Answers(http)) return;
-        var env = File.ReadAllLines(Path.Combine(Root, "stubs/sip-server/server.env"))
-            .Where(l => l.Contains('=') && !l.StartsWith('#')).ToDictionary(l => l[..l.IndexOf('=')], l => l[(l.IndexOf('=') + 1)..]);
         var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-        foreach (var arg in new[] { Path.Combine(Root, "stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll"), "--urls", "http://127.0.0.1:5080",
-                     $"--Seed:SipDomain={env["SIP_DOMAIN"]}", $"--Sip:WssHost={env["SIP_HOST"]}", $"--Sip:WssPort={env["WSS_PORT"]}", "--Sip:WssPath=/" })
+        foreach (var arg in new[] { Path.Combine(root, "stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll"), "--urls", "http://127.0.0.1:5080",
+                     $"--Seed:SipDomain={SipTestServer.Domain}", $"--Sip:WssHost={SipTestServer.Host}", $"--Sip:WssPort={SipTestServer.WssPort}", "--Sip:WssPath=/" })
             info.ArgumentList.Add(arg);
         _portal = Process.Start(info)!;
         _ = _portal.StandardOutput.ReadToEndAsync();
@@ -119,12 +113,5 @@ public sealed class DesktopProgram
         var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
-    }
-
-    private static string FindRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Softphone.slnx"))) dir = dir.Parent!;
-        return dir.FullName;
     }
 }
