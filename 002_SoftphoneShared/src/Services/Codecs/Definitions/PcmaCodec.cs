@@ -25,31 +25,6 @@ public sealed class PcmaCodec : ICodecDefinition
 
     public AudioFormat ToAudioFormat() => new AudioFormat(SDPWellKnownMediaFormatsEnum.PCMA);
 
-    public ICodecSession CreateSession(ILogger? logger = null) => new PcmaSession(this);
-
-    /// <summary>One byte per 16-bit sample each way; G.711 keeps no state between packets.</summary>
-    private sealed class PcmaSession : ICodecSession
-    {
-        public PcmaSession(ICodecDefinition definition) => Definition = definition;
-
-        public ICodecDefinition Definition { get; }
-
-        public byte[] Encode(byte[] pcm20msFrame)
-        {
-            var output = new byte[pcm20msFrame.Length / 2];
-            for (var i = 0; i < output.Length; i++)
-                output[i] = ALawEncoder.LinearToALawSample(BitConverter.ToInt16(pcm20msFrame, i * 2));
-            return output;
-        }
-
-        public byte[] Decode(byte[] rtpPayload)
-        {
-            var pcm = new byte[rtpPayload.Length * 2];
-            for (var i = 0; i < rtpPayload.Length; i++)
-                BitConverter.TryWriteBytes(pcm.AsSpan(i * 2), ALawDecoder.ALawToLinearSample(rtpPayload[i]));
-            return pcm;
-        }
-
-        public void Dispose() { }
-    }
+    public ICodecSession CreateSession(ILogger? logger = null) =>
+        new G711Session(this, ALawEncoder.LinearToALawSample, ALawDecoder.ALawToLinearSample);
 }

@@ -25,31 +25,6 @@ public sealed class PcmuCodec : ICodecDefinition
 
     public AudioFormat ToAudioFormat() => new AudioFormat(SDPWellKnownMediaFormatsEnum.PCMU);
 
-    public ICodecSession CreateSession(ILogger? logger = null) => new PcmuSession(this);
-
-    /// <summary>One byte per 16-bit sample each way; G.711 keeps no state between packets.</summary>
-    private sealed class PcmuSession : ICodecSession
-    {
-        public PcmuSession(ICodecDefinition definition) => Definition = definition;
-
-        public ICodecDefinition Definition { get; }
-
-        public byte[] Encode(byte[] pcm20msFrame)
-        {
-            var output = new byte[pcm20msFrame.Length / 2];
-            for (var i = 0; i < output.Length; i++)
-                output[i] = MuLawEncoder.LinearToMuLawSample(BitConverter.ToInt16(pcm20msFrame, i * 2));
-            return output;
-        }
-
-        public byte[] Decode(byte[] rtpPayload)
-        {
-            var pcm = new byte[rtpPayload.Length * 2];
-            for (var i = 0; i < rtpPayload.Length; i++)
-                BitConverter.TryWriteBytes(pcm.AsSpan(i * 2), MuLawDecoder.MuLawToLinearSample(rtpPayload[i]));
-            return pcm;
-        }
-
-        public void Dispose() { }
-    }
+    public ICodecSession CreateSession(ILogger? logger = null) =>
+        new G711Session(this, MuLawEncoder.LinearToMuLawSample, MuLawDecoder.MuLawToLinearSample);
 }
