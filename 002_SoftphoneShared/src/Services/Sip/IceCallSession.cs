@@ -19,8 +19,6 @@ public sealed class IceCallSession : ICall
 
     private readonly SIPUserAgent _userAgent;
     private readonly IceRtpSession _rtpSession;
-    private readonly SIPTransport _transport;
-    private readonly SIPEndPoint? _outboundProxy;
     private readonly DtmfMode _dtmfMode;
     private readonly bool _incoming;
     private readonly SIPRequest? _originalRequest;
@@ -44,8 +42,6 @@ public sealed class IceCallSession : ICall
     {
         _userAgent = userAgent;
         _rtpSession = rtpSession;
-        _transport = transport;
-        _outboundProxy = outboundProxy;
         _dtmfMode = dtmfMode;
         _incoming = incoming;
         _originalRequest = originalRequest;

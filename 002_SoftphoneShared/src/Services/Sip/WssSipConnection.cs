@@ -28,7 +28,6 @@ public sealed class WssSipConnection : IDisposable
     private readonly SipTransportProtection _protection;
     private readonly SipTransportHealthMonitor _healthMonitor;
     private readonly SemaphoreSlim _rebuildGate = new(1, 1);
-    private HostnameAwareWebSocketChannel? _channel;
     private volatile bool _closed;
 
     internal WssSipConnection(WssEndpointKey endpoint, ILoggerFactory? loggerFactory)
@@ -126,7 +125,6 @@ public sealed class WssSipConnection : IDisposable
         }
 
         channel.LoopClosed += (_, why) => _ = ReportDisconnectedAsync(why);
-        _channel = channel;
         Transport = transport;
         return true;
     }
@@ -135,7 +133,6 @@ public sealed class WssSipConnection : IDisposable
     {
         var transport = Transport;
         Transport = null;
-        _channel = null;
         try { transport?.Shutdown(); }
         catch (Exception ex) { _logger?.LogDebug(ex, "[WSS-CONN] Transport shutdown threw (benign)"); }
     }
