@@ -13,7 +13,6 @@ public class SIPDialogue
     public SIPURI RemoteTarget { get; set; }
     public List<string> RouteSet { get; init; } = new();
     public int CSeq { get; set; }
-    public SIPCallDirection Direction { get; init; }
 
     /// <summary>The dialog a client transaction's 2xx sets up; the route set is the response's
     /// Record-Route in reverse.</summary>
@@ -26,8 +25,7 @@ public class SIPDialogue
         RemoteUserField = response.Header.To.UserField,
         RemoteTarget = response.Header.Contact.FirstOrDefault()?.ContactURI ?? request.URI,
         RouteSet = Enumerable.Reverse(response.Header.RecordRoutes).ToList(),
-        CSeq = request.Header.CSeq,
-        Direction = SIPCallDirection.Out
+        CSeq = request.Header.CSeq
     };
 
     /// <summary>The dialog a server sets up by answering a request with <paramref name="localTag"/>.</summary>
@@ -40,8 +38,7 @@ public class SIPDialogue
         RemoteUserField = request.Header.From.UserField,
         RemoteTarget = request.Header.Contact.FirstOrDefault()?.ContactURI ?? request.Header.From.FromURI,
         RouteSet = request.Header.RecordRoutes.ToList(),
-        CSeq = Random.Shared.Next(1, 10000),
-        Direction = SIPCallDirection.In
+        CSeq = Random.Shared.Next(1, 10000)
     };
 
     public SIPRequest GetInDialogRequest(SIPMethodsEnum method)
@@ -64,13 +61,8 @@ public class SIPCallDescriptor
     public string Uri { get; }
     public string From { get; }
     public string To { get; }
-    public string RouteSet { get; }
     public List<string> CustomHeaders { get; }
     public string AuthUsername { get; }
-    public SIPCallDirection CallDirection { get; }
-    public string ContentType { get; }
-    public string Content { get; }
-    public System.Net.IPAddress MangleIPAddress { get; }
 
     public SIPCallDescriptor(string username, string password, string uri, string from, string to, string routeSet,
         List<string> customHeaders, string authUsername, SIPCallDirection callDirection, string contentType,
@@ -81,13 +73,8 @@ public class SIPCallDescriptor
         Uri = uri;
         From = from;
         To = to;
-        RouteSet = routeSet;
         CustomHeaders = customHeaders;
         AuthUsername = authUsername;
-        CallDirection = callDirection;
-        ContentType = contentType;
-        Content = content;
-        MangleIPAddress = mangleIPAddress;
     }
 }
 

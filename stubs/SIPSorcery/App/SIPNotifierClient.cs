@@ -118,8 +118,7 @@ public class SIPNotifierClient
                 RemoteUserField = request.Header.From.UserField,
                 RemoteTarget = contact.ContactURI,
                 RouteSet = request.Header.RecordRoutes.ToList(),
-                CSeq = _cseq,
-                Direction = SIPCallDirection.Out
+                CSeq = _cseq
             };
         }
         if (!string.IsNullOrEmpty(request.Body)) NotificationReceived?.Invoke(_package, request.Body);

@@ -22,7 +22,6 @@ public class SIPRegistrationUserAgent
     public string UserAgent { get; init; }
     public Func<SIPRequest, SIPRequest> AdjustRegister { get; init; }
     public SIPEndPoint OutboundProxy { get; init; }
-    public bool IsRegistered => _registered;
 
     public event Action<SIPURI, SIPResponse> RegistrationSuccessful;
     public event Action<SIPURI, SIPResponse, string> RegistrationFailed;

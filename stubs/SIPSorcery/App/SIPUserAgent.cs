@@ -28,10 +28,7 @@ public class SIPUserAgent
     public SIPDialogue Dialogue { get; private set; }
     public IMediaSession MediaSession { get; private set; }
     public bool IsCallActive => Dialogue is not null && MediaSession is { IsClosed: false };
-    public bool IsOnLocalHold { get; private set; }
-    public bool IsOnRemoteHold { get; private set; }
 
-    public event Action<SIPResponse> ClientCallTrying;
     public event Action<SIPResponse> ClientCallRinging;
     public event Action<SIPResponse> ClientCallAnswered;
     public event Action<string, SIPResponse> ClientCallFailed;
@@ -39,13 +36,9 @@ public class SIPUserAgent
     public event Action<SIPDialogue> OnCallHungup;
     /// <summary>A DTMF digit arrived (RFC 4733 event or SIP INFO): tone and duration.</summary>
     public event Action<byte, int> OnDtmfTone;
-    public event Action RemotePutOnHold;
-    public event Action RemoteTookOffHold;
     /// <summary>The far end asks us to call Refer-To (with a Replaces value for an attended
     /// transfer). Return true to accept (202); report the new call with <see cref="NotifyTransferProgress"/>.</summary>
     public event Func<SIPURI, string, bool> OnTransferRequested;
-    /// <summary>Progress of our transfer request: the sipfrag status line the far end reported.</summary>
-    public event Action<string> OnTransferNotify;
 
     private void AttachMedia(IMediaSession media)
     {
@@ -79,11 +72,7 @@ public class SIPUserAgent
         var response = await SIPAuthenticatedRequest.SendAsync(_transport, _outboundProxy, invite,
             descriptor.AuthUsername ?? descriptor.Username, descriptor.Password,
             r => _pendingInvite = r,
-            r =>
-            {
-                if (r.StatusCode == 100) ClientCallTrying?.Invoke(r);
-                else ClientCallRinging?.Invoke(r);
-            }).ConfigureAwait(false);
+            r => { if (r.StatusCode != 100) ClientCallRinging?.Invoke(r); }).ConfigureAwait(false);
         var sent = _pendingInvite;
         _pendingInvite = null;
 
@@ -142,7 +131,7 @@ public class SIPUserAgent
         return _uas;
     }
 
-    public async Task<bool> Answer(SIPServerUserAgent uas, IMediaSession mediaSession, string[] customHeaders = null)
+    public async Task<bool> Answer(SIPServerUserAgent uas, IMediaSession mediaSession)
     {
         if (uas.IsCancelled) return false;
         AttachMedia(mediaSession);
@@ -155,7 +144,6 @@ public class SIPUserAgent
         }
         var ok = uas.NewResponse(SIPResponseStatusCodesEnum.Ok, null);
         ok.Header.Contact.Add(new SIPContactHeader(null, _transport.GetContactURI(invite.Header.To.ToURI.User, _outboundProxy)));
-        if (customHeaders is not null) ok.Header.UnknownHeaders.AddRange(customHeaders);
         ok.Header.ContentType = SdpContentType;
         ok.Body = mediaSession.CreateAnswer().ToString();
         Dialogue = SIPDialogue.FromUAS(invite, uas.LocalTag);
@@ -191,14 +179,12 @@ public class SIPUserAgent
 
     public Task PutOnHold()
     {
-        IsOnLocalHold = true;
         MediaSession.SetMediaStreamStatus(MediaStreamStatusEnum.SendOnly);
         return SendReInvite();
     }
 
     public Task TakeOffHold()
     {
-        IsOnLocalHold = false;
         MediaSession.SetMediaStreamStatus(MediaStreamStatusEnum.SendRecv);
         return SendReInvite();
     }
@@ -305,7 +291,6 @@ public class SIPUserAgent
                 await Respond(request, SIPResponseStatusCodesEnum.Ok).ConfigureAwait(false);
                 var line = request.Body?.Split('\n')[0].Trim();
                 if (line is null) return;
-                OnTransferNotify?.Invoke(line);
                 var parts = line.Split(' ');
                 if (parts.Length > 1 && int.TryParse(parts[1], out var code) && code >= 200) _transferResult?.TrySetResult(code);
                 return;
@@ -326,7 +311,6 @@ public class SIPUserAgent
             return;
         }
         if (request.Header.Contact.FirstOrDefault() is { } contact) Dialogue.RemoteTarget = contact.ContactURI;
-        var wasHeld = IsOnRemoteHold;
         if (request.Body is not null)
         {
             var offer = SDP.ParseSDPDescription(request.Body);
@@ -335,15 +319,12 @@ public class SIPUserAgent
                 await Respond(request, SIPResponseStatusCodesEnum.NotAcceptableHere).ConfigureAwait(false);
                 return;
             }
-            IsOnRemoteHold = offer.Media.FirstOrDefault()?.Status is MediaStreamStatusEnum.SendOnly or MediaStreamStatusEnum.Inactive;
         }
         var ok = SIPResponse.GetResponse(request, SIPResponseStatusCodesEnum.Ok, null);
         ok.Header.Contact.Add(new SIPContactHeader(null, _transport.GetContactURI(Dialogue.LocalUserField.URI.User, _outboundProxy)));
         ok.Header.ContentType = SdpContentType;
         ok.Body = MediaSession.CreateAnswer().ToString();
         await _transport.SendResponseAsync(ok).ConfigureAwait(false);
-        if (IsOnRemoteHold && !wasHeld) RemotePutOnHold?.Invoke();
-        else if (!IsOnRemoteHold && wasHeld) RemoteTookOffHold?.Invoke();
     }
 
     private async Task OnRefer(SIPRequest request)

@@ -72,16 +72,12 @@ public class RTCIceCandidate
 
 public class MediaStreamTrack
 {
-    public SDPMediaTypesEnum Kind { get; }
-    public bool IsRemote { get; }
     public List<SDPAudioVideoMediaFormat> Capabilities { get; }
     public MediaStreamStatusEnum StreamStatus { get; set; }
 
     public MediaStreamTrack(SDPMediaTypesEnum kind, bool isRemote, List<SDPAudioVideoMediaFormat> capabilities,
         MediaStreamStatusEnum streamStatus = MediaStreamStatusEnum.SendRecv)
     {
-        Kind = kind;
-        IsRemote = isRemote;
         Capabilities = capabilities;
         StreamStatus = streamStatus;
     }
@@ -194,7 +190,6 @@ public class RTCPeerConnection : IMediaSession
     public event Action<RTCIceCandidate, string> onicecandidateerror;
     public event Action<RTCPeerConnectionState> onconnectionstatechange;
 
-    public RTCIceConnectionState iceConnectionState { get; private set; } = RTCIceConnectionState.@new;
     public SDP RemoteDescription { get; private set; }
     public bool IsClosed { get; private set; }
     private IPEndPoint LocalEndPoint => (IPEndPoint)_socket.Client.LocalEndPoint;
@@ -293,11 +288,7 @@ public class RTCPeerConnection : IMediaSession
         SetIceState(RTCIceConnectionState.connected);
     }
 
-    private void SetIceState(RTCIceConnectionState state)
-    {
-        iceConnectionState = state;
-        oniceconnectionstatechange?.Invoke(state);
-    }
+    private void SetIceState(RTCIceConnectionState state) => oniceconnectionstatechange?.Invoke(state);
 
     private async Task ReceiveLoopAsync()
     {

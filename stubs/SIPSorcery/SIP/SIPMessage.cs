@@ -144,14 +144,6 @@ public class SIPHeader
 
     private static readonly string[] AuthNames = { "WWW-Authenticate", "Proxy-Authenticate", "Authorization", "Proxy-Authorization" };
 
-    /// <summary>The value of an unknown header by name, or null.</summary>
-    public string GetUnknownHeader(string name)
-    {
-        var prefix = name + ":";
-        var line = UnknownHeaders.FirstOrDefault(h => h.StartsWith(prefix, StringComparison.OrdinalIgnoreCase));
-        return line?[prefix.Length..].Trim();
-    }
-
     public static SIPHeader ParseSIPHeaders(IEnumerable<string> lines)
     {
         var h = new SIPHeader();

@@ -120,10 +120,6 @@ public class SIPParameters
         }
     }
 
-    public int Count => _items.Count;
-
-    public bool Has(string name) => _items.Any(i => string.Equals(i.Key, name, StringComparison.OrdinalIgnoreCase));
-
     public string Get(string name) =>
         _items.FirstOrDefault(i => string.Equals(i.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
 
@@ -134,9 +130,6 @@ public class SIPParameters
         if (idx >= 0) _items[idx] = new(name, value);
         else _items.Add(new(name, value));
     }
-
-    public void Remove(string name) =>
-        _items.RemoveAll(i => string.Equals(i.Key, name, StringComparison.OrdinalIgnoreCase));
 
     public override string ToString()
     {
@@ -193,9 +186,6 @@ public class SIPURI
         if (host.Length == 0) throw new FormatException($"No host in SIP URI: {uri}");
         return new SIPURI(user, host, cut < 0 ? null : rest[cut..], scheme);
     }
-
-    /// <summary>The host without a port.</summary>
-    public string HostAddress => Host.StartsWith('[') ? Host[..(Host.IndexOf(']') + 1)] : Host.Split(':')[0];
 
     public override string ToString() =>
         $"{Scheme}:{(User is null ? "" : User + "@")}{Host}{Parameters}{(string.IsNullOrEmpty(Headers) ? "" : "?" + Headers)}";
