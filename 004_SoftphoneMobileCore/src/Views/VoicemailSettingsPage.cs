@@ -78,15 +78,10 @@ public class VoicemailSettingsPage : ContentPage
         var email = new FormField { Label = "Notification e-mail", Placeholder = "name@example.com", Keyboard = Keyboard.Email };
         email.SetBinding(FormField.TextProperty, nameof(VoicemailSettingsViewModel.NotificationEmail));
 
-        var emailError = new Label { FontSize = 12, IsVisible = false };
+        var emailError = new Label { FontSize = 12 };
         emailError.SetDynamicResource(Label.TextColorProperty, "Danger");
         emailError.SetBinding(Label.TextProperty, nameof(VoicemailSettingsViewModel.EmailError));
-        emailError.Triggers.Add(new DataTrigger(typeof(Label))
-        {
-            Binding = new Binding(nameof(VoicemailSettingsViewModel.EmailError), converter: new Softphone.Shared.Converters.StringNotNullOrEmptyConverter()),
-            Value = true,
-            Setters = { new Setter { Property = IsVisibleProperty, Value = true } }
-        });
+        emailError.SetBinding(IsVisibleProperty, new Binding(nameof(VoicemailSettingsViewModel.EmailError), converter: new Softphone.Shared.Converters.StringNotNullOrEmptyConverter()));
 
         var timeoutCaption = new Label { Text = "Answer timeout", FontFamily = "OpenSansSemibold", FontSize = 14 };
         timeoutCaption.SetDynamicResource(Label.TextColorProperty, "TextSecondary");
