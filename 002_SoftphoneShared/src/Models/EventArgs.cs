@@ -3,16 +3,6 @@ using DataModels.Enums;
 
 namespace Softphone.Shared.Models;
 
-public class SipAccountEventArgs : EventArgs
-{
-    public SipAccount Account { get; }
-
-    public SipAccountEventArgs(SipAccount account)
-    {
-        Account = account;
-    }
-}
-
 public class SipAccountRegistrationEventArgs : EventArgs
 {
     public SipAccount Account { get; }

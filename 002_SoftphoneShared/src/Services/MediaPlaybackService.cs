@@ -86,9 +86,6 @@ public class MediaPlaybackService
     /// <summary>The voicemail loaded by <see cref="LoadAsync"/>; null after a stop or another load.</summary>
     public VoicemailItemDto? CurrentVoicemail { get; private set; }
 
-    /// <summary>What is loaded now.</summary>
-    public MediaMetadata? CurrentMetadata { get; private set; }
-
     public bool IsPlaying => _player.IsPlaying;
 
     /// <summary>The speed chosen by the user (1.0 = normal).</summary>
@@ -133,10 +130,8 @@ public class MediaPlaybackService
 
         await StopAsync();
         DeleteTempFile();
-        CurrentVoicemail = null;
         _logger?.LogDebug("Loading {Title} from {Url}", metadata.Title, url);
         await _player.LoadAudioAsync(url);
-        CurrentMetadata = metadata;
     }
 
     public Task PlayAsync()

@@ -924,7 +924,7 @@ namespace Softphone.Shared.ViewModels
             }
         }
 
-        private void OnAccountUpdated(object? sender, Models.SipAccountEventArgs e)
+        private void OnAccountUpdated(object? sender, Services.Interfaces.SipAccountEventArgs e)
         {
             // Handle navigation from settings page - if account was set as default, select it on main thread
             if (e.Account.IsDefault)

@@ -45,7 +45,6 @@ public sealed class SharedHost : IDisposable
         services.AddSingleton<IStorageService>(Storage);
         services.AddSingleton<IApiService, StubApiService>();
         services.AddSingleton<ITokenManager, TokenManager>();
-        services.AddSingleton<ThemeService>();
         services.AddHttpClient<IApiClient, ApiClient>().ConfigurePrimaryHttpMessageHandler(() => Portal);
         services.AddSingleton<ISipAccountService, SipAccountService>();
         services.AddSingleton<ICallStateService, CallStateService>();

@@ -1,3 +1,4 @@
+using System.Buffers.Text;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
@@ -57,10 +58,10 @@ public sealed class UserAuthService : IUserAuthService
         var portal = await _portalHost.GetPortalBaseUrlAsync(cancellationToken);
         var discovery = await GetDiscoveryAsync(portal, cancellationToken);
 
-        var verifier = Base64Url(RandomNumberGenerator.GetBytes(32));
-        var challenge = Base64Url(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
-        var state = Base64Url(RandomNumberGenerator.GetBytes(16));
-        var nonce = Base64Url(RandomNumberGenerator.GetBytes(16));
+        var verifier = Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(32));
+        var challenge = Base64Url.EncodeToString(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
+        var state = Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(16));
+        var nonce = Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(16));
 
         await using var session = await _redirectHandler.BeginAsync(cancellationToken);
         var authorizeUrl = new Uri(discovery.AuthorizationEndpoint + "?" + Form(
@@ -321,9 +322,6 @@ public sealed class UserAuthService : IUserAuthService
 
     private static string Form(params (string Key, string Value)[] fields) =>
         string.Join("&", fields.Select(f => $"{f.Key}={Uri.EscapeDataString(f.Value)}"));
-
-    private static string Base64Url(byte[] bytes) =>
-        Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
     private sealed class DiscoveryDocument
     {

@@ -35,12 +35,7 @@ public sealed class ConsoleStateCoordinator
     /// <summary>The live feed connected or dropped.</summary>
     public event EventHandler<bool>? ConnectedChanged;
 
-    /// <summary>A fetch after a live event failed; the board may be stale.</summary>
-    public event EventHandler<Exception>? RefreshFailed;
-
     public ConsoleStateResponse? Current { get; private set; }
-
-    public bool IsConnected => _realtime.IsConnected;
 
     /// <summary>
     /// Loads the board of the phone system, then follows its live feed.
@@ -98,7 +93,6 @@ public sealed class ConsoleStateCoordinator
         catch (Exception ex)
         {
             _logger?.LogWarning(ex, "Console state could not be refreshed after a live event");
-            RefreshFailed?.Invoke(this, ex);
         }
     }
 }
