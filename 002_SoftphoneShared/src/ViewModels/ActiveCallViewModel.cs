@@ -20,7 +20,6 @@ public partial class ActiveCallViewModel : BaseViewModel, IDisposable
     private readonly SipService _sipService;
     private readonly CallLifecycleService _callLifecycleService;
     private readonly IAudioService? _audioService;
-    private readonly IStorageService? _storageService;
     private readonly ICrmService? _crmService;
     private readonly IBrowserService? _browserService;
     private CallViewModel? _callViewModel;
@@ -75,7 +74,6 @@ public partial class ActiveCallViewModel : BaseViewModel, IDisposable
         _sipService = sipService;
         _callLifecycleService = callLifecycleService;
         _audioService = audioService;
-        _storageService = storageService;
         _crmService = crmService;
         _browserService = browserService;
         Title = "Call";
