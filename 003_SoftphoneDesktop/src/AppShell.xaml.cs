@@ -40,18 +40,18 @@ namespace Softphone.Desktop
 
         private void OnShellNavigating(object? sender, ShellNavigatingEventArgs e)
         {
-            // Only locations starting with "//dial" are intercepted; every other navigation
-            // proceeds untouched.
-            if (e.Target?.Location?.OriginalString?.StartsWith("//dial") == true)
+            // Only locations starting with "//main/dial" (the dial tab the shared view models ask
+            // for) are intercepted; every other navigation proceeds untouched.
+            if (e.Target?.Location?.OriginalString?.StartsWith("//main/dial") == true)
             {
                 // Cancelled because the dial pad is reached through the desktop shell page, not a
                 // registered route.
                 e.Cancel();
                 
                 // Extract number
-                var uri = new Uri("http://dummy" + e.Target.Location.OriginalString.Replace("//dial", "/dial"));
+                var uri = new Uri("http://dummy" + e.Target.Location.OriginalString.Replace("//main/dial", "/dial"));
                 // The placeholder host lets the relative location parse as an absolute Uri.
-                // Swapping "//dial" for "/dial" keeps dial in the path, not the host. A missing
+                // Swapping "//main/dial" for "/dial" keeps dial in the path, not the host. A missing
                 // key gives a null number.
                 var query = HttpUtility.ParseQueryString(uri.Query);
                 

@@ -182,7 +182,7 @@ public partial class CallHistoryDetailViewModel : BaseViewModel
         if (_record == null) return;
         try
         {
-            await Shell.Current.GoToAsync($"//dial?number={Uri.EscapeDataString(ContactNumber)}&accountId={Uri.EscapeDataString(_record.AccountId.ToString())}&autodial=true&nonce={Guid.NewGuid():N}");
+            await Shell.Current.GoToAsync($"//main/dial?number={Uri.EscapeDataString(ContactNumber)}&accountId={Uri.EscapeDataString(_record.AccountId.ToString())}&autodial=true&nonce={Guid.NewGuid():N}");
         }
         catch (Exception ex)
         {

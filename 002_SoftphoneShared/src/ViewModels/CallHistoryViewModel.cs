@@ -499,7 +499,7 @@ public partial class CallHistoryViewModel : ObservableObject
             var encodedAccountId = Uri.EscapeDataString(record.AccountId.ToString());
             // The nonce is a new value on every tap, so two redials of the same number with the
             // same account never produce identical routes.
-            await Shell.Current.GoToAsync($"//dial?number={encodedNumber}&accountId={encodedAccountId}&autodial=true&nonce={Guid.NewGuid():N}");
+            await Shell.Current.GoToAsync($"//main/dial?number={encodedNumber}&accountId={encodedAccountId}&autodial=true&nonce={Guid.NewGuid():N}");
 
             _logger?.LogInformation("Navigated to dial page for redial to {Number}", numberToCall);
         }
