@@ -24,11 +24,11 @@ public abstract class Service
     public decimal SetupFee { get; set; }
     public decimal RecurringCharge { get; set; }
 
+    public virtual ICollection<ServiceAddon> ServiceAddons { get; set; } = new List<ServiceAddon>();
+
     /// <summary>
     /// Whether the first month is charged pro rata.
     /// </summary>
-    public virtual ICollection<ServiceAddon> ServiceAddons { get; set; } = new List<ServiceAddon>();
-
     public virtual bool ProRateFirstMonth => true;
 
     public virtual string GetBillingDescription() => Reference;
