@@ -22,7 +22,6 @@ public sealed class DesktopProgram
 {
     public const string ControlKey = "test-control-key";
     public static readonly int ControlPort = FreePort();
-    private static Process? _portal;
 
     public DesktopProgram()
     {
@@ -87,17 +86,9 @@ public sealed class DesktopProgram
     /// <summary>The local SIP server (stubs/sip-server) and the portal stand-in on the port the settings name.</summary>
     private static void StartServers()
     {
-        var root = SipTestServer.RootDirectory;
+        _ = SipTestServer.RootDirectory; // first read starts the SIP server
         using var http = new HttpClient();
-        if (Answers(http)) return;
-        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-        foreach (var arg in new[] { Path.Combine(root, "stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll"), "--urls", "http://127.0.0.1:5080",
-                     $"--Seed:SipDomain={SipTestServer.Domain}", $"--Sip:WssHost={SipTestServer.Host}", $"--Sip:WssPort={SipTestServer.WssPort}", "--Sip:WssPath=/" })
-            info.ArgumentList.Add(arg);
-        _portal = Process.Start(info)!;
-        _ = _portal.StandardOutput.ReadToEndAsync();
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { _portal.Kill(); } catch (InvalidOperationException) { } };
-        WaitUntil(() => Answers(http), TimeSpan.FromSeconds(30));
+        if (!Answers(http)) Sip.PortalStandIn.Launch("http://127.0.0.1:5080");
     }
 
     private static bool Answers(HttpClient http)

@@ -20,8 +20,8 @@ namespace Softphone.Tests.Portal;
 /// <summary>
 /// The portal stand-in (stubs/PortalServer) started on a free port for one test, and the app's
 /// services joined against it as the desktop MauiProgram joins them. Where MauiProgram registers a
-/// platform piece that needs a MAUI host (storage, browser, web authenticator, audio player, and the
-/// SIP domain lookup, which is not written yet) a small in-test one takes its place.
+/// platform piece that needs a MAUI host (storage, browser, web authenticator, audio player) a small
+/// in-test one takes its place; so does the SIP domain lookup, so that the portal used is this stand-in.
 /// </summary>
 public sealed class PortalHost : IAsyncDisposable
 {
@@ -223,7 +223,7 @@ public sealed class PortalHost : IAsyncDisposable
         public ValueTask DisposeAsync() => ValueTask.CompletedTask;
     }
 
-    /// <summary>No SIP domain lookup yet: every domain reads as off-net, so the configured portal is used.</summary>
+    /// <summary>Every domain reads as off-net, so the configured portal (this stand-in) is used.</summary>
     private sealed class NoLookup : ISipDomainLookupService
     {
         public Task<SipDomainLookupResult> LookupAsync(string domain, CancellationToken cancellationToken = default) =>

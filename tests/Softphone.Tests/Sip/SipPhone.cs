@@ -164,7 +164,10 @@ public static class PortalStandIn
 
     public static string BaseUrl => Url.Value;
 
-    private static string Start()
+    private static string Start() => Launch("http://127.0.0.1:0");
+
+    /// <summary>Starts it on <paramref name="urls"/> and returns the address it listens on.</summary>
+    internal static string Launch(string urls)
     {
         var root = SipTestServer.RootDirectory;
         var dll = Path.Combine(root, "stubs/PortalServer/bin/Debug/net10.0/PortalServer.dll");
@@ -182,7 +185,7 @@ public static class PortalStandIn
         };
         foreach (var arg in new[]
                  {
-                     dll, "--urls", "http://127.0.0.1:0", $"--Seed:SipDomain={SipTestServer.Domain}",
+                     dll, "--urls", urls, $"--Seed:SipDomain={SipTestServer.Domain}",
                      $"--Sip:WssHost={SipTestServer.Host}", $"--Sip:WssPort={SipTestServer.WssPort}", "--Sip:WssPath=/"
                  })
             info.ArgumentList.Add(arg);
