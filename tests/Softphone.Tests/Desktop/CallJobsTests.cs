@@ -212,9 +212,8 @@ public class CallJobsTests(DesktopProgram program)
     private async Task<string> CallBobAsync()
     {
         await program.Get<ISipAccountService>().SetDefaultAccountAsync((await AliceAsync()).Id);
-        using var http = new HttpClient();
-        http.DefaultRequestHeaders.Add("X-Softphone-Api-Key", DesktopProgram.ControlKey);
-        var answer = await http.PostAsync($"http://127.0.0.1:{DesktopProgram.ControlPort}/calls",
+        using var http = DesktopProgram.ControlClient();
+        var answer = await http.PostAsync(DesktopProgram.Control("/calls"),
             new StringContent("{\"destination\":\"bob\"}", System.Text.Encoding.UTF8, "application/json"));
         using var json = System.Text.Json.JsonDocument.Parse(await answer.Content.ReadAsStringAsync());
         return json.RootElement.GetProperty("callId").GetString()!;
@@ -245,8 +244,7 @@ public class CallJobsTests(DesktopProgram program)
 
     private static async Task<string> ControlAsync(string path)
     {
-        using var http = new HttpClient();
-        http.DefaultRequestHeaders.Add("X-Softphone-Api-Key", DesktopProgram.ControlKey);
-        return await http.GetStringAsync($"http://127.0.0.1:{DesktopProgram.ControlPort}/{path}");
+        using var http = DesktopProgram.ControlClient();
+        return await http.GetStringAsync(DesktopProgram.Control($"/{path}"));
     }
 }

@@ -63,6 +63,37 @@ public sealed class DesktopProgram
 
     public Task OnMain(Action work) => MainThread.InvokeOnMainThreadAsync(work);
 
+    /// <summary>Clicks a button of the alert with this title once it is on screen.</summary>
+    public async Task ChooseAsync(string title, int button)
+    {
+        UIKit.UIAlertController? shown = null;
+        await WaitUntilAsync(() =>
+        {
+            shown = OnMain(() => Task.FromResult(TopAlert())).Result;
+            return shown?.Title == title;
+        });
+        await OnMain(() => shown!.Choose(button));
+    }
+
+    private static UIKit.UIAlertController? TopAlert()
+    {
+        var controller = UIKit.UIApplication.SharedApplication.KeyWindow?.RootViewController;
+        while (controller?.PresentedViewController != null)
+            controller = controller.PresentedViewController;
+        return controller as UIKit.UIAlertController;
+    }
+
+    /// <summary>The address of a path on the program's control server.</summary>
+    public static string Control(string path) => $"http://127.0.0.1:{ControlPort}{path}";
+
+    /// <summary>A client of the control server, with its key.</summary>
+    public static HttpClient ControlClient()
+    {
+        var http = new HttpClient();
+        http.DefaultRequestHeaders.Add("X-Softphone-Api-Key", ControlKey);
+        return http;
+    }
+
     public static void WaitUntil(Func<bool> condition, TimeSpan timeout)
     {
         var watch = Stopwatch.StartNew();

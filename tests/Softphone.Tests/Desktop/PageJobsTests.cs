@@ -112,7 +112,7 @@ public class PageJobsTests(DesktopProgram program)
         Assert.Equal(account.Id, (await Accounts.GetDefaultAccountAsync())!.Id);
 
         var deleting = program.OnMain(() => vm.DeleteAccountCommand.ExecuteAsync(Row()));
-        await AnswerAlertAsync("Delete Account", 1);
+        await program.ChooseAsync("Delete Account", 1);
         await deleting;
         Assert.DoesNotContain(vm.Accounts, a => a.Id == account.Id);
         Assert.Null(await Accounts.GetAccountAsync(account.Id));
@@ -183,7 +183,7 @@ public class PageJobsTests(DesktopProgram program)
         program.Get<CallLifecycleService>().ShowActiveCallUI -= placed;
 
         await program.OnMain(() => vm.DeleteVoicemailCommand.Execute(item));
-        await AnswerAlertAsync("Delete Voicemail", 1);
+        await program.ChooseAsync("Delete Voicemail", 1);
         await DesktopProgram.WaitUntilAsync(() => !vm.VoicemailItems.Contains(item));
         var left = await program.Get<IVoicemailService>().GetVoicemailItemsAsync(_reception!.Id, item.Item.VoicemailId, 50);
         Assert.DoesNotContain(left, i => i.Id == item.Item.Id);
@@ -284,17 +284,17 @@ public class PageJobsTests(DesktopProgram program)
         var signIn = await opened.WaitForAsync("[MacHost] open in the browser: ");
         using var http = new HttpClient();
         Assert.Contains("Connected", await http.GetStringAsync(signIn));
-        await AnswerAlertAsync("Success", 0);
+        await program.ChooseAsync("Success", 0);
         await connecting;
         Assert.True(vm.IsConnected);
 
         var testing = program.OnMain(() => vm.TestConnectionCommand.ExecuteAsync(null));
-        await AnswerAlertAsync("Success", 0);
+        await program.ChooseAsync("Success", 0);
         await testing;
 
         var disconnecting = program.OnMain(() => vm.DisconnectCommand.ExecuteAsync(null));
-        await AnswerAlertAsync("Disconnect CRM", 1);
-        await AnswerAlertAsync("Success", 0);
+        await program.ChooseAsync("Disconnect CRM", 1);
+        await program.ChooseAsync("Success", 0);
         await disconnecting;
         Assert.False(vm.IsConnected);
     }
@@ -464,26 +464,6 @@ public class PageJobsTests(DesktopProgram program)
         }
         Assert.True(account.IsSignedIn, account.StatusMessage);
         return account;
-    }
-
-    /// <summary>Clicks a button of the alert with this title once it is on screen.</summary>
-    private async Task AnswerAlertAsync(string title, int button)
-    {
-        UIAlertController? shown = null;
-        await DesktopProgram.WaitUntilAsync(() =>
-        {
-            shown = program.OnMain(() => Task.FromResult(TopAlert())).Result;
-            return shown?.Title == title;
-        });
-        await program.OnMain(() => shown!.Choose(button));
-    }
-
-    private static UIAlertController? TopAlert()
-    {
-        var controller = UIApplication.SharedApplication.KeyWindow?.RootViewController;
-        while (controller?.PresentedViewController != null)
-            controller = controller.PresentedViewController;
-        return controller as UIAlertController;
     }
 
     /// <summary>What the program writes to standard output (the host prints the browser and sign-in pages it opens).</summary>

@@ -28,32 +28,9 @@ public class StartJobsTests(DesktopProgram program)
     private const string ProvisioningToken = "PROV-DEMO-102-7F3K9Q2M";
     private static Task? _provisioned;
 
-    private static string Control(string path) => $"http://127.0.0.1:{DesktopProgram.ControlPort}{path}";
-
-    private static HttpClient ControlClient()
-    {
-        var http = new HttpClient();
-        http.DefaultRequestHeaders.Add("X-Softphone-Api-Key", DesktopProgram.ControlKey);
-        return http;
-    }
-
     /// <summary>A link handed to the app delegate on the main thread, as macOS (and the host, for a stdin line) does.</summary>
     private Task<bool> OpenUrlAsync(string url) => program.OnMain(() =>
         Task.FromResult(UIApplication.SharedApplication.Delegate!.OpenUrl(UIApplication.SharedApplication, new NSUrl(url), new NSDictionary())));
-
-    /// <summary>Chooses the button of the alert on screen whose title is given, once it shows.</summary>
-    private async Task ChooseAsync(string alertTitle, int button)
-    {
-        await DesktopProgram.WaitUntilAsync(() => Shown()?.Title == alertTitle);
-        await program.OnMain(() => Shown()!.Choose(button));
-    }
-
-    private static UIAlertController? Shown()
-    {
-        var controller = UIApplication.SharedApplication.KeyWindow?.RootViewController;
-        while (controller?.PresentedViewController != null) controller = controller.PresentedViewController;
-        return controller as UIAlertController;
-    }
 
     /// <summary>
     /// Extension 102 added from its provisioning link (once per run, whichever test needs it first),
@@ -64,8 +41,8 @@ public class StartJobsTests(DesktopProgram program)
         await (_provisioned ??= Task.Run(async () =>
         {
             Assert.True(await OpenUrlAsync($"beacon://provision?token={ProvisioningToken}"));
-            await ChooseAsync("Add Account", 1);
-            await ChooseAsync("Success", 0);
+            await program.ChooseAsync("Add Account", 1);
+            await program.ChooseAsync("Success", 0);
         }));
         var accounts = program.Get<ISipAccountService>();
         await accounts.SetDefaultAccountAsync((await accounts.GetAccountsAsync()).Single(a => a.Username == "102").Id);
@@ -94,9 +71,9 @@ public class StartJobsTests(DesktopProgram program)
         Assert.True(File.Exists(program.DatabasePath));
         await DesktopProgram.WaitUntilAsync(() => AppKitHost.AutomaticTerminationDisabled); // the close interceptor, 1 s after launch
 
-        using var http = ControlClient();
-        Assert.Contains("ok", await http.GetStringAsync(Control("/health")));
-        Assert.Contains("\"activeCallCount\":0", await http.GetStringAsync(Control("/status")));
+        using var http = DesktopProgram.ControlClient();
+        Assert.Contains("ok", await http.GetStringAsync(DesktopProgram.Control("/health")));
+        Assert.Contains("\"activeCallCount\":0", await http.GetStringAsync(DesktopProgram.Control("/status")));
     }
 
     [Fact]
@@ -114,8 +91,8 @@ public class StartJobsTests(DesktopProgram program)
         await ProvisionAsync();
         var accounts = await program.Get<ISipAccountService>().GetAccountsAsync();
         Assert.Contains(accounts, a => a.Username == "102" && a.Domain == SipTestServer.Domain);
-        using var http = ControlClient();
-        Assert.Contains("\"registered\":true,\"username\":\"102\"", await http.GetStringAsync(Control("/status")));
+        using var http = DesktopProgram.ControlClient();
+        Assert.Contains("\"registered\":true,\"username\":\"102\"", await http.GetStringAsync(DesktopProgram.Control("/status")));
     }
 
     [Fact]
@@ -166,7 +143,7 @@ public class StartJobsTests(DesktopProgram program)
     public async Task TheControlServerPlacesAndAnswersCallsWithDtmfListenAndHangUp()
     {
         await ProvisionAsync();
-        using var http = ControlClient();
+        using var http = DesktopProgram.ControlClient();
         using var far = await FarPhone.RegisterAsync("103");
 
         Assert.Contains("\"registered\":true", await Post(http, "/register", ""));
@@ -175,11 +152,11 @@ public class StartJobsTests(DesktopProgram program)
         var sip = program.Get<SipService>();
         // answered at both ends: the program sends DTMF only on a call it has seen answered
         await DesktopProgram.WaitUntilAsync(() => far.Agent?.IsCallActive == true && sip.GetCall(callId)?.State == SipEngineCallState.Answered);
-        Assert.Contains(callId, await http.GetStringAsync(Control("/calls")));
+        Assert.Contains(callId, await http.GetStringAsync(DesktopProgram.Control("/calls")));
         Assert.Contains("\"ok\":true", await Post(http, $"/calls/{callId}/dtmf", "{\"digits\":\"5#\"}"));
         await DesktopProgram.WaitUntilAsync(() => { lock (far.Tones) return far.Tones.Count >= 2; });
-        Assert.Contains($"\"callId\":\"{callId}\"", await http.GetStringAsync(Control($"/calls/{callId}/listen?transcribe=0")));
-        using (var say = await http.PostAsync(Control($"/calls/{callId}/say"), new StringContent("{\"text\":\"hello\"}", Encoding.UTF8, "application/json")))
+        Assert.Contains($"\"callId\":\"{callId}\"", await http.GetStringAsync(DesktopProgram.Control($"/calls/{callId}/listen?transcribe=0")));
+        using (var say = await http.PostAsync(DesktopProgram.Control($"/calls/{callId}/say"), new StringContent("{\"text\":\"hello\"}", Encoding.UTF8, "application/json")))
             Assert.Equal(503, (int)say.StatusCode);
         Assert.Contains("\"hungUp\":true", await Post(http, $"/calls/{callId}/hangup", ""));
 
@@ -197,7 +174,7 @@ public class StartJobsTests(DesktopProgram program)
 
     private static async Task<string> Post(HttpClient http, string path, string json)
     {
-        using var response = await http.PostAsync(Control(path), new StringContent(json, Encoding.UTF8, "application/json"));
+        using var response = await http.PostAsync(DesktopProgram.Control(path), new StringContent(json, Encoding.UTF8, "application/json"));
         return await response.Content.ReadAsStringAsync();
     }
 }
