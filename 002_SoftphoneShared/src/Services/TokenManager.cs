@@ -52,9 +52,11 @@ public class TokenManager : ITokenManager
                     ?? string.Empty).TrimEnd('/');
     }
 
+    /// <summary>The account service that re-authentication reads; a deleted account's extension is signed out.</summary>
     public void SetSipAccountService(ISipAccountService sipAccountService)
     {
         _sipAccountService = sipAccountService;
+        sipAccountService.AccountDeleted += (_, e) => _ = LogoutExtensionAsync(e.Account.Id);
     }
 
     public async Task<bool> AuthenticateExtensionAsync(Guid extensionId, string authName, string domain, string password, CancellationToken cancellationToken = default)

@@ -13,7 +13,6 @@ using Softphone.Shared.Models;
 using Softphone.Shared.Services;
 using Softphone.Shared.Services.Auth;
 using Softphone.Shared.Services.Interfaces;
-using Softphone.Shared.Services.OperatorConsole;
 using Softphone.Shared.ViewModels;
 using Softphone.Shared.ViewModels.OperatorConsole;
 using UIKit;
@@ -98,7 +97,7 @@ public class PageJobsTests(DesktopProgram program)
     public async Task Accounts_DisableSetDefaultAndDelete()
     {
         var reception = await ReceptionAsync();
-        var account = await AddAccountAsync("101", "PageJobs manage");
+        var account = await AddAccountAsync("100", "PageJobs manage"); // a second account on reception's extension
         var vm = program.Get<AccountsViewModel>();
         SipAccount Row() => vm.Accounts.Single(a => a.Id == account.Id);
         await program.OnMain(() => vm.LoadAccountsAsync());
@@ -116,6 +115,22 @@ public class PageJobsTests(DesktopProgram program)
         await deleting;
         Assert.DoesNotContain(vm.Accounts, a => a.Id == account.Id);
         Assert.Null(await Accounts.GetAccountAsync(account.Id));
+
+        // Its extension is signed out: the default falls back to a remaining account, whose portal
+        // calls the history page shows, and the voicemail page lists each message once.
+        var tokens = program.Get<ITokenManager>();
+        await DesktopProgram.WaitUntilAsync(() => !tokens.GetAuthenticatedExtensionsAsync().Result.Contains(account.Id));
+        var fallback = (await Accounts.GetAccountAsync((await tokens.GetDefaultExtensionIdAsync())!.Value))!;
+        var number = await PortalCallAsync(fallback.Username);
+        var history = program.Get<CallHistoryViewModel>();
+        await program.OnMain(() => program.Get<Softphone.Desktop.Views.CallHistoryPage>().OnActivated());
+        await DesktopProgram.WaitUntilAsync(() => Items(history).Any(i => i.CallRecord.FromNumber == number));
+
+        var voicemail = program.Get<VoicemailViewModel>();
+        await program.OnMain(() => voicemail.OnAppearing());
+        await DesktopProgram.WaitUntilAsync(() => voicemail.VoicemailItems.Count > 0 && !voicemail.IsBusy);
+        await program.OnMain(() => { }); // past the main thread's turn that lists them
+        Assert.Equal(voicemail.VoicemailItems.Select(i => i.Item.Id).Distinct().Count(), voicemail.VoicemailItems.Count);
         await Accounts.SetDefaultAccountAsync(reception.Id);
     }
 
@@ -235,14 +250,14 @@ public class PageJobsTests(DesktopProgram program)
     [Fact]
     public async Task Console_ShowsTheBoardAndDialsFromTheDirectory()
     {
+        // Signed in, the sidebar shows Console; a click on it opens the board.
         await SignedInAsync();
-        var vm = program.Get<ConsoleViewModel>();
-        var api = program.Get<IConsoleApiClient>();
-        await program.OnMain(async () =>
-        {
-            var system = await vm.ChoosePhoneSystemAsync(await api.GetPhoneSystemsAsync());
-            await vm.StartAsync(system!.Id);
-        });
+        var shell = program.Get<Softphone.Desktop.Views.DesktopShellPage>();
+        var nav = shell.FindByName<Border>("NavConsole");
+        await DesktopProgram.WaitUntilAsync(() => nav.IsVisible);
+        await program.TapAsync(nav.GestureRecognizers.OfType<TapGestureRecognizer>().Single());
+        var board = Assert.IsType<Softphone.Desktop.Views.ConsolePage>(shell.FindByName<ContentView>("ContentArea").Content);
+        var vm = (ConsoleViewModel)board.BindingContext;
         await DesktopProgram.WaitUntilAsync(() => vm.Groups.SelectMany(g => g).Count() >= 4);
 
         await program.OnMain(() => vm.SearchDirectoryAsync("alice"));
@@ -254,8 +269,8 @@ public class PageJobsTests(DesktopProgram program)
         await program.OnMain(async () =>
         {
             await vm.HangupAsync(vm.Groups.SelectMany(g => g).First(t => t.ExtensionNumber == "100"));
-            await vm.StopAsync();
         });
+        await program.TapAsync(shell.FindByName<Border>("NavDial").GestureRecognizers.OfType<TapGestureRecognizer>().Single());
     }
 
     [Fact]
@@ -413,12 +428,20 @@ public class PageJobsTests(DesktopProgram program)
     }
 
     /// <summary>
-    /// A call from a new number that rang extension 100 (made the default account) and ended, as the
-    /// phone system reports it to the portal; then (unless the history page does it) the history synced.
+    /// A portal call (<see cref="PortalCallAsync"/>) to extension 100, made the default account; then
+    /// (unless the history page does it) the history synced.
     /// </summary>
     private async Task<string> NewPortalCallAsync(bool sync = true)
     {
         await Accounts.SetDefaultAccountAsync((await ReceptionAsync()).Id); // the history shown is the default account's
+        var number = await PortalCallAsync("100");
+        if (sync) Assert.True((await program.Get<ISyncService>().SyncCallHistoryAsync()).Success);
+        return number;
+    }
+
+    /// <summary>A call from a new number that rang the extension and ended, as the phone system reports it to the portal.</summary>
+    private static async Task<string> PortalCallAsync(string extension)
+    {
         var number = "0770" + Random.Shared.Next(1000000, 9999999);
         var callId = Guid.NewGuid();
         using var http = new HttpClient();
@@ -428,11 +451,10 @@ public class PageJobsTests(DesktopProgram program)
             var sent = await http.PostAsJsonAsync($"{Portal}/api/v1/call-events", new
             {
                 phoneSystemId = PhoneSystem, systemCallId = callId, eventType = type, direction = "Inbound",
-                extensionNumber = "100", callerNumber = number, calledNumber = "100"
+                extensionNumber = extension, callerNumber = number, calledNumber = extension
             });
             sent.EnsureSuccessStatusCode();
         }
-        if (sync) Assert.True((await program.Get<ISyncService>().SyncCallHistoryAsync()).Success);
         return number;
     }
 
