@@ -1,6 +1,7 @@
-// Stands in for MAUI's Mac Catalyst ApplicationHandler and WindowHandler: they join the MAUI
-// Application and Window to their platform objects (UIApplication, UIWindow) and give them the
-// MauiContext that pages below them find services through.
+// Stands in for MAUI's Mac Catalyst ApplicationHandler, WindowHandler and the handlers of the pages
+// and views on screen: they join the MAUI Application, Window, pages and views to their platform
+// objects (UIApplication, UIWindow, UIView) and give them the MauiContext they find services through.
+using Microsoft.Maui;
 using Microsoft.Maui.Handlers;
 using UIKit;
 
@@ -87,15 +88,23 @@ internal sealed class HostWindowHandler : ElementHandler<Microsoft.Maui.IWindow,
 }
 
 /// <summary>
-/// Stands in for the handler of a page on screen: the page's platform view is a UIView, and having
-/// a handler is what makes MAUI treat the page as shown (it then delivers the page's alerts).
+/// Stands in for the handler of a page on screen and of each view shown in it: its platform view
+/// is a UIView. Having a handler is what makes MAUI treat the page as shown (it then delivers the
+/// page's alerts); a view placed in a shown page gets one with the page's MauiContext, as the host
+/// gives it when the view is placed there.
 /// </summary>
 internal sealed class HostPageHandler : ViewHandler<Microsoft.Maui.IView, UIView>
 {
     public HostPageHandler()
-        : base(new Microsoft.Maui.PropertyMapper<Microsoft.Maui.IView, HostPageHandler>())
+        : base(new Microsoft.Maui.PropertyMapper<Microsoft.Maui.IView, HostPageHandler>(), Commands)
     {
     }
+
+    /// <summary>The view's commands; a view asked to take the focus takes it, as a UIView becomes first responder.</summary>
+    private static readonly CommandMapper<Microsoft.Maui.IView, IViewHandler> Commands = new(ViewCommandMapper)
+    {
+        [nameof(Microsoft.Maui.IView.Focus)] = (_, _, args) => (args as FocusRequest)?.TrySetResult(true),
+    };
 
     protected override UIView CreatePlatformView() => new UIView();
 
@@ -103,8 +112,28 @@ internal sealed class HostPageHandler : ViewHandler<Microsoft.Maui.IView, UIView
     {
         if (page.Handler != null)
             return;
+        Attach((Microsoft.Maui.Controls.VisualElement)page, context);
+        foreach (var element in page.GetVisualTreeDescendants())
+            AttachView(element, context);
+        page.DescendantAdded += (_, e) => AttachView(e.Element, context);
+    }
+
+    /// <summary>A view gets a handler when the page it stands in (the nearest one above it) is shown.</summary>
+    private static void AttachView(object element, Microsoft.Maui.IMauiContext context)
+    {
+        if (element is not Microsoft.Maui.Controls.View { Handler: null } view)
+            return;
+        var parent = view.Parent;
+        while (parent is not null and not Microsoft.Maui.Controls.Page)
+            parent = parent.Parent;
+        if (parent is Microsoft.Maui.Controls.Page { Handler: not null })
+            Attach(view, context);
+    }
+
+    private static void Attach(Microsoft.Maui.Controls.VisualElement element, Microsoft.Maui.IMauiContext context)
+    {
         var handler = new HostPageHandler();
         handler.SetMauiContext(context);
-        handler.SetVirtualView(page);
+        handler.SetVirtualView(element);
     }
 }

@@ -1,5 +1,4 @@
 using System.Net.Http;
-using System.Reflection;
 using DataModels.ApiModels.SoftPhone;
 using DataModels.Enums;
 using Microsoft.Maui.ApplicationModel;
@@ -235,12 +234,7 @@ public class CallJobsTests(DesktopProgram program)
     private string Text(string name) => Shell.FindByName<Label>(name).Text ?? string.Empty;
 
     /// <summary>A tap on the named element of the main window, as a click delivers it.</summary>
-    private Task TapAsync(string name) => program.OnMain(() =>
-    {
-        var tap = Shell.FindByName<TapGestureRecognizer>(name);
-        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(tap, new object?[] { (View)tap.Parent, null });
-    });
+    private Task TapAsync(string name) => program.TapAsync(Shell.FindByName<TapGestureRecognizer>(name));
 
     private static async Task<string> ControlAsync(string path)
     {

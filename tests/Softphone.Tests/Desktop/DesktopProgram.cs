@@ -63,6 +63,13 @@ public sealed class DesktopProgram
 
     public Task OnMain(Action work) => MainThread.InvokeOnMainThreadAsync(work);
 
+    /// <summary>A click on the element that the tap recognizer watches, as the host delivers it.</summary>
+    public Task TapAsync(Microsoft.Maui.Controls.TapGestureRecognizer tap) => OnMain(() =>
+    {
+        typeof(Microsoft.Maui.Controls.TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(tap, new object?[] { (Microsoft.Maui.Controls.View)tap.Parent, null });
+    });
+
     /// <summary>Clicks a button of the alert with this title once it is on screen.</summary>
     public async Task ChooseAsync(string title, int button)
     {
