@@ -970,9 +970,9 @@ namespace DataModels.DbContext
 
             modelBuilder.Entity<VoiceCarrier>(entity =>
             {
-                // HasPrecision(18, 2) keeps two decimal places. A value such as 0.0125 is rounded
-                // to 0.01 by SQL Server on save.
-                entity.Property(c => c.EstimatedCostPerMinute).HasPrecision(18, 2);
+                // HasPrecision(18, 6) keeps six decimal places, matching other per-minute costs,
+                // so a value such as 0.0125 is stored as given.
+                entity.Property(c => c.EstimatedCostPerMinute).HasPrecision(18, 6);
                 entity.Property(c => c.QualityScore).HasPrecision(18, 2);
 
                 entity.Property(c => c.SipEndpoints)
