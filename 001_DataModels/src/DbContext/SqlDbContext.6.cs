@@ -194,10 +194,11 @@ namespace DataModels.DbContext
                 entity.Property(e => e.OrchestratorApiUrl)
                     .HasMaxLength(500);
 
-                // On insert EF Core treats false as unset and omits the value, so the column
-                // default of true applies. The same happens to IsActive below.
+                // On insert EF Core always sends UseHttps, so false is stored. For IsActive below,
+                // EF Core treats false as unset and omits the value, so the column default of true applies.
                 entity.Property(e => e.UseHttps)
-                    .HasDefaultValue(true);
+                    .HasDefaultValue(true)
+                    .ValueGeneratedNever();
 
                 // Likewise, an ApiPort of 0 on insert is treated as unset and the database stores
                 // 5000.
