@@ -10,7 +10,7 @@ public class SystemRoutingBlockTimeOfDay : SystemRoutingBlock
 {
     public override RoutingDecision HandleCall(ActiveInboundCall call)
     {
-        var match = (SystemModule as TimeOfDayModule)?.Match(DateTime.UtcNow) == true;
+        var match = (SystemModule as TimeOfDayModule)?.Match(DateTime.Now) == true;
         return RoutingDecision.ContinueTo(match ? "match" : "no-match");
     }
 

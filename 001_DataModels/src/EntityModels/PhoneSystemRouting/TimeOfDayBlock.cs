@@ -14,8 +14,8 @@ public class TimeOfDayBlock : SystemRoutingBlock
 
     public override RoutingDecision HandleCall(ActiveInboundCall call)
     {
-        // Same clock as the module's call path (UTC).
-        var match = TimeOfDayModule?.Match(DateTime.UtcNow) == true;
+        // Same clock as the module's call path (local time).
+        var match = TimeOfDayModule?.Match(DateTime.Now) == true;
         return RoutingDecision.ContinueTo(match ? "match" : "no-match");
     }
 

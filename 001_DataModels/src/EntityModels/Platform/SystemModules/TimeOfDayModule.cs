@@ -36,9 +36,8 @@ public class TimeOfDayModule : SystemModule
             
         }
         
-        // The call path evaluates the UTC clock, while MatchTimeOfDay and GetRoutingOutputs use
-        // local time.
-        bool match =  Match(DateTime.UtcNow);
+        // The call path evaluates local time, as MatchTimeOfDay and GetRoutingOutputs do.
+        bool match =  Match(DateTime.Now);
             
         return new Dictionary<string, string>
         {
