@@ -39,6 +39,8 @@ namespace DataModels.Migrations
                 table: "AcsDevices",
                 newName: "CpeRouterId");
 
+            migrationBuilder.Sql("UPDATE [AcsDevices] SET [CpeRouterId] = NULL");
+
             migrationBuilder.CreateTable(
                 name: "CpeRouters",
                 columns: table => new
