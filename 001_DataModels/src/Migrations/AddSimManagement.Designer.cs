@@ -120,8 +120,8 @@ public partial class AddSimManagement : Migration
             @"Sims",
             table => {
                 var _temp23 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp24 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: false);
-                var _temp25 = table.Column<string>(@"nvarchar(22)", maxLength: 22, nullable: false);
+                var _temp24 = table.Column<string>(@"nvarchar(22)", maxLength: 22, nullable: false);
+                var _temp25 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: false);
                 var _temp26 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: true);
                 var _temp27 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: true);
                 var _temp28 = table.Column<string>(@"nvarchar(200)", maxLength: 200, nullable: false);
@@ -187,7 +187,7 @@ public partial class AddSimManagement : Migration
                 var _temp51 = table.Column<string>(@"nvarchar(max)", nullable: true);
                 var _temp52 = table.Column<DateTime>(@"datetime2", nullable: true);
                 var _temp54 = table.Column<string>(@"nvarchar(max)", nullable: true);
-                var _temp55 = table.Column<DateTime>(@"datetime2", nullable: true);
+                var _temp55 = table.Column<string>(@"nvarchar(max)", nullable: true);
                 return new
                 {
                     Id = _temp39,
