@@ -62,14 +62,13 @@ namespace DataModels.Migrations
                         onDelete: ReferentialAction.Cascade);
                 });
 
-            // The unique index means each profile can link to at most one tenant config, while a
-            // tenant config can hold many links; inserting a second link for the same profile
-            // fails.
+            // The index is non-unique, so a profile can link to many tenant configs, and a
+            // tenant config can hold many links.
             migrationBuilder.CreateIndex(
                 name: "IX_TenantConfigProfileLinks_ConfigProfileId",
                 table: "TenantConfigProfileLinks",
                 column: "ConfigProfileId",
-                unique: true);
+                unique: false);
 
             migrationBuilder.CreateIndex(
                 name: "IX_TenantConfigProfileLinks_TenantConfigId",
