@@ -19,20 +19,40 @@ namespace DataModels.Migrations
                 name: "IX_AcsConfigTemplates_AcsDeviceProfileId",
                 table: "AcsConfigTemplates");
 
-            // SQL Server refuses to drop a column that an index or foreign key still references,
-            // so both are removed first. Existing template-to-profile links are discarded here;
-            // nothing copies them into the new table.
-            migrationBuilder.DropColumn(
-                name: "AcsDeviceProfileId",
-                table: "AcsConfigTemplates");
-
             migrationBuilder.CreateTable(
                 name: "AcsConfigTemplateDeviceProfiles",
                 columns: table => new
                 {
                     ConfigTemplatesId = table.Column<Guid>(type: "uniqueidentifier", nullable: false),
                     DeviceProfilesId = table.Column<Guid>(type: "uniqueidentifier", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AcsConfigTemplateDeviceProfiles", x => new { x.ConfigTemplatesId, x.DeviceProfilesId });
+                    table.ForeignKey(
+                        name: "FK_AcsConfigTemplateDeviceProfiles_AcsConfigTemplates_ConfigTemplatesId",
+                        column: x => x.ConfigTemplatesId,
+                        principalTable: "AcsConfigTemplates",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_AcsConfigTemplateDeviceProfiles_AcsDeviceProfiles_DeviceProfilesId",
+                        column: x => x.DeviceProfilesId,
+                        principalTable: "AcsDeviceProfiles",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
                 });
+
+            migrationBuilder.Sql(
+                "INSERT INTO [AcsConfigTemplateDeviceProfiles] ([ConfigTemplatesId], [DeviceProfilesId]) " +
+                "SELECT [Id], [AcsDeviceProfileId] FROM [AcsConfigTemplates] WHERE [AcsDeviceProfileId] IS NOT NULL");
+
+            // SQL Server refuses to drop a column that an index or foreign key still references,
+            // so both are removed first. Existing template-to-profile links are copied into the
+            // new table before the column is dropped.
+            migrationBuilder.DropColumn(
+                name: "AcsDeviceProfileId",
+                table: "AcsConfigTemplates");
 
             // Lookups by profile use this index.
             migrationBuilder.CreateIndex(
