@@ -48,8 +48,8 @@ namespace DataModels.Migrations.Permanent
                 columns: table => new
                 {
                     CallRatingID = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: false),
-                    RaterUserID = table.Column<string>(type: "nvarchar(max)", nullable: false),
-                    RatedUserID = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    RaterUserID = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: false),
+                    RatedUserID = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: false),
                     CallSessionID = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: true),
                     Rating = table.Column<decimal>(type: "DECIMAL(3,2)", nullable: false),
                     VideoQuality = table.Column<int>(type: "int", nullable: false),
