@@ -22,10 +22,6 @@ namespace DataModels.Migrations
                 name: "IX_AspNetUsers_AccessProfilesId",
                 table: "AspNetUsers");
 
-            migrationBuilder.DropColumn(
-                name: "AccessProfilesId",
-                table: "AspNetUsers");
-
             migrationBuilder.CreateTable(
                 name: "ApplicationUserAccessProfile",
                 columns: table => new
@@ -60,6 +56,14 @@ namespace DataModels.Migrations
                 name: "IX_ApplicationUserAccessProfile_UsersId",
                 table: "ApplicationUserAccessProfile",
                 column: "UsersId");
+
+            migrationBuilder.Sql(
+                "INSERT INTO [ApplicationUserAccessProfile] ([AccessProfilesId], [UsersId]) " +
+                "SELECT [AccessProfilesId], [Id] FROM [AspNetUsers] WHERE [AccessProfilesId] IS NOT NULL");
+
+            migrationBuilder.DropColumn(
+                name: "AccessProfilesId",
+                table: "AspNetUsers");
         }
 
         /// <inheritdoc />
