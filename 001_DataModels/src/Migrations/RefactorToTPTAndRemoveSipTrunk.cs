@@ -106,14 +106,15 @@ namespace DataModels.Migrations
             migrationBuilder.DropTable(
                 name: "SupervisorCertificates");
 
-            // Renaming keeps the stored bit values exactly as they are, so every existing row's
-            // IsActive value becomes its IsDeleted value with no inversion. An active row (1)
-            // therefore reads as deleted afterwards. Any correction would need explicit data SQL,
-            // and none is done here.
+            // Renaming keeps the stored bit values exactly as they are, so the values are inverted
+            // straight afterwards. An active row (1) then reads as not deleted (0), and the reverse.
             migrationBuilder.RenameColumn(
                 name: "IsActive",
                 table: "CallingPoints",
                 newName: "IsDeleted");
+
+            migrationBuilder.Sql(
+                "UPDATE [CallingPoints] SET [IsDeleted] = CASE [IsDeleted] WHEN 1 THEN 0 WHEN 0 THEN 1 END;");
 
             // Columns for every subtype go back into the one table, and nearly all are nullable
             // because each row fills in only its own subtype's columns. The values are not
