@@ -28,6 +28,7 @@ namespace DataModels.Migrations
                 table: "Apps",
                 type: "nvarchar(max)",
                 nullable: false,
+                defaultValue: "[]",
                 oldClrType: typeof(long),
                 oldType: "bigint",
                 oldNullable: true);
