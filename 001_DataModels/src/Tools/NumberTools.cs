@@ -22,7 +22,7 @@ namespace DataModels.Tools
 
             // Already has + prefix (international format)
             if (number.StartsWith("+"))
-                return number;
+                return "+" + new string(number.Where(char.IsDigit).ToArray());
 
             // Strip all non-digits
             string digitsOnly = new string(number.Where(char.IsDigit).ToArray());
@@ -31,6 +31,10 @@ namespace DataModels.Tools
             // "+44".
             if (string.IsNullOrEmpty(digitsOnly))
                 return string.Empty;
+
+            // International dialling prefix 00 - replace with +
+            if (digitsOnly.StartsWith("00"))
+                return "+" + digitsOnly.Substring(2);
 
             // UK number starting with 0 - convert to +44
             if (digitsOnly.StartsWith("0"))

@@ -12,7 +12,8 @@ public class LibraryToolsTests
     [Theory]
     [InlineData("07700 900123", "+447700900123")]
     [InlineData("(020) 7946-0018", "+442079460018")]
-    [InlineData("+44 7700 900123", "+44 7700 900123")] // a leading + is passed through untouched
+    [InlineData("+44 7700 900123", "+447700900123")]
+    [InlineData("00353 87 123 4567", "+353871234567")]
     [InlineData("447700900123", "+447700900123")]
     [InlineData("44123", "+44123")]
     [InlineData("1234", "+441234")]
