@@ -220,7 +220,7 @@ namespace Softphone.Shared.Services
             {
                 return await GetAsync<DirectoryEntriesResult>(extensionId, $"/api/directories/{directoryId}/entries{queryParams}", cancellationToken);
             }
-            catch (HttpRequestException ex) when (ex.Message.Contains("404"))
+            catch (NotFoundException)
             {
                 return null;
             }
@@ -232,7 +232,7 @@ namespace Softphone.Shared.Services
             {
                 return await PostAsync<CreateStaticContactRequest, DirectoryEntryDto>(extensionId, $"/api/directories/{directoryId}/contacts", request, cancellationToken);
             }
-            catch (HttpRequestException ex) when (ex.Message.Contains("404"))
+            catch (NotFoundException)
             {
                 return null;
             }
@@ -244,7 +244,7 @@ namespace Softphone.Shared.Services
             {
                 return await PutAsync<UpdateStaticContactRequest, DirectoryEntryDto>(extensionId, $"/api/directories/{directoryId}/contacts/{contactId}", request, cancellationToken);
             }
-            catch (HttpRequestException ex) when (ex.Message.Contains("404"))
+            catch (NotFoundException)
             {
                 return null;
             }
@@ -257,7 +257,7 @@ namespace Softphone.Shared.Services
                 await DeleteAsync(extensionId, $"/api/directories/{directoryId}/contacts/{contactId}", cancellationToken);
                 return true;
             }
-            catch (HttpRequestException ex) when (ex.Message.Contains("404"))
+            catch (NotFoundException)
             {
                 return false;
             }
