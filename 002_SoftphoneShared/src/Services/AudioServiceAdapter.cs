@@ -928,7 +928,7 @@ public class AudioServiceAdapter : IAudioSource, IAudioSink, IAudioMuteControlle
         try
         {
             // Stop both paths in parallel so a hung backend blocks teardown only once.
-            Task.WhenAll(StopAudioCapture(), StopAudioPlayback()).GetAwaiter().GetResult();
+            Task.Run(() => Task.WhenAll(StopAudioCapture(), StopAudioPlayback())).GetAwaiter().GetResult();
             // Sessions are disposed only after capture and playback have stopped, so no callback
             // is still using them.
             lock (_encodeSessionLock) { _encodeSession?.Dispose(); _encodeSession = null; }
