@@ -2068,6 +2068,12 @@ public class CallLifecycleService : IDisposable
                     try
                     {
                         await _platformCallPresenter.StopCallSessionAsync(e.CallId);
+
+                        // Outbound sessions are started keyed by the dialled destination.
+                        if (direction == CallDirection.Outbound && !string.IsNullOrEmpty(remoteParty) && remoteParty != e.CallId)
+                        {
+                            await _platformCallPresenter.StopCallSessionAsync(remoteParty);
+                        }
                     }
                     catch (Exception presenterEx)
                     {
