@@ -473,7 +473,7 @@ public class ContactsService : IContactsService
         {
             digitsOnly = digitsOnly.Substring(2); // International prefix 00
         }
-        else if (digitsOnly.StartsWith("0") && digitsOnly.Length > 10)
+        else if (digitsOnly.StartsWith("0") && digitsOnly.Length >= 10)
         {
             digitsOnly = digitsOnly.Substring(1); // Remove leading 0 for local format
         }
