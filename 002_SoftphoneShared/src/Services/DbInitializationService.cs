@@ -420,14 +420,14 @@ public class DbInitializationService : IDbInitializationService
             var pkCount = await SqliteScalarInt64Async(conn,
                 "SELECT COUNT(*) FROM pragma_table_info('DeviceContacts') WHERE pk > 0");
             // A primary key over more than one column means the composite-key shape is already in
-            // place. A present PlatformContactId also counts, since that migration comes after the
-            // composite-key one. EnsureSchemaAsync runs first and always adds PlatformContactId,
-            // so on this path both rows end up recorded.
-            if (pkCount > 1 || hasPlatformId)
+            // place. EnsureSchemaAsync runs first and always adds PlatformContactId, so that column
+            // alone proves nothing; with a single-column key neither row is recorded and
+            // MigrateAsync applies both migrations in order.
+            if (pkCount > 1)
             {
                 await RecordMigrationAsync(conn, MigDeviceContactCompositeKey);
             }
-            if (hasPlatformId)
+            if (pkCount > 1 && hasPlatformId)
             {
                 await RecordMigrationAsync(conn, MigDeviceContactPlatformId);
             }

@@ -38,6 +38,32 @@ public class LocalDatabaseTests
     }
 
     [Fact]
+    public async Task OldDeviceContactsTableGainsTheCompositeKey()
+    {
+        using var host = new SharedHost(path =>
+        {
+            using var conn = new SqliteConnection($"Data Source={path}");
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = """
+                CREATE TABLE "DeviceContacts" ("Id" TEXT NOT NULL CONSTRAINT "PK_DeviceContacts" PRIMARY KEY, "DisplayName" TEXT NOT NULL,
+                "GivenName" TEXT NOT NULL, "FamilyName" TEXT NOT NULL, "PhoneNumber" TEXT NOT NULL, "Email" TEXT, "Company" TEXT,
+                "PhoneType" INTEGER NOT NULL, "LastSynced" TEXT NOT NULL);
+                INSERT INTO "DeviceContacts" VALUES ('c0', 'Bo', '', '', '0600', NULL, NULL, 0, '2026-01-01');
+                """;
+            cmd.ExecuteNonQuery();
+        });
+        await host.Get<IDbInitializationService>().EnsureInitializedAsync();
+
+        await using var db = await host.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
+        db.DeviceContacts.AddRange(
+            new CachedDeviceContact { Id = "c1", DisplayName = "Ann", PhoneNumber = "0700" },
+            new CachedDeviceContact { Id = "c1", DisplayName = "Ann", PhoneNumber = "0800" });
+        await db.SaveChangesAsync();
+        Assert.Equal(new[] { "0600", "0700", "0800" }, await db.DeviceContacts.OrderBy(c => c.PhoneNumber).Select(c => c.PhoneNumber).ToArrayAsync());
+    }
+
+    [Fact]
     public async Task OldCallHistoryTableGainsTheAccountColumns()
     {
         using var host = new SharedHost(path =>

@@ -13,7 +13,8 @@ namespace Softphone.Shared.Data.Migrations
     {
         /// <summary>
         /// SQLite cannot alter a primary key in place, so the table is copied into a new one and
-        /// renamed. SELECT * relies on the column order matching the new table. INSERT OR IGNORE
+        /// renamed. The columns are named, so a PlatformContactId column that the startup DDL already
+        /// added is left behind (DeviceContactPlatformId adds it again). INSERT OR IGNORE
         /// drops any row whose (Id, PhoneNumber) pair repeats, though none can under the old Id
         /// key. Only the LastSynced index is rebuilt; the PhoneNumber index is gone after this
         /// step.
@@ -36,7 +37,7 @@ namespace Softphone.Shared.Data.Migrations
                 );
 
                 INSERT OR IGNORE INTO ""DeviceContacts_new""
-                    SELECT * FROM ""DeviceContacts"";
+                    SELECT ""Id"", ""DisplayName"", ""GivenName"", ""FamilyName"", ""PhoneNumber"", ""Email"", ""Company"", ""PhoneType"", ""LastSynced"" FROM ""DeviceContacts"";
 
                 DROP TABLE ""DeviceContacts"";
 
