@@ -37,6 +37,7 @@ public sealed class IceRtpSession : IDisposable
     private readonly bool _deferCapture;
     private volatile bool _captureRequested;
     private volatile bool _captureWaitingForRequest;
+    private readonly object _captureGate = new();
 
     // Tick of the last RTP packet received on this session. Read by
     // CallSessionManager's ICE watchdog to detect zombie ICE-CONNECTED
@@ -77,8 +78,14 @@ public sealed class IceRtpSession : IDisposable
         // The flag is set before checking _captureWaitingForRequest. If negotiation completes
         // after this line, OnAudioFormatsNegotiated sees _captureRequested and starts capture
         // itself, so the mic is not left off.
-        _captureRequested = true;
-        if (_captureWaitingForRequest)
+        bool waiting;
+        lock (_captureGate)
+        {
+            if (_captureRequested) return;
+            _captureRequested = true;
+            waiting = _captureWaitingForRequest;
+        }
+        if (waiting)
         {
             try
             {
@@ -334,13 +341,18 @@ public sealed class IceRtpSession : IDisposable
             // Inbound deferred-capture path: leave the mic stream
             // unregistered until CallSessionManager.AnswerCallAsync hits
             // Answered. See _deferCapture comment.
-            if (_deferCapture && !_captureRequested)
+            bool deferNow;
+            lock (_captureGate)
+            {
+                deferNow = _deferCapture && !_captureRequested;
+                if (deferNow) _captureWaitingForRequest = true;
+            }
+            if (deferNow)
             {
                 // This records that the sink is running but the mic was held back.
                 // StartCaptureNowAsync only calls StartAudio when this is set, so an answer
                 // arriving before negotiation just marks _captureRequested. That lets this path
                 // fall through to StartAudio itself.
-                _captureWaitingForRequest = true;
                 _logger?.LogInformation("[RTP] Audio capture deferred — inbound call awaiting answer");
                 return;
             }
