@@ -237,6 +237,7 @@ public class SharedAddressBookService : ISharedAddressBookService
             }
 
             await using var db = await OpenDbAsync(cancellationToken);
+            await using var transaction = await db.Database.BeginTransactionAsync(cancellationToken);
             // ExecuteDeleteAsync runs against the database at once, not at SaveChangesAsync.
             // Contacts are cleared before the books they belong to. Every API call has already
             // finished by this point, so a network failure earlier leaves the old cache untouched.
@@ -249,6 +250,7 @@ public class SharedAddressBookService : ISharedAddressBookService
             // stored when they are.
             await SetLastSyncTimeAsync(db, now, cancellationToken);
             await db.SaveChangesAsync(cancellationToken);
+            await transaction.CommitAsync(cancellationToken);
 
             _logger.LogInformation("Synced {BookCount} address books with {ContactCount} contacts",
                 books.Count, contacts.Count);
