@@ -55,10 +55,10 @@ public class SipAccountService : ISipAccountService
         // opens, reload the accounts that were skipped at startup.
         _protectedData.BecameAvailable += OnProtectedDataBecameAvailable;
 
-        // The task is discarded on purpose: failures are caught and logged inside
-        // EnsureInitializedAsync, so nothing escapes unobserved. Every public member awaits it
-        // again before touching the list.
-        _ = EnsureInitializedAsync(); // Start lazy load; awaiting EnsureInitializedAsync() before each access
+        // The task is discarded on purpose: failures are logged inside EnsureInitializedAsync and
+        // a rethrown load failure is observed by the continuation, so nothing escapes unobserved.
+        // Every public member awaits it again before touching the list.
+        _ = EnsureInitializedAsync().ContinueWith(t => _ = t.Exception, TaskContinuationOptions.OnlyOnFaulted); // Start lazy load; awaiting EnsureInitializedAsync() before each access
     }
     
     /// <summary>
@@ -85,8 +85,8 @@ public class SipAccountService : ISipAccountService
         {
             // Every caller that joined this attempt sees the same failure; each then asks
             // ClearInitTaskAsync to retire it, and the reference check there makes only the first
-            // of those calls clear it. Failures are swallowed, so callers go on to read an empty
-            // list for this access.
+            // of those calls clear it. Storage-unavailable failures are swallowed, so callers go on
+            // to read an empty list for this access; other failures are rethrown to the caller.
             await startedInit;
         }
         catch (StorageUnavailableException ex)
@@ -100,6 +100,7 @@ public class SipAccountService : ISipAccountService
         {
             _logger.LogError(ex, "[SIP-ACCOUNTS] Account load failed — will retry on next access");
             await ClearInitTaskAsync(startedInit);
+            throw;
         }
     }
 
@@ -973,8 +974,29 @@ public class SipAccountService : ISipAccountService
             else
             {
                 // A server response replaces the whole object, so local-only fields such as
-                // endpoints, MWI counts and codec settings are not copied over.
+                // endpoints, MWI counts and codec settings are copied over from the existing one.
                 updatedAccount = SipAccount.FromDto(dto);
+                updatedAccount.IsDefault = existingAccount.IsDefault;
+                updatedAccount.Password = existingAccount.Password;
+                updatedAccount.Transport = existingAccount.Transport;
+                updatedAccount.AccountType = existingAccount.AccountType;
+                updatedAccount.OAuthAccessToken = existingAccount.OAuthAccessToken;
+                updatedAccount.OAuthRefreshToken = existingAccount.OAuthRefreshToken;
+                updatedAccount.CodecPreferences = existingAccount.CodecPreferences;
+                updatedAccount.DtmfMode = existingAccount.DtmfMode;
+                updatedAccount.MwiNewCount = existingAccount.MwiNewCount;
+                updatedAccount.MwiOldCount = existingAccount.MwiOldCount;
+                updatedAccount.MwiLastNotifyAtUtc = existingAccount.MwiLastNotifyAtUtc;
+                updatedAccount.MwiAcknowledgedCount = existingAccount.MwiAcknowledgedCount;
+                updatedAccount.MwiSubscribeEnabled = existingAccount.MwiSubscribeEnabled;
+                updatedAccount.MwiSubscribeUriOverride = existingAccount.MwiSubscribeUriOverride;
+                updatedAccount.VoicemailShortcode = existingAccount.VoicemailShortcode;
+                updatedAccount.IsOnNet = existingAccount.IsOnNet;
+                updatedAccount.LastNetCheckAtUtc = existingAccount.LastNetCheckAtUtc;
+                updatedAccount.PushGateways = existingAccount.PushGateways;
+                updatedAccount.Endpoints = existingAccount.Endpoints;
+                updatedAccount.MediaServices = existingAccount.MediaServices;
+                updatedAccount.SelectedPushGatewayRegion = existingAccount.SelectedPushGatewayRegion;
             }
             
             // Update password if provided
@@ -1166,7 +1188,19 @@ public class SipAccountService : ISipAccountService
                 AppVersion = "1.0.0"
             };
 
-            var response = await _apiService.RegisterSipAccountAsync(request);
+            SipRegistrationResponse response;
+            try
+            {
+                response = await _apiService.RegisterSipAccountAsync(request);
+            }
+            catch (Exception regEx)
+            {
+                account.RegistrationStatus = SipRegistrationStatus.Failed;
+                account.LastError = regEx.Message;
+                AccountRegistrationChanged?.Invoke(this, new SipAccountRegistrationEventArgs(
+                    account, oldStatus, account.RegistrationStatus, regEx.Message));
+                throw;
+            }
             
             // Update account status
             account.RegistrationStatus = response.Success ? SipRegistrationStatus.Registered : SipRegistrationStatus.Failed;
@@ -1364,7 +1398,14 @@ public class SipAccountService : ISipAccountService
                 account.RegistrationExpiry.Value.Subtract(DateTime.UtcNow).TotalMinutes < 5)
             {
                 // Refresh registration if expiring in less than 5 minutes
-                _ = await RegisterAccountAsync(account.Id);
+                try
+                {
+                    _ = await RegisterAccountAsync(account.Id);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Failed to refresh registration for account {AccountId}", account.Id);
+                }
             }
         }
     }
