@@ -75,15 +75,12 @@ public class SipTransportHealthMonitor : IDisposable
             var activeCalls = _getActiveCallCount();
             var stats = _protection.GetStats();
 
-            var elapsed = (now - _lastHealthCheck).TotalSeconds;
-            // Both sides hold the current one-second counter, not a running total. For example,
-            // 300 now against 100 last time over 300 seconds gives about 0.67 per second, and the
-            // result can be negative.
-            var messagesSinceLastCheck = stats.CurrentMessagesPerSecond - _lastMessageCount;
-            var messagesPerSecond = elapsed > 0 ? messagesSinceLastCheck / elapsed : 0;
+            // The stats hold the current one-second counter, not a running total, so it is
+            // already a per-second rate.
+            var messagesPerSecond = (double)stats.CurrentMessagesPerSecond;
 
             _lastHealthCheck = now;
-            // Stored so the next check can take its difference from this value.
+            // Stored as the value seen at this check.
             _lastMessageCount = stats.CurrentMessagesPerSecond;
 
             _logger?.LogDebug(
