@@ -78,12 +78,22 @@ namespace Softphone.Shared.Services
                 result.ItemsAdded += callHistoryResult.ItemsAdded;
                 result.ItemsUpdated += callHistoryResult.ItemsUpdated;
                 result.ItemsDeleted += callHistoryResult.ItemsDeleted;
+                if (!callHistoryResult.Success)
+                {
+                    result.Success = false;
+                    result.ErrorMessage = callHistoryResult.ErrorMessage;
+                }
 
                 // Sync voicemails via API
                 var voicemailsResult = await SyncVoicemailsAsync(cancellationToken);
                 result.ItemsAdded += voicemailsResult.ItemsAdded;
                 result.ItemsUpdated += voicemailsResult.ItemsUpdated;
                 result.ItemsDeleted += voicemailsResult.ItemsDeleted;
+                if (!voicemailsResult.Success)
+                {
+                    result.Success = false;
+                    result.ErrorMessage ??= voicemailsResult.ErrorMessage;
+                }
 
                 _logger.LogInformation("Full sync completed. Added: {Added}, Updated: {Updated}, Deleted: {Deleted}",
                     result.ItemsAdded, result.ItemsUpdated, result.ItemsDeleted);
