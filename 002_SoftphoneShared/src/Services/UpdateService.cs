@@ -180,10 +180,10 @@ internal sealed class VanillaHttpFileDownloader : IFileDownloader
         using var req = new HttpRequestMessage(HttpMethod.Get, url);
         ApplyHeaders(req, headers);
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancelToken);
-        // A zero or negative timeout falls back to 30 seconds. The linked source cancels on either
-        // the caller's token or the deadline, and that deadline covers the whole body copy as well
-        // as the headers.
-        cts.CancelAfter(TimeSpan.FromSeconds(timeout > 0 ? timeout : 30));
+        // The timeout is in minutes; a zero or negative value falls back to 30 minutes. The linked
+        // source cancels on either the caller's token or the deadline, and that deadline covers the
+        // whole body copy as well as the headers.
+        cts.CancelAfter(TimeSpan.FromMinutes(timeout > 0 ? timeout : 30));
 
         // ResponseHeadersRead returns once the headers arrive, so the body is streamed in chunks
         // and can report progress instead of being buffered whole.
