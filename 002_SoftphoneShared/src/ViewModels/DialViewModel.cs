@@ -572,7 +572,7 @@ namespace Softphone.Shared.ViewModels
                 if (!_initialAccountLoadComplete)
                 {
                     // Initial load - select default account or first account
-                    SelectedAccount = accounts.FirstOrDefault(a => a.IsDefault) ?? accounts.FirstOrDefault();
+                    SelectedAccount = Accounts.FirstOrDefault(a => a.IsDefault) ?? Accounts.FirstOrDefault();
                     _initialAccountLoadComplete = true;
                     _logger?.LogInformation("Initial account load - selected default account: {AccountName}", SelectedAccount?.AccountName ?? "none");
                 }
@@ -590,14 +590,14 @@ namespace Softphone.Shared.ViewModels
                         else
                         {
                             // Previously selected account is no longer available, fall back to default
-                            SelectedAccount = accounts.FirstOrDefault(a => a.IsDefault) ?? accounts.FirstOrDefault();
+                            SelectedAccount = Accounts.FirstOrDefault(a => a.IsDefault) ?? Accounts.FirstOrDefault();
                             _logger?.LogInformation("Previously selected account no longer available, using default: {AccountName}", SelectedAccount?.AccountName ?? "none");
                         }
                     }
                     else
                     {
                         // No previous selection exists, use default
-                        SelectedAccount = accounts.FirstOrDefault(a => a.IsDefault) ?? accounts.FirstOrDefault();
+                        SelectedAccount = Accounts.FirstOrDefault(a => a.IsDefault) ?? Accounts.FirstOrDefault();
                     }
                 }
 

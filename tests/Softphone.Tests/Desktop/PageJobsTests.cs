@@ -109,6 +109,9 @@ public class PageJobsTests(DesktopProgram program)
         await program.OnMain(() => vm.SetDefaultAccountCommand.ExecuteAsync(Row()));
         Assert.True(Row().IsDefault);
         Assert.Equal(account.Id, (await Accounts.GetDefaultAccountAsync())!.Id);
+        var dial = program.Get<Softphone.Shared.ViewModels.DialViewModel>(); // a disabled default is not dialled from
+        await program.OnMain(() => dial.LoadAccountsAsync());
+        Assert.NotEqual(account.Id, dial.SelectedAccount?.Id);
 
         var deleting = program.OnMain(() => vm.DeleteAccountCommand.ExecuteAsync(Row()));
         await program.ChooseAsync("Delete Account", 1);
