@@ -15,6 +15,9 @@ namespace Softphone.Desktop
     {
         protected override MauiApp CreateMauiApp () => MauiProgram.CreateMauiApp ();
 
+        [DllImport("/usr/lib/libobjc.dylib", EntryPoint = "objc_msgSend")]
+        private static extern IntPtr objc_msgSend_IntPtr(IntPtr receiver, IntPtr selector);
+
         [Export ("application:didFinishLaunchingWithOptions:")]
         public override bool FinishedLaunching (UIApplication application, NSDictionary? launchOptions)
         {
@@ -28,10 +31,14 @@ namespace Softphone.Desktop
             InstallCloseInterceptAfterDelay();
 
             // Register for sleep/wake notifications to handle relocation + proactive re-registration
-            Foundation.NSNotificationCenter.DefaultCenter.AddObserver(
+            var workspace = objc_msgSend_IntPtr(ObjCRuntime.Class.GetHandle("NSWorkspace"),
+                ObjCRuntime.Selector.GetHandle("sharedWorkspace"));
+            var workspaceCenter = ObjCRuntime.Runtime.GetNSObject<Foundation.NSNotificationCenter>(
+                objc_msgSend_IntPtr(workspace, ObjCRuntime.Selector.GetHandle("notificationCenter")))!;
+            workspaceCenter.AddObserver(
                 new NSString("NSWorkspaceWillSleepNotification"),
                 OnSystemWillSleep);
-            Foundation.NSNotificationCenter.DefaultCenter.AddObserver(
+            workspaceCenter.AddObserver(
                 new NSString("NSWorkspaceDidWakeNotification"),
                 OnSystemDidWake);
 

@@ -1,5 +1,6 @@
 // Stands in for the AppKit objects the Mac files reach through objc_msgSend (see native/objc.c):
-// NSApplication (key window, window list, activation, Dock attention), NSArray, NSWindow
+// NSApplication (key window, window list, activation, Dock attention), NSWorkspace (its
+// notification center, where sleep and wake are posted), NSArray, NSWindow
 // (delegate, miniaturise, restore), NSProcessInfo (automatic termination), NSStatusBar with its
 // status items and their buttons (title, image, target/action) and NSImage (the host has no asset
 // catalog, so no named image is found). Messages to a managed NSObject are delivered to the method
@@ -16,10 +17,16 @@ public static unsafe class AppKitHost
     private static readonly NSApplicationStandIn _application = new();
     private static readonly NSProcessInfoStandIn _processInfo = new();
     private static readonly NSStatusBarStandIn _statusBar = new();
+    private static readonly NSWorkspaceStandIn _workspace = new();
 
     public static bool AutomaticTerminationDisabled => _processInfo.AutomaticTerminationDisabled;
 
     internal static NSApplicationStandIn Application => _application;
+
+    /// <summary>
+    /// NSWorkspace's own notification center, where macOS posts sleep and wake.
+    /// </summary>
+    public static NSNotificationCenter WorkspaceCenter => _workspace.NotificationCenter;
 
     [DllImport("libmachost-objc", EntryPoint = "machost_set_dispatch")]
     private static extern void SetDispatch(delegate* unmanaged<nint, nint, nint, nint, double, double, nint> dispatch);
@@ -73,6 +80,7 @@ public static unsafe class AppKitHost
                 ("NSApplication", "sharedApplication") => _application.Handle,
                 ("NSProcessInfo", "processInfo") => _processInfo.Handle,
                 ("NSStatusBar", "systemStatusBar") => _statusBar.Handle,
+                ("NSWorkspace", "sharedWorkspace") => _workspace.Handle,
                 ("NSImage", "imageNamed:") => 0,
                 _ => Unknown(className, selector),
             };
@@ -251,6 +259,16 @@ internal sealed class NSWindowStandIn : AppKitObject
         Console.WriteLine("[MacHost] window closed");
         AppKitHost.Application.RemoveWindow(this);
         (Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault() as Microsoft.Maui.IWindow)?.Destroying();
+    }
+}
+
+internal sealed class NSWorkspaceStandIn : AppKitObject
+{
+    public NSNotificationCenter NotificationCenter { get; } = new();
+
+    public override nint Receive(string selector, nint arg1, nint arg2, double d1, double d2)
+    {
+        return selector == "notificationCenter" ? NotificationCenter.Handle : Unknown(selector);
     }
 }
 

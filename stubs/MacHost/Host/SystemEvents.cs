@@ -6,8 +6,9 @@
 //   click-status-item clicks the app's menu-bar status item;
 //   any other line with a ':' is a URL (tel:5551234, beacon://...) handed to the app delegate's
 //   OpenUrl;
-//   any other word is a notification name posted to NSNotificationCenter.DefaultCenter
-//   (e.g. NSWorkspaceWillSleepNotification, NSWorkspaceDidWakeNotification).
+//   any other word is a notification name, posted to NSWorkspace's notification center when it
+//   starts with NSWorkspace (NSWorkspaceWillSleepNotification, NSWorkspaceDidWakeNotification),
+//   else to NSNotificationCenter.DefaultCenter.
 // The end of standard input ends nothing: the app keeps running.
 using Foundation;
 using UIKit;
@@ -66,7 +67,8 @@ internal static class SystemEvents
         else
         {
             Console.WriteLine($"[MacHost] posting notification: {text}");
-            NSNotificationCenter.DefaultCenter.PostNotificationName(text, null);
+            var center = text.StartsWith("NSWorkspace") ? AppKitHost.WorkspaceCenter : NSNotificationCenter.DefaultCenter;
+            center.PostNotificationName(text, null);
         }
     }
 }

@@ -56,6 +56,8 @@ public static class Runtime
         return _objects.TryGetValue(handle, out var weak) && weak.TryGetTarget(out var obj) ? obj : null;
     }
 
+    public static T? GetNSObject<T>(IntPtr handle) where T : NSObject => GetNSObject(handle) as T;
+
     internal static IntPtr Register(NSObject obj)
     {
         var handle = (IntPtr)Interlocked.Add(ref _next, 16);

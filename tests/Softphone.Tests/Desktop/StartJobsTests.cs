@@ -100,12 +100,12 @@ public class StartJobsTests(DesktopProgram program)
     {
         await ProvisionAsync();
         var sip = program.Get<SipService>();
-        await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceWillSleepNotification", null));
+        await program.OnMain(() => AppKitHost.WorkspaceCenter.PostNotificationName("NSWorkspaceWillSleepNotification", null));
         await sip.UnregisterAccountAsync(sip.CurrentAccount!.Id);
         await Task.Delay(TimeSpan.FromSeconds(7)); // past the 5 s retry of a running program
         bool Registered() => sip.RegisteredAccounts.Any(a => a.Username == "102"); // other tests' accounts stay registered
         Assert.False(Registered());
-        await program.OnMain(() => NSNotificationCenter.DefaultCenter.PostNotificationName("NSWorkspaceDidWakeNotification", null));
+        await program.OnMain(() => AppKitHost.WorkspaceCenter.PostNotificationName("NSWorkspaceDidWakeNotification", null));
         await DesktopProgram.WaitUntilAsync(Registered, 30);
     }
 
