@@ -157,7 +157,8 @@ public class MacAudioService : IAudioService, IDisposable
                             "Re-wiring player node after VP enable — output format: {Rate}Hz, {Channels}ch, {Format}",
                             vpOutputFormat.SampleRate, vpOutputFormat.ChannelCount, vpOutputFormat.CommonFormat);
                         _audioEngine.DisconnectNodeOutput(_playerNode);
-                        _audioEngine.Connect(_playerNode, captureOutputNode, vpOutputFormat);
+                        _audioEngine.Connect(_playerNode, captureOutputNode,
+                            new AVAudioFormat(AVAudioCommonFormat.PCMFloat32, vpOutputFormat.SampleRate, 1, false));
                         // Updating the playback rate can switch ConvertBytesToAudioBuffer between
                         // the direct and the resampling path on the next packet.
                         _playbackSampleRate = (int)vpOutputFormat.SampleRate;
@@ -335,12 +336,15 @@ public class MacAudioService : IAudioService, IDisposable
                 
                 if (_audioEngine != null && _isCapturing)
                 {
-                    // Stopping capture tears down the whole shared engine, including any player
-                    // node attached for playback.
+                    // Stopping capture tears down the whole shared engine only when no playback
+                    // is using it; otherwise just the capture tap is removed.
                     _audioEngine.InputNode.RemoveTapOnBus(0);
-                    _audioEngine.Stop();
-                    _audioEngine.Dispose();
-                    _audioEngine = null;
+                    if (!_isPlaying)
+                    {
+                        _audioEngine.Stop();
+                        _audioEngine.Dispose();
+                        _audioEngine = null;
+                    }
                     _isCapturing = false;
                     _logger?.LogInformation("Audio capture stopped after {Count} chunks", _capturePacketCount);
                 }
@@ -621,8 +625,7 @@ public class MacAudioService : IAudioService, IDisposable
         {
             lock (_audioEngineLock)
             {
-                // Only the player node is removed; the engine stays so a running capture
-                // continues.
+                // The player node is removed; the engine stays while a capture is running.
                 if (_playerNode != null && _isPlaying)
                 {
                     _playerNode.Stop();
@@ -641,6 +644,14 @@ public class MacAudioService : IAudioService, IDisposable
                     }
 
                     _isPlaying = false;
+                    // A capture stopped during playback left the engine to it; with neither left
+                    // it is torn down here.
+                    if (!_isCapturing && _audioEngine != null)
+                    {
+                        _audioEngine.Stop();
+                        _audioEngine.Dispose();
+                        _audioEngine = null;
+                    }
                     _logger?.LogInformation(
                         "Mac audio playback stopped (received: {Received}, played: {Played})",
                         _playbackPacketsReceived, _playbackPacketsPlayed);
@@ -793,7 +804,9 @@ public class MacAudioService : IAudioService, IDisposable
             if (!_isPlaying || _playerNode == null || _audioEngine == null)
                 return;
 
-            // Keep scheduling buffers until we reach minimum in-flight count or queue is empty
+            // Keep scheduling buffers until we reach minimum in-flight count or queue is empty.
+            // Held under the playback lock so writers and completion callbacks schedule one at a time.
+            lock (_playbackLock)
             while (true)
             {
                 // Get next buffer from queue
@@ -1015,7 +1028,8 @@ public class MacAudioService : IAudioService, IDisposable
             // SLOW PATH: Codec rate differs from hardware rate — resampling required.
             // Create converter on first use only — persistent converter preserves inter-packet
             // state for smooth resampling without discontinuities between packets.
-            if (_playbackConverter == null || _playbackSourceFormat == null || _playbackDestFormat == null)
+            if (_playbackConverter == null || _playbackSourceFormat == null || _playbackDestFormat == null
+                || _playbackSourceFormat.SampleRate != _sampleRate || _playbackDestFormat.SampleRate != _playbackSampleRate)
             {
                 _playbackSourceFormat = new AVAudioFormat(
                     AVAudioCommonFormat.PCMInt16,
@@ -1023,6 +1037,7 @@ public class MacAudioService : IAudioService, IDisposable
                 _playbackDestFormat = new AVAudioFormat(
                     AVAudioCommonFormat.PCMFloat32,
                     _playbackSampleRate, CHANNELS, false);
+                _playbackConverter?.Dispose();
                 _playbackConverter = new AVAudioConverter(_playbackSourceFormat!, _playbackDestFormat!);
                 if (_playbackConverter == null)
                 {
