@@ -78,7 +78,10 @@ namespace Softphone.Desktop.Services
                     // fails on its own, for example when no audio device is present.
                     lock (_lock)
                     {
-                        _isPlaying = false;
+                        if (ReferenceEquals(_ringCts, ringCts))
+                        {
+                            _isPlaying = false;
+                        }
                     }
                 }
             });
