@@ -241,14 +241,14 @@ public partial class ActiveCallPage : ContentPage, IQueryAttributable
         var card = new Border
         {
             Style = StaticResource<Style>("SurfaceContainer"),
-            Padding = (Thickness)StaticResource<object>("Space3XL"),
+            Padding = new Thickness(StaticResource<double>("Space3XL")),
             Content = cardContent
         };
 
         var root = new VerticalStackLayout
         {
             Spacing = 0,
-            Padding = (Thickness)StaticResource<object>("Space3XL"),
+            Padding = new Thickness(StaticResource<double>("Space3XL")),
             HorizontalOptions = LayoutOptions.Center,
             VerticalOptions = LayoutOptions.Center,
             WidthRequest = 420,
