@@ -113,10 +113,14 @@ public partial class ConsolePage : ContentView
             if (_started)
             {
                 // Cleared before awaiting StopAsync. If stopping throws, the console is still
-                // treated as stopped, and the exception escapes this async void method.
+                // treated as stopped, and the exception is logged.
                 _started = false;
                 await _viewModel.StopAsync();
             }
+        }
+        catch (Exception ex)
+        {
+            _logger?.LogWarning(ex, "The Operator Console could not be stopped.");
         }
         finally
         {
@@ -345,7 +349,14 @@ public partial class ConsolePage : ContentView
         // Blank or cancelled input adds nothing, and the name is trimmed before it is stored.
         if (!string.IsNullOrWhiteSpace(name))
         {
-            await _viewModel.AddGroupAsync(name.Trim());
+            try
+            {
+                await _viewModel.AddGroupAsync(name.Trim());
+            }
+            catch (Exception ex)
+            {
+                _logger?.LogWarning(ex, "Adding a group failed.");
+            }
         }
     }
 
