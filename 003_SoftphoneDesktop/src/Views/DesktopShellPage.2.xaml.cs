@@ -535,6 +535,16 @@ public partial class DesktopShellPage
 
         var allDevices = _audioService.GetAvailableDevices();
 
+        // Remember the chosen devices by id so a reload keeps the same devices selected
+        int oldInputIndex = InputDevicePicker.SelectedIndex;
+        string? selectedInputId = _inputDevices != null && oldInputIndex >= 0 && oldInputIndex < _inputDevices.Count
+            ? _inputDevices[oldInputIndex].Id
+            : null;
+        int oldOutputIndex = OutputDevicePicker.SelectedIndex;
+        string? selectedOutputId = _outputDevices != null && oldOutputIndex >= 0 && oldOutputIndex < _outputDevices.Count
+            ? _outputDevices[oldOutputIndex].Id
+            : null;
+
         // Split into input and output devices by id prefix
         _inputDevices = allDevices.Where(d => d.Id.StartsWith("in_")).ToList();
         _outputDevices = allDevices.Where(d => d.Id.StartsWith("out_")).ToList();
@@ -543,12 +553,14 @@ public partial class DesktopShellPage
         InputDevicePicker.ItemsSource = _inputDevices.Select(d => d.Name).ToList();
         OutputDevicePicker.ItemsSource = _outputDevices.Select(d => d.Name).ToList();
 
-        // Select first device by default if nothing selected
-        if (_inputDevices.Count > 0 && InputDevicePicker.SelectedIndex < 0)
-            InputDevicePicker.SelectedIndex = 0;
+        // Reselect the previously chosen device by id; otherwise select the first device
+        int inputIndex = _inputDevices.Select(d => d.Id).ToList().IndexOf(selectedInputId ?? string.Empty);
+        if (_inputDevices.Count > 0)
+            InputDevicePicker.SelectedIndex = Math.Max(inputIndex, 0);
 
-        if (_outputDevices.Count > 0 && OutputDevicePicker.SelectedIndex < 0)
-            OutputDevicePicker.SelectedIndex = 0;
+        int outputIndex = _outputDevices.Select(d => d.Id).ToList().IndexOf(selectedOutputId ?? string.Empty);
+        if (_outputDevices.Count > 0)
+            OutputDevicePicker.SelectedIndex = Math.Max(outputIndex, 0);
     }
 
     private async void OnInputDeviceSelected(object? sender, EventArgs e)
