@@ -242,6 +242,8 @@ public partial class DialPage : ContentView
         }
     }
 
+    private readonly Dictionary<Border, Microsoft.Maui.Graphics.Color?> _flashTextColors = new();
+
     private async void FlashButton(Border button)
     {
         var label = button.Content as Label;
@@ -249,7 +251,11 @@ public partial class DialPage : ContentView
         var normalBg = (Microsoft.Maui.Graphics.Color)Application.Current!.Resources["SurfacePrimary"]!;
         // The label's own color is saved so it can be restored after the flash; TextPrimary is
         // used only when none was read.
-        var normalText = label?.TextColor;
+        if (!_flashTextColors.TryGetValue(button, out var normalText))
+        {
+            normalText = label?.TextColor;
+            _flashTextColors[button] = normalText;
+        }
 
         button.BackgroundColor = accentColor;
         if (label is not null)
@@ -258,6 +264,7 @@ public partial class DialPage : ContentView
         // The highlight lasts 120 ms. Overlapping presses can each restore colors independently,
         // since nothing cancels an earlier flash.
         await Task.Delay(120);
+        _flashTextColors.Remove(button);
         button.BackgroundColor = normalBg;
         if (label is not null)
             label.TextColor = normalText ?? (Microsoft.Maui.Graphics.Color)Application.Current!.Resources["TextPrimary"]!;
