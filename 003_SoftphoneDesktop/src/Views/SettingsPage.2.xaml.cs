@@ -11,10 +11,11 @@ public partial class SettingsPage : ContentView
     private View BuildSettingsLayout()
     {
         var accountPanel = new VerticalStackLayout();
-        accountPanel.SetBinding(VisualElement.IsVisibleProperty, nameof(SettingsViewModel.HasAccountPanel));
+        accountPanel.SetBinding(VisualElement.IsVisibleProperty,
+            new Binding("BindingContext." + nameof(SettingsViewModel.HasAccountPanel), source: this));
         // Rebinds the context so every binding inside the panel resolves against the account view
-        // model, not the settings view model. The panel's own IsVisible binding is set before this
-        // line and still reads HasAccountPanel.
+        // model, not the settings view model. The panel's own IsVisible binding reads
+        // HasAccountPanel through the page's context.
         accountPanel.SetBinding(BindableObject.BindingContextProperty, nameof(SettingsViewModel.Account));
 
         var signedOutPanel = new VerticalStackLayout();
