@@ -33,6 +33,10 @@ public class SipAccountLocalService : ISipAccountLocalService
     /// it.
     /// </summary>
     private readonly SemaphoreSlim _lock = new SemaphoreSlim(1, 1);
+    /// <summary>
+    /// Set when the stored list could not be read, so the empty cache must not be written back.
+    /// </summary>
+    private bool _loadFailed;
 
     public SipAccountLocalService(ILogger<SipAccountLocalService> logger, IStorageService storageService)
     {
@@ -57,6 +61,11 @@ public class SipAccountLocalService : ISipAccountLocalService
             var accounts = await _storageService.GetAsync<List<AccountBase>>(AccountsKey);
             _accountsCache = accounts ?? new List<AccountBase>();
         }
+        catch (Exception ex)
+        {
+            _loadFailed = true;
+            _logger.LogError(ex, "Failed to load stored SIP accounts");
+        }
         finally
         {
             _lock.Release();
@@ -70,6 +79,10 @@ public class SipAccountLocalService : ISipAccountLocalService
     /// </summary>
     private async Task SaveAccountsAsync()
     {
+        if (_loadFailed)
+        {
+            throw new InvalidOperationException("Stored accounts could not be loaded");
+        }
         await _storageService.SetAsync(AccountsKey, _accountsCache);
     }
 
@@ -208,8 +221,11 @@ public class SipAccountLocalService : ISipAccountLocalService
             // Update modified timestamp
             account.ModifiedAt = DateTime.UtcNow;
 
-            // Handle default account changes
-            if (account.IsDefault && !existingAccount.IsDefault)
+            // Handle default account changes. The caller may pass the cached object itself, so
+            // another account still flagged default also counts as a change.
+            var becomesDefault = account.IsDefault &&
+                (!existingAccount.IsDefault || _accountsCache.Any(a => a.Id != account.Id && a.IsDefault));
+            if (becomesDefault)
             {
                 foreach (var otherAccount in _accountsCache)
                 {
@@ -256,9 +272,9 @@ public class SipAccountLocalService : ISipAccountLocalService
             _logger.LogInformation("Updated SIP account: {AccountName} ({Id})", account.AccountName, account.Id);
             AccountUpdated?.Invoke(this, new AccountChangedEventArgs(account, AccountChangeType.Updated));
 
-            // existingAccount is the object as it was before the update, so this compares the old
-            // default flag with the new one.
-            if (account.IsDefault && !existingAccount.IsDefault)
+            // becomesDefault was worked out before the other accounts were cleared, so it reflects
+            // the state before the update.
+            if (becomesDefault)
             {
                 DefaultAccountChanged?.Invoke(this, new AccountChangedEventArgs(account, AccountChangeType.DefaultChanged));
             }
