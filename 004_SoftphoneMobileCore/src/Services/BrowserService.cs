@@ -12,11 +12,11 @@ public class BrowserService : IBrowserService
     /// <inheritdoc/>
     public async Task OpenAsync(string url, BrowserLaunchMode launchMode)
     {
-        // Any launch mode not listed here maps to SystemPreferred, the same as System.
+        // Any launch mode not listed here maps to SystemPreferred.
         var mauiLaunchMode = launchMode switch
         {
-            BrowserLaunchMode.System => Microsoft.Maui.ApplicationModel.BrowserLaunchMode.SystemPreferred,
-            BrowserLaunchMode.SystemPreferred => Microsoft.Maui.ApplicationModel.BrowserLaunchMode.External,
+            BrowserLaunchMode.System => Microsoft.Maui.ApplicationModel.BrowserLaunchMode.External,
+            BrowserLaunchMode.SystemPreferred => Microsoft.Maui.ApplicationModel.BrowserLaunchMode.SystemPreferred,
             _ => Microsoft.Maui.ApplicationModel.BrowserLaunchMode.SystemPreferred
         };
 

@@ -12,8 +12,7 @@ public enum BrowserLaunchMode
     External = 1,
 
     /// <summary>
-    /// The platform's own in-app browser (the mobile BrowserService opens it as MAUI's
-    /// SystemPreferred).
+    /// The system's browser (the mobile BrowserService opens it as MAUI's External).
     /// </summary>
     System = 2
 }
