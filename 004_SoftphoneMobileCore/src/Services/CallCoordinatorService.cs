@@ -156,10 +156,10 @@ namespace Softphone.Mobile.Core.Services
                 }
                 else if (call.IsIncoming)
                 {
-                    /* WHAT: Incoming calls need the incoming page (Answer/Hang Up controls), not active call page. */
+                    /* WHAT: A restored incoming call here is already connected, so it gets the active call page. */
                     /* WHY: OS comms UI normally handles ringing calls, but app restore still needs UI continuity. */
-                    _logger?.LogInformation("[CallCoordinator] Restoring incoming call modal on startup for CallId: {CallId}", call.CallId);
-                    OnShowIncomingCallModal(this, call);
+                    _logger?.LogInformation("[CallCoordinator] Restoring active call modal on startup for incoming CallId: {CallId}", call.CallId);
+                    OnShowActiveCallModal(this, call);
                 }
                 else
                 {
