@@ -114,7 +114,7 @@ public partial class ContactNameResolver : IContactNameResolver
                     AddEntry(map, contact.Number, contact.Name);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.LogWarning(ex, "Failed to load directory contacts for scoped caller-name resolution (system {PhoneSystemId})", phoneSystemId);
             }
@@ -173,7 +173,7 @@ public partial class ContactNameResolver : IContactNameResolver
                     AddEntry(map, contact.Number, contact.Name);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.LogWarning(ex, "Failed to load directory contacts for caller-name resolution");
             }
