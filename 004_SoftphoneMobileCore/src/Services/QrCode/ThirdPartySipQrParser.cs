@@ -72,9 +72,19 @@ public static class ThirdPartySipQrParser
         if (string.IsNullOrWhiteSpace(user) || string.IsNullOrWhiteSpace(domain))
             return null;
 
+        // A ":port" suffix on the domain is split off and used when no "port" key is given.
+        var domainPort = 0;
+        var domainColon = domain.IndexOf(':');
+        if (domainColon > 0)
+        {
+            int.TryParse(domain[(domainColon + 1)..], out domainPort);
+            domain = domain[..domainColon];
+        }
+
         // TryParse writes 0 on failure, so a missing, non-numeric, zero or negative port becomes
         // 5060; e.g. "port=abc" gives 5060.
         int.TryParse(dict.GetValueOrDefault("port"), out var port);
+        if (port <= 0) port = domainPort;
         if (port <= 0) port = 5060;
 
         // Transport is upper-cased so "tls" and "TLS" both turn secure transport on. Any other
@@ -209,7 +219,7 @@ public static class ThirdPartySipQrParser
             var port   = 5060;
             // The port must be a JSON number that fits Int32; a string "5060" is ignored. Zero or
             // negative numbers are kept as given.
-            if (root.TryGetProperty("port", out var portEl) && portEl.TryGetInt32(out var p))
+            if (root.TryGetProperty("port", out var portEl) && portEl.ValueKind == JsonValueKind.Number && portEl.TryGetInt32(out var p))
                 port = p;
 
             var transport = (GetStr(root, "transport") ?? "UDP").ToUpperInvariant();
