@@ -149,6 +149,7 @@ public class AudioPickerViewModel : BaseViewModel {
       if (SetProperty(ref _recordedAudioPath, value)) {
         OnPropertyChanged(nameof(HasRecordedAudio));
         OnPropertyChanged(nameof(CanSaveRecording));
+        (SaveRecordingCommand as Command)?.ChangeCanExecute();
       }
     }
   }
@@ -161,6 +162,7 @@ public class AudioPickerViewModel : BaseViewModel {
     set {
       if (SetProperty(ref _recordingName, value)) {
         OnPropertyChanged(nameof(CanSaveRecording));
+        (SaveRecordingCommand as Command)?.ChangeCanExecute();
       }
     }
   }
@@ -177,6 +179,7 @@ public class AudioPickerViewModel : BaseViewModel {
     set {
       if (SetProperty(ref _isSavingRecording, value)) {
         OnPropertyChanged(nameof(CanSaveRecording));
+        (SaveRecordingCommand as Command)?.ChangeCanExecute();
       }
     }
   }
