@@ -271,6 +271,14 @@ public class VoicemailSettingsViewModel : BaseViewModel
             return;
         }
 
+        // Without loaded settings the fields hold defaults, so saving would replace stored values.
+        if (_settings == null)
+        {
+            _logger.LogWarning("Cannot save voicemail settings before they have loaded");
+            await Ui.AlertAsync("Error", "Settings could not be loaded. Please try again.", "OK");
+            return;
+        }
+
         try
         {
             IsSaving = true;
