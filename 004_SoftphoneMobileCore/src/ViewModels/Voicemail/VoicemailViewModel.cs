@@ -89,8 +89,8 @@ public class VoicemailViewModel : BaseViewModel
                 OnPropertyChanged(nameof(SelectedAccountDisplayName));
                 _logger.LogInformation("Selected account changed to {AccountName}, reloading voicemails", value?.AccountName ?? GetLocalizedString("Dial_AllAccounts"));
                 // Every time the selection changes, a full reload starts. LoadAccountsAsync resets
-                // the selection to null, so setting it from a non-null value also triggers a
-                // reload of all accounts.
+                // the selection to null without going through this setter, so that reset starts
+                // no reload of its own.
                 MainThread.BeginInvokeOnMainThread(async () => await LoadVoicemailsAsync());
             }
         }
@@ -458,7 +458,9 @@ public class VoicemailViewModel : BaseViewModel
                 }
                 // Reloading accounts always clears the selection back to "all accounts".
                 // RefreshAsync restores the previous selection afterwards.
-                SelectedAccount = null;
+                _selectedAccount = null;
+                OnPropertyChanged(nameof(SelectedAccount));
+                OnPropertyChanged(nameof(SelectedAccountDisplayName));
             });
         }, "Loading accounts");
     }
