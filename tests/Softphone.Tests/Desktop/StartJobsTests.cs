@@ -18,8 +18,9 @@ using UIKit;
 namespace Softphone.Tests.Desktop;
 
 /// <summary>
-/// The jobs of the desktop program's start (JOBS D1, D5, D6, D23-D26, D30), each driven the way the
-/// host drives the running program: links handed to the app delegate, notifications, window and
+/// The jobs of the desktop program's start (start, provisioning link, registration, tel: link,
+/// control server, update check, status item and close-to-hide, microphone), each driven the way
+/// the host drives the running program: links handed to the app delegate, notifications, window and
 /// status-item clicks, and the control server over HTTP. Only SIP accounts 102 and 103 are used.
 /// </summary>
 [Collection(DesktopProgramCollection.Name)]
