@@ -18,24 +18,16 @@ public partial class AddSimManagement : Migration
         migrationBuilder.CreateTable(
             @"Apns",
             table => {
-                var _temp0 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp1 = table.Column<string>("nvarchar(100)", maxLength: 100, nullable: false);
-                var _temp2 = table.Column<string>("nvarchar(500)", maxLength: 500, nullable: false);
-                var _temp3 = table.Column<Guid>(@"uniqueidentifier", nullable: true);
-                var _temp4 = table.Column<DateTime>(@"datetime2", nullable: false);
-                var _temp5 = table.Column<DateTime>(@"datetime2", nullable: true);
-                var _temp6 = table.Column<bool>(@"bit", nullable: false);
-                var _temp7 = table.Column<DateTime>(@"datetime2", nullable: true);
                 return new
                 {
-                    Id = _temp0,
-                    Name = _temp1,
-                    Description = _temp2,
-                    PrivateOrganisationId = _temp3,
-                    CreatedAt = _temp4,
-                    CreatedAtUtc = _temp5,
-                    IsActive = _temp6,
-                    DeletedAt = _temp7
+                    Id = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    Name = table.Column<string>("nvarchar(100)", maxLength: 100, nullable: false),
+                    Description = table.Column<string>("nvarchar(500)", maxLength: 500, nullable: false),
+                    PrivateOrganisationId = table.Column<Guid>(@"uniqueidentifier", nullable: true),
+                    CreatedAt = table.Column<DateTime>(@"datetime2", nullable: false),
+                    CreatedAtUtc = table.Column<DateTime>(@"datetime2", nullable: true),
+                    IsActive = table.Column<bool>(@"bit", nullable: false),
+                    DeletedAt = table.Column<DateTime>(@"datetime2", nullable: true)
                 };
             },
             constraints: table => {
@@ -51,20 +43,14 @@ public partial class AddSimManagement : Migration
         migrationBuilder.CreateTable(
             @"SimSolutions",
             table => {
-                var _temp9 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp10 = table.Column<string>(@"nvarchar(200)", maxLength: 200, nullable: false);
-                var _temp11 = table.Column<string>(@"nvarchar(100)", maxLength: 100, nullable: false);
-                var _temp12 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp13 = table.Column<DateTime>(@"datetime2", nullable: false);
-                var _temp14 = table.Column<DateTime>(@"datetime2", nullable: true);
                 return new
                 {
-                    Id = _temp9,
-                    Name = _temp10,
-                    Description = _temp11,
-                    OrganisationId = _temp12,
-                    CreatedAt = _temp13,
-                    CreatedAtUtc = _temp14
+                    Id = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    Name = table.Column<string>(@"nvarchar(200)", maxLength: 200, nullable: false),
+                    Description = table.Column<string>(@"nvarchar(100)", maxLength: 100, nullable: false),
+                    OrganisationId = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    CreatedAt = table.Column<DateTime>(@"datetime2", nullable: false),
+                    CreatedAtUtc = table.Column<DateTime>(@"datetime2", nullable: true)
                 };
             },
             constraints: table => {
@@ -80,24 +66,16 @@ public partial class AddSimManagement : Migration
         migrationBuilder.CreateTable(
             @"SimCarrierApns",
             table => {
-                var _temp15 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp16 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp17 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp18 = table.Column<int>(@"int", nullable: false);
-                var _temp19 = table.Column<bool>(@"bit", nullable: false);
-                var _temp20 = table.Column<bool>(@"bit", nullable: false);
-                var _temp21 = table.Column<DateTime>(@"datetime2", nullable: false);
-                var _temp22 = table.Column<DateTime>(@"datetime2", nullable: true);
                 return new
                 {
-                    Id = _temp15,
-                    MobileCarrierId = _temp16,
-                    ApnId = _temp17,
-                    Priority = _temp18,
-                    IsDefault = _temp19,
-                    IsActive = _temp20,
-                    CreatedAt = _temp21,
-                    CreatedAtUtc = _temp22
+                    Id = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    MobileCarrierId = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    ApnId = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    Priority = table.Column<int>(@"int", nullable: false),
+                    IsDefault = table.Column<bool>(@"bit", nullable: false),
+                    IsActive = table.Column<bool>(@"bit", nullable: false),
+                    CreatedAt = table.Column<DateTime>(@"datetime2", nullable: false),
+                    CreatedAtUtc = table.Column<DateTime>(@"datetime2", nullable: true)
                 };
             },
             constraints: table => {
@@ -119,38 +97,23 @@ public partial class AddSimManagement : Migration
         migrationBuilder.CreateTable(
             @"Sims",
             table => {
-                var _temp23 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp24 = table.Column<string>(@"nvarchar(22)", maxLength: 22, nullable: false);
-                var _temp25 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: false);
-                var _temp26 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: true);
-                var _temp27 = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: true);
-                var _temp28 = table.Column<string>(@"nvarchar(200)", maxLength: 200, nullable: false);
-                var _temp29 = table.Column<int>(@"int", nullable: false);
-                var _temp30 = table.Column<int>(@"int", nullable: false);
-                var _temp31 = table.Column<string>(@"nvarchar(100)", maxLength: 100, nullable: false);
-                var _temp32 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp33 = table.Column<Guid>(@"uniqueidentifier", nullable: true);
-                var _temp34 = table.Column<DateTime>(@"datetime2", nullable: false);
-                var _temp35 = table.Column<DateTime>(@"datetime2", nullable: true);
-                var _temp36 = table.Column<bool>(@"bit", nullable: false);
-                var _temp37 = table.Column<DateTime>(@"datetime2", nullable: true);
                 return new
                 {
-                    Id = _temp23,
-                    ICCID = _temp24,
-                    IMSI = _temp25,
-                    MSISDN = _temp26,
-                    ActivationCode = _temp27,
-                    ManagementUrl = _temp28,
-                    Status = _temp29,
-                    Source = _temp30,
-                    Notes = _temp31,
-                    MobileCarrierId = _temp32,
-                    SimSolutionId = _temp33,
-                    CreatedAt = _temp34,
-                    CreatedAtUtc = _temp35,
-                    IsDeleted = _temp36,
-                    DeletedAt = _temp37
+                    Id = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    ICCID = table.Column<string>(@"nvarchar(22)", maxLength: 22, nullable: false),
+                    IMSI = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: false),
+                    MSISDN = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: true),
+                    ActivationCode = table.Column<string>(@"nvarchar(15)", maxLength: 15, nullable: true),
+                    ManagementUrl = table.Column<string>(@"nvarchar(200)", maxLength: 200, nullable: false),
+                    Status = table.Column<int>(@"int", nullable: false),
+                    Source = table.Column<int>(@"int", nullable: false),
+                    Notes = table.Column<string>(@"nvarchar(100)", maxLength: 100, nullable: false),
+                    MobileCarrierId = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    SimSolutionId = table.Column<Guid>(@"uniqueidentifier", nullable: true),
+                    CreatedAt = table.Column<DateTime>(@"datetime2", nullable: false),
+                    CreatedAtUtc = table.Column<DateTime>(@"datetime2", nullable: true),
+                    IsDeleted = table.Column<bool>(@"bit", nullable: false),
+                    DeletedAt = table.Column<DateTime>(@"datetime2", nullable: true)
                 };
             },
             constraints: table => {
@@ -172,40 +135,24 @@ public partial class AddSimManagement : Migration
         migrationBuilder.CreateTable(
             @"SimAllocations",
             table => {
-                var _temp39 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp40 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp41 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp42 = table.Column<Guid>(@"uniqueidentifier", nullable: false);
-                var _temp43 = table.Column<bool>(@"bit", nullable: false);
-                var _temp44 = table.Column<Guid>(@"uniqueidentifier", nullable: true);
-                var _temp57 = table.Column<bool>(@"bit", nullable: false);
-                var _temp45 = table.Column<DateTime>(@"datetime2", nullable: false);
-                var _temp46 = table.Column<DateTime>(@"datetime2", nullable: true);
-                var _temp47 = table.Column<string>(@"nvarchar(500)", maxLength: 500, nullable: true);
-                var _temp48 = table.Column<bool>(@"bit", nullable: false);
-                var _temp49 = table.Column<DateTime>(@"datetime2", nullable: false);
-                var _temp51 = table.Column<string>(@"nvarchar(max)", nullable: true);
-                var _temp52 = table.Column<DateTime>(@"datetime2", nullable: true);
-                var _temp54 = table.Column<string>(@"nvarchar(max)", nullable: true);
-                var _temp55 = table.Column<string>(@"nvarchar(max)", nullable: true);
                 return new
                 {
-                    Id = _temp39,
-                    SimId = _temp40,
-                    AllocatedById = _temp41,
-                    AllocatedToId = _temp42,
-                    PrimaryAllocation = _temp43,
-                    ServiceProductTypeId = _temp44,
-                    IsDeleted = _temp57,
-                    CreatedAt = _temp45,
-                    CreatedAtUtc = _temp46,
-                    Notes = _temp47,
-                    IsActive = _temp48,
-                    AllocatedAt = _temp49,
-                    AllocationReference = _temp51,
-                    ReleasedAt = _temp52,
-                    ReleaseReason = _temp54,
-                    ReleasedByUserId = _temp55
+                    Id = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    SimId = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    AllocatedById = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    AllocatedToId = table.Column<Guid>(@"uniqueidentifier", nullable: false),
+                    PrimaryAllocation = table.Column<bool>(@"bit", nullable: false),
+                    ServiceProductTypeId = table.Column<Guid>(@"uniqueidentifier", nullable: true),
+                    IsDeleted = table.Column<bool>(@"bit", nullable: false),
+                    CreatedAt = table.Column<DateTime>(@"datetime2", nullable: false),
+                    CreatedAtUtc = table.Column<DateTime>(@"datetime2", nullable: true),
+                    Notes = table.Column<string>(@"nvarchar(500)", maxLength: 500, nullable: true),
+                    IsActive = table.Column<bool>(@"bit", nullable: false),
+                    AllocatedAt = table.Column<DateTime>(@"datetime2", nullable: false),
+                    AllocationReference = table.Column<string>(@"nvarchar(max)", nullable: true),
+                    ReleasedAt = table.Column<DateTime>(@"datetime2", nullable: true),
+                    ReleaseReason = table.Column<string>(@"nvarchar(max)", nullable: true),
+                    ReleasedByUserId = table.Column<string>(@"nvarchar(max)", nullable: true)
                 };
             },
             constraints: table => {
