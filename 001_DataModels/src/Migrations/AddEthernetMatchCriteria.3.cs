@@ -1,9 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace DataModels.Migrations
-{
-    public partial class AddEthernetMatchCriteria : Migration
-    {
-        
-    }
-}

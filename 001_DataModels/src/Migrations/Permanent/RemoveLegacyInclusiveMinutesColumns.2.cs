@@ -1,8 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace DataModels.Migrations.Permanent
-{
-    public partial class RemoveLegacyInclusiveMinutesColumns : Migration
-    {
-    }
-}
