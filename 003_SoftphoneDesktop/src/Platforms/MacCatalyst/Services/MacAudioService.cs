@@ -158,7 +158,7 @@ public class MacAudioService : IAudioService, IDisposable
                             vpOutputFormat.SampleRate, vpOutputFormat.ChannelCount, vpOutputFormat.CommonFormat);
                         _audioEngine.DisconnectNodeOutput(_playerNode);
                         _audioEngine.Connect(_playerNode, captureOutputNode,
-                            new AVAudioFormat(AVAudioCommonFormat.PCMFloat32, vpOutputFormat.SampleRate, 1, false));
+                            new AVAudioFormat(AVAudioCommonFormat.PCMFloat32, vpOutputFormat.SampleRate, CHANNELS, false));
                         // Updating the playback rate can switch ConvertBytesToAudioBuffer between
                         // the direct and the resampling path on the next packet.
                         _playbackSampleRate = (int)vpOutputFormat.SampleRate;
@@ -447,7 +447,7 @@ public class MacAudioService : IAudioService, IDisposable
             var outputFormat = outputNode.GetBusInputFormat(0);
             // Mono Float32 at the output node's own rate, so the engine itself does not resample
             // each scheduled buffer.
-            var playbackFormat = new AVAudioFormat(AVAudioCommonFormat.PCMFloat32, outputFormat.SampleRate, 1, false);
+            var playbackFormat = new AVAudioFormat(AVAudioCommonFormat.PCMFloat32, outputFormat.SampleRate, CHANNELS, false);
             
             if (playbackFormat == null)
             {
