@@ -77,7 +77,7 @@ public class SipTransportHealthMonitor : IDisposable
 
             // The stats hold the current one-second counter, not a running total, so it is
             // already a per-second rate.
-            var messagesPerSecond = (double)stats.CurrentMessagesPerSecond;
+            var messagesPerSecond = stats.CurrentMessagesPerSecond;
 
             _lastHealthCheck = now;
             // Stored as the value seen at this check.
