@@ -537,11 +537,11 @@ public partial class DesktopShellPage
 
         // Remember the chosen devices by id so a reload keeps the same devices selected
         int oldInputIndex = InputDevicePicker.SelectedIndex;
-        string? selectedInputId = _inputDevices != null && oldInputIndex >= 0 && oldInputIndex < _inputDevices.Count
+        string? selectedInputId = oldInputIndex >= 0 && oldInputIndex < _inputDevices.Count
             ? _inputDevices[oldInputIndex].Id
             : null;
         int oldOutputIndex = OutputDevicePicker.SelectedIndex;
-        string? selectedOutputId = _outputDevices != null && oldOutputIndex >= 0 && oldOutputIndex < _outputDevices.Count
+        string? selectedOutputId = oldOutputIndex >= 0 && oldOutputIndex < _outputDevices.Count
             ? _outputDevices[oldOutputIndex].Id
             : null;
 
