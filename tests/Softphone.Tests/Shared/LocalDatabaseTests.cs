@@ -40,19 +40,12 @@ public class LocalDatabaseTests
     [Fact]
     public async Task OldDeviceContactsTableGainsTheCompositeKey()
     {
-        using var host = new SharedHost(path =>
-        {
-            using var conn = new SqliteConnection($"Data Source={path}");
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = """
-                CREATE TABLE "DeviceContacts" ("Id" TEXT NOT NULL CONSTRAINT "PK_DeviceContacts" PRIMARY KEY, "DisplayName" TEXT NOT NULL,
-                "GivenName" TEXT NOT NULL, "FamilyName" TEXT NOT NULL, "PhoneNumber" TEXT NOT NULL, "Email" TEXT, "Company" TEXT,
-                "PhoneType" INTEGER NOT NULL, "LastSynced" TEXT NOT NULL);
-                INSERT INTO "DeviceContacts" VALUES ('c0', 'Bo', '', '', '0600', NULL, NULL, 0, '2026-01-01');
-                """;
-            cmd.ExecuteNonQuery();
-        });
+        using var host = HostWithOldTable("""
+            CREATE TABLE "DeviceContacts" ("Id" TEXT NOT NULL CONSTRAINT "PK_DeviceContacts" PRIMARY KEY, "DisplayName" TEXT NOT NULL,
+            "GivenName" TEXT NOT NULL, "FamilyName" TEXT NOT NULL, "PhoneNumber" TEXT NOT NULL, "Email" TEXT, "Company" TEXT,
+            "PhoneType" INTEGER NOT NULL, "LastSynced" TEXT NOT NULL);
+            INSERT INTO "DeviceContacts" VALUES ('c0', 'Bo', '', '', '0600', NULL, NULL, 0, '2026-01-01');
+            """);
         await host.Get<IDbInitializationService>().EnsureInitializedAsync();
 
         await using var db = await host.Get<IDbContextFactory<LocalDbContext>>().CreateDbContextAsync();
@@ -66,19 +59,12 @@ public class LocalDatabaseTests
     [Fact]
     public async Task OldCallHistoryTableGainsTheAccountColumns()
     {
-        using var host = new SharedHost(path =>
-        {
-            using var conn = new SqliteConnection($"Data Source={path}");
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = """
-                CREATE TABLE "CallHistory" ("Id" INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, "CallId" TEXT NOT NULL,
-                "Direction" TEXT NOT NULL, "FromNumber" TEXT NOT NULL, "ToNumber" TEXT NOT NULL, "FromDisplayName" TEXT NULL,
-                "ToDisplayName" TEXT NULL, "StartTime" TEXT NOT NULL, "EndTime" TEXT NULL, "DurationSeconds" INTEGER NOT NULL,
-                "Disposition" TEXT NOT NULL, "RecordingUrl" TEXT NULL, "LastSynced" TEXT NOT NULL)
-                """;
-            cmd.ExecuteNonQuery();
-        });
+        using var host = HostWithOldTable("""
+            CREATE TABLE "CallHistory" ("Id" INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, "CallId" TEXT NOT NULL,
+            "Direction" TEXT NOT NULL, "FromNumber" TEXT NOT NULL, "ToNumber" TEXT NOT NULL, "FromDisplayName" TEXT NULL,
+            "ToDisplayName" TEXT NULL, "StartTime" TEXT NOT NULL, "EndTime" TEXT NULL, "DurationSeconds" INTEGER NOT NULL,
+            "Disposition" TEXT NOT NULL, "RecordingUrl" TEXT NULL, "LastSynced" TEXT NOT NULL)
+            """);
 
         var accountId = Guid.NewGuid();
         var calls = host.Get<ICallStateService>();
@@ -91,4 +77,16 @@ public class LocalDatabaseTests
         Assert.True(stored.IsMissed);
         Assert.Equal("Office", stored.AccountName);
     }
+
+    /// <summary>
+    /// A host whose database file an older install left with the given tables.
+    /// </summary>
+    private static SharedHost HostWithOldTable(string sql) => new(path =>
+    {
+        using var conn = new SqliteConnection($"Data Source={path}");
+        conn.Open();
+        using var cmd = conn.CreateCommand();
+        cmd.CommandText = sql;
+        cmd.ExecuteNonQuery();
+    });
 }
