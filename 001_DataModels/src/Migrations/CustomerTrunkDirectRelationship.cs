@@ -23,6 +23,14 @@ namespace DataModels.Migrations
                 name: "IX_TrunkGroupMembers_CustomerSipTrunkId",
                 table: "TrunkGroupMembers");
 
+            // Each customer trunk's group and priority are kept from its membership row before the
+            // link column goes, so the trunk's own columns can be filled from them below. Those
+            // membership rows, which have no VoiceCarrierId, then go, as their link now stands on
+            // the trunk.
+            migrationBuilder.Sql(
+                "SELECT [CustomerSipTrunkId], [TrunkGroupId], [Priority] INTO #CustomerTrunkGroups FROM [TrunkGroupMembers] WHERE [CustomerSipTrunkId] IS NOT NULL; " +
+                "DELETE FROM [TrunkGroupMembers] WHERE [CustomerSipTrunkId] IS NOT NULL AND [VoiceCarrierId] IS NULL;");
+
             migrationBuilder.DropColumn(
                 name: "CustomerSipTrunkId",
                 table: "TrunkGroupMembers");
@@ -46,14 +54,18 @@ namespace DataModels.Migrations
                 nullable: false,
                 defaultValue: 0);
 
-            // Existing trunks get the all-zero Guid here, so the foreign key added below fails on
-            // a non-empty table unless each row names an existing TrunkGroups row first.
+            // Existing trunks get the all-zero Guid here, then the group and priority of their
+            // membership row. A trunk that was in no group keeps the all-zero Guid, and the foreign
+            // key added below fails on it.
             migrationBuilder.AddColumn<Guid>(
                 name: "TrunkGroupId",
                 table: "CustomerSipTrunks",
                 type: "uniqueidentifier",
                 nullable: false,
                 defaultValue: new Guid("00000000-0000-0000-0000-000000000000"));
+
+            migrationBuilder.Sql(
+                "UPDATE t SET t.[TrunkGroupId] = g.[TrunkGroupId], t.[Priority] = g.[Priority] FROM [CustomerSipTrunks] t INNER JOIN #CustomerTrunkGroups g ON g.[CustomerSipTrunkId] = t.[Id]; DROP TABLE #CustomerTrunkGroups;");
 
             migrationBuilder.CreateIndex(
                 name: "IX_CustomerSipTrunks_TrunkGroupId",
